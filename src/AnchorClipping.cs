@@ -1,0 +1,17 @@
+using UnityEngine;
+
+public class AnchorClipping : MonoBehaviour
+{
+    public UIWidget matcher;
+    void Start()
+    {
+        UIPanel thispanelref = GetComponent<UIPanel>();
+        UIWidget.Pivot btournpivot = matcher.pivot;
+
+        Bounds bounds = NGUIMath.CalculateAbsoluteWidgetBounds(matcher.transform);
+        // The clip centre sits one matcher width right of the matcher's centre, with the same
+        // width. This runs only once, at Start.
+        thispanelref.clipRange = new Vector4(bounds.center.x + bounds.size.x, bounds.center.y, bounds.size.x, thispanelref.clipRange.y);
+    }
+
+}
