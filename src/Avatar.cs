@@ -50,7 +50,7 @@ public class Avatar : MonoBehaviour
 	/// A null correct restores the player's own colour, true turns the badge green and false red;
 	/// the points popup plays only for a positive points value.
 	/// </summary>
-	public void Answered(bool? correct, int? points)
+	public void Answered(bool? correct = null, int? points = null)
 	{
 		#region switch color stuffs
 

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Assets.Scripts.Common.Debug;
 using System;
 
 public class BuyCheat : MonoBehaviour

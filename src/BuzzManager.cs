@@ -3,8 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using Assets.Scripts.Common;
 using Assets.Scripts.GamePlay;
-using Assets.Scripts.GamePlay.GameRules;
-using Assets.Scripts.GamePlay.GUI;
 using Assets.Scripts.GamePlay.Globals;
 using UnityEngine;
 

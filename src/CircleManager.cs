@@ -6,7 +6,6 @@ using System.Linq;
 using Assets.Scripts.GamePlay.Questions;
 using Assets.Scripts.GamePlay.IngameManagement;
 using Assets.Scripts.Common;
-using _2dxFX;
 
 /// <summary>
 /// Owns the ring chain of the current question. It builds the rings, pops them in, keeps the camera
@@ -146,8 +145,8 @@ public class CircleManager : MonoBehaviour {
 
     IEnumerator SemiFinal() {
         visibleCircles = 1;
-        foreach (Circle c in circles)  {
-            c.gameObject.SetActive(true);
+        foreach (Circle circle in circles)  {
+            circle.gameObject.SetActive(true);
         }
 
         IsCircleRotateBlock = false;

@@ -4,7 +4,6 @@ using UnityEngine;
 
 using Assets.Scripts.GamePlay;
 using Assets.Scripts.GamePlay.Globals;
-using P31;
 using System.Linq;
 
 /// <summary>
@@ -154,7 +153,7 @@ public class Flurry : MonoBehaviour
 			
 			return "Classic" + "_" + gameDifficulty;
 		}
-		else if (pmode == GameplayMode.Training)
+		else if (pmode == GameplayMode.Quick)
 		{
 			return "Training" + "_" + gameType + "_" + gameDifficulty; 
 		}
@@ -184,7 +183,7 @@ public class Flurry : MonoBehaviour
 			gameMode = "Classic";
 		}
 		//GameplayMode.Training
-		if (GameGlobals.currentGameMode == GameplayMode.Training)
+		if (GameGlobals.currentGameMode == GameplayMode.Quick)
 		{
 			gameMode = "Training";
 		}
@@ -233,7 +232,7 @@ public class Flurry : MonoBehaviour
 			
 			return gameMode + "_" + gameDifficulty + "_" + "Round" + round + "_";
 		}
-		else if (GameGlobals.currentGameMode == GameplayMode.Training)
+		else if (GameGlobals.currentGameMode == GameplayMode.Quick)
 		{
 			// Training labels carry no round number.
 			return gameMode + "_" + gameType + "_" + gameDifficulty + "_"; 

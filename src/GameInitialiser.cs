@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using Assets.Scripts.Common;
-using Assets.Scripts.Common.GameInputController;
 using Assets.Scripts.GamePlay;
 using Assets.Scripts.GamePlay.Avatars;
 using Assets.Scripts.GamePlay.Globals;

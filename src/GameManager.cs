@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Assets.Scripts.Common;
-using Assets.Scripts.Common.Requests.Resquests;
 using Assets.Scripts.GamePlay;
 using Assets.Scripts.GamePlay.Globals;
 using Assets.Scripts.GamePlay.IngameManagement;
@@ -112,7 +111,7 @@ public class GameManager : MonoBehaviour {
                 ATInternet.Instance.HitTag("jouer::classique::manche4::jouer-manche4");
             }
         }
-        if (GameGlobals.currentGameMode == GameplayMode.Training)
+        if (GameGlobals.currentGameMode == GameplayMode.Quick)
         {
             ATInternet.Instance.HitTag("jouer::entrainement::jouer-entrainement");
         }

@@ -124,7 +124,7 @@ public class IntroAnimation : MonoBehaviour
             }
         }
 
-        if (mode == GameplayMode.Live)
+        if (mode == GameplayMode.Quick)
         {
             roundText.transform.localPosition = new Vector3(roundText.transform.localPosition.x, 0, roundText.transform.localPosition.z);
             string gameTypeName = "IDS_TXT_GAMPELAY_TYPE_CLASSIC";

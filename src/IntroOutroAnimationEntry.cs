@@ -1,16 +1,5 @@
 using UnityEngine;
 
-public enum IntroOutroAnimationType
-{
-    SlideFromLeft,
-    BumpyScale,
-    SlideFromRight,
-    SlideFromLeftExtraFar,
-    SlideFromRightExtraFar,
-    FadeInAllChildren,
-    FadeInPanel
-}
-
 /// <summary>
 /// Marks one element for IntroOutroAnimation; delay orders the steps and duration is the length of
 /// the tween.

@@ -8,7 +8,6 @@ using System;
 using Assets.Scripts.Network.Entities;
 using Assets.Scripts.GamePlay;
 using System.Linq;
-using Assets.Scripts.UI;
 /// Map to NGUI Group Button
 public class MainMenuScreen : MonoBehaviour
 {

@@ -4,13 +4,9 @@ using System.Collections.Generic;
 using Assets.Scripts.GamePlay;
 using Assets.Scripts.GamePlay.Globals;
 using Assets.Scripts.GamePlay.Scoring;
-using SimpleJSON;
 using UnityEngine;
 using Assets.Scripts.GamePlay.IngameManagement;
 using System.Linq;
-using Assets.Scripts.Services.UserInfo;
-using Assets.Scripts.Uti.Logging;
-using ES2Types;
 
 
 public class MiniLeaderboardsManager : MonoBehaviour

@@ -1,7 +1,6 @@
 using System.Collections;
 using Assets.Scripts.Tools;
 using UnityEngine;
-public delegate void PushNotificationRegistrationEventHandler(object sender, PushNotificationRegistrationEventArgs e);
 public class PushNotificationServices
 {
     /// <summary>

@@ -1,6 +1,5 @@
 using UnityEngine;
 
-using Assets.Scripts.GamePlay.Popups;
 
 /// <summary>
 /// One slice of the fortune wheel: holds its coin value and swaps between a normal and a

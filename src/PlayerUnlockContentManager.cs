@@ -44,7 +44,7 @@ public class PlayerUnlockContentManager
     public bool isUnlocked(GameplayMode mode, GameplayType type, Difficulty diff)
     {
         string prefix = string.Empty;
-        if (mode == GameplayMode.RecordBreaker)
+        if (mode == GameplayMode.Quick)
         {
             prefix = "unlockRank_" + diff.ToString().ToLower() + "_" +
                                  ((Assets.Scripts.GamePlay.GameplayType)type).ToString().ToLower();
@@ -69,10 +69,10 @@ public class PlayerUnlockContentManager
     /// <summary>
     /// The type argument only affects RecordBreaker keys; TV keys use difficulty alone.
     /// </summary>
-    public int getRequiredRank(GameplayMode mode, Difficulty diff, GameplayType type = GameplayType.iqBuster)
+    public int getRequiredRank(GameplayMode mode, Difficulty diff, GameplayType type = GameplayType.Classic)
     {
         string prefix = string.Empty;
-        if (mode == GameplayMode.RecordBreaker)
+        if (mode == GameplayMode.Quick)
         {
             prefix = "unlockRank_" + diff.ToString().ToLower() + "_" +
                                  ((Assets.Scripts.GamePlay.GameplayType)type).ToString().ToLower();
@@ -88,7 +88,7 @@ public class PlayerUnlockContentManager
     public int getRequiredTokenToUnlock(GameplayMode mode, GameplayType type, Difficulty diff)
     {
         string prefix = string.Empty;
-        if (mode == GameplayMode.RecordBreaker)
+        if (mode == GameplayMode.Quick)
         {
             prefix = "cost_instantUnlock_" + diff.ToString().ToLower() + "_" +
                                  ((Assets.Scripts.GamePlay.GameplayType)type).ToString().ToLower();
@@ -104,7 +104,7 @@ public class PlayerUnlockContentManager
     public void UnlockContent(GameplayMode mode, GameplayType type, Difficulty diff)
     {
         string prefix = string.Empty;
-        if (mode == GameplayMode.RecordBreaker)
+        if (mode == GameplayMode.Quick)
         {
             prefix = "unlockRank_" + diff.ToString().ToLower() + "_" +
                                  ((Assets.Scripts.GamePlay.GameplayType)type).ToString().ToLower();

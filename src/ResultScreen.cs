@@ -7,9 +7,7 @@ using Assets.Scripts.Common;
 using Assets.Scripts.GamePlay;
 using Assets.Scripts.GamePlay.Globals;
 using Assets.Scripts.GamePlay.IngameManagement;
-using Assets.Scripts.Menus.Cups;
 using Assets.Scripts.GamePlay.Scoring;
-using System.Diagnostics;
 using Assets.Scripts.Menus.Popups;
 
 public class ResultScreen : MonoBehaviour

@@ -2,7 +2,6 @@ using UnityEngine;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Assets.Scripts.Common.Managers;
 using Assets.Scripts.GamePlay;
 using Assets.Scripts.GamePlay.Globals;
 using Assets.Scripts.GamePlay.IngameManagement;

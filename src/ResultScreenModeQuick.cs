@@ -4,7 +4,6 @@ using Assets.Scripts.GamePlay;
 using Assets.Scripts.GamePlay.IngameManagement;
 using Assets.Scripts.GamePlay.Globals;
 using Assets.Scripts.Common;
-using Assets.Scripts.Common.Managers;
 using System.Linq;
 using System;
 using System.Collections.Generic;
@@ -29,12 +28,12 @@ public class ResultScreenModeQuick : MonoBehaviour {
 
         // Gets the community values before the player's own stats; both come from StatsManager for
         // the finished game.
-        scoreMerge_val = StatsManager.Instance.CommunityAverageScore().ToString();
-        correctMerge_val = StatsManager.Instance.BetterThanOpponentsPercentage();
+        scoreMerge_val = StatsManager.Instance.CommunityAverageScore(RoundsManager.Instance.CurrentRound - 1).ToString();
+        correctMerge_val = StatsManager.Instance.BetterThanOpponentsPercentage(RoundsManager.Instance.CurrentRound - 1);
 
-        points_val = StatsManager.Instance.SumTotalPoints();
-        correct_val = StatsManager.Instance.CorrectCount();
-        time_val = GameGlobals.TimeToString(StatsManager.Instance.SumUserTimes());
+        points_val = StatsManager.Instance.SumTotalPoints(RoundsManager.Instance.CurrentRound - 1);
+        correct_val = StatsManager.Instance.CorrectCount(RoundsManager.Instance.CurrentRound - 1);
+        time_val = GameGlobals.TimeToString(StatsManager.Instance.SumUserTimes(RoundsManager.Instance.CurrentRound - 1));
 
         Points.text = points_val.ToString();
         Correct.text = correct_val + "/" + GameGlobals.WordsInRound;

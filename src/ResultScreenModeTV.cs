@@ -1,5 +1,6 @@
 using UnityEngine;
 using System.Collections;
+using Assets.Scripts.GamePlay;
 using Assets.Scripts.GamePlay.Avatars;
 using Assets.Scripts.GamePlay.Globals;
 using Assets.Scripts.GamePlay.IngameManagement;

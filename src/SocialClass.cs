@@ -76,7 +76,7 @@ public class SocialClass : ISocialPlatform
     {
         if (callback != null) {
             // Reports only the current connection state; the user argument is not used.
-            callback (NetworkManager.Instance.IsConnectedToBelvinia);
+            callback (NetworkManager.Instance.IsConnectedToPlaylive);
         }
     }
 

@@ -4,6 +4,7 @@ using System.Linq;
 using Assets.Scripts.Common;
 using Assets.Scripts.GamePlay;
 using Assets.Scripts.GamePlay.Avatars;
+using Globals = Assets.Scripts.GamePlay.Globals;
 using UnityEngine;
 
 /// <summary>

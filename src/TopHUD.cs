@@ -150,7 +150,7 @@ public class TopHUD : MonoBehaviour
 
                 // Training and every other mode get different difficulty pages: two triples
                 // against six.
-                if (GameGlobals.currentGameMode == GameGlobals.GameModes.Training)
+                if (GameGlobals.currentGameMode == GameplayMode.Quick)
                 {
 					popup.FillPopup(new string[] {
 						Helpers.LocalizePattern("IDS_TXT_POPUP_HELP_TRAINING_DIFFICULTY_1_TITLE"),

@@ -5,7 +5,6 @@ using System.Linq;
 using Assets.Scripts.GamePlay;
 using Assets.Scripts.GamePlay.Globals;
 using Assets.Scripts.Network.Entities;
-using Assets.Scripts.Utils;
 using UnityEngine;
 
 public class TournamentLeaderboardsController : MonoBehaviour

@@ -45,7 +45,7 @@ public class TypeMenuScreen : MonoBehaviour
 	}
 
     void HandleStats() {
-        if (GameGlobals.currentGameMode == GameMode.Training) {
+        if (GameGlobals.currentGameMode == GameplayMode.Quick) {
 			ATInternet.Instance.HitTag("jouer::entrainement::selection-game-type");
         }
     }

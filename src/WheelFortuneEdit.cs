@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
 
-using Assets.Scripts.GamePlay.Popups;
 
 /// <summary>
 /// Wheel fortune edit.

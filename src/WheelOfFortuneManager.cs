@@ -5,7 +5,6 @@ using System;
 
 using Assets.Scripts.Common;
 using Assets.Scripts.GamePlay.Globals;
-using Assets.Scripts.GamePlay.Popups;
 
 /// <summary>
 /// Wheel of fortune manager.

@@ -112,7 +112,7 @@ public class WordCutter
         s.order = order;
         s.value = cut.TrimStart('?');
         // A gameplay type not listed here leaves the segment type at its default.
-        if (gameplayType == GameplayType.Normal)
+        if (gameplayType == GameplayType.Classic)
             s.segmentType = QuestionSegmentType.Normal;
         if (gameplayType == GameplayType.Empty)
             s.segmentType = QuestionSegmentType.Empty;

@@ -2,9 +2,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using Assets.Scripts.GamePlay;
-using Assets.Scripts.GamePlay.Tokens;
 using Assets.Scripts.Network.Entities;
-using ES2;
 using UnityEngine;
 
 namespace Assets.Scripts.Common

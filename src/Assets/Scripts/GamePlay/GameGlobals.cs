@@ -4,14 +4,11 @@ using System.Collections.Generic;
 using System.IO;
 using System.Text;
 using Assets.Scripts.GamePlay.Avatars;
-using Assets.Scripts.GamePlay.Facebook;
 using Assets.Scripts.Common;
-using Assets.Scripts.GamePlay.PaymentProcess;
 using System.Linq;
 using System;
 
 using Assets.Scripts.GamePlay.Globals;
-using Assets.Scripts.GamePlay.Audio;
 using Assets.Scripts.GamePlay.IngameManagement;
 
 namespace Assets.Scripts.GamePlay
@@ -478,11 +475,11 @@ namespace Assets.Scripts.GamePlay
 						{	
                             timeToDisplayAdPassed = 0f;
 		                    PopupManager.Instance.GetPopup<LoadingPopup>().Hide();
-                    		PopupManager.Instance.ShowPopup<AdvertisingPopup>(null).FillUp(texture, () => ServiceManager.Instance.ProcessRequest(clickStat1), () =>
+                    		PopupManager.Instance.ShowPopup<AdvertisingPopup>(null).FillUp(texture, () => ServiceManager.Instance.ProcessRequest(clickStat1, null), () =>
                         	{
 								isAdPressed = true; 
                                 AndroidExternal.OpenUrl(adURL);
-                            	ServiceManager.Instance.ProcessRequest(clickStat2);
+                            	ServiceManager.Instance.ProcessRequest(clickStat2, null);
                         	});
                 		}
                 	}, 
@@ -541,7 +538,7 @@ namespace Assets.Scripts.GamePlay
 		}
 
 		// Cached textures
-		public static Texture GetSetCachedPicture(string name, Texture texture)
+		public static Texture GetSetCachedPicture(string name, Texture texture = null)
 		{
 			if(cachedTextures.ContainsKey(name))
 			{

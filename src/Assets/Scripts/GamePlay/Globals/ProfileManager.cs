@@ -2,11 +2,7 @@ using System.Collections;
 using System.IO;
 using Assets.Scripts.Common;
 using Assets.Scripts.GamePlay.Avatars;
-using Assets.Scripts.GamePlay.Tokens;
-using Assets.Scripts.Lib;
 using Assets.Scripts.Network.Entities;
-using com.shephertz.app42.paas.sdk.csharp;
-using ES2;
 
 namespace Assets.Scripts.GamePlay.Globals
 {
@@ -97,7 +93,7 @@ namespace Assets.Scripts.GamePlay.Globals
         {
             // AccountID is overwritten from the current session only when connected; offline saves
             // keep the stored one. The caller's table is modified in place.
-            if(NetworkManager.Instance.IsConnectedToBelvinia)
+            if(NetworkManager.Instance.IsConnectedToPlaylive)
             {
                 if (_parameters.ContainsKey("AccountID"))
                 {
@@ -197,7 +193,7 @@ namespace Assets.Scripts.GamePlay.Globals
 
         public void UpdateProfileKeyValues(KeyValue[] values, Action<bool> callback = null)
         {
-            if (NetworkManager.Instance.IsConnectedToBelvinia)                
+            if (NetworkManager.Instance.IsConnectedToPlaylive)                
             { 
                 // Sent without a callback. The local copy is saved and the callback gets true
                 // whatever the server answers.

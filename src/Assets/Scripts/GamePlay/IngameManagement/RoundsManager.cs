@@ -77,7 +77,7 @@ namespace Assets.Scripts.GamePlay.IngameManagement
         {
             achievementsFromThisSession.Clear();
             this.ThereWasCheating = false;
-            if (GameGlobals.currentGameMode == GameplayMode.Training)
+            if (GameGlobals.currentGameMode == GameplayMode.Quick)
             {
                 InitialiseQuickPlay(freeOfCharge);
             }
@@ -155,7 +155,7 @@ namespace Assets.Scripts.GamePlay.IngameManagement
         {
             StatsManager.Instance.Summarize();
             CurrentRound++;
-            if (GameGlobals.currentGameMode == GameplayMode.Training)
+            if (GameGlobals.currentGameMode == GameplayMode.Quick)
             {
                 ScreenFlowManager.LoadLevel("MenuResult", false);
             }
@@ -276,7 +276,7 @@ namespace Assets.Scripts.GamePlay.IngameManagement
                     {
                         gameMode = "Classic";
                     }
-                    else if (GameGlobals.currentGameMode == GameplayMode.Training)
+                    else if (GameGlobals.currentGameMode == GameplayMode.Quick)
                     {
                         gameMode = "Training";
                     }

@@ -1,4 +1,3 @@
-using GameCredits;
 using UnityEngine;
 using Assets.Scripts.GamePlay.Globals;
 using Assets.Scripts.GamePlay;

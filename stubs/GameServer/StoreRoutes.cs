@@ -1,0 +1,285 @@
+// Stand-in for the game's server: the token packs on sale and a billing (Allopass) service that never takes a payment.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Net;
+using System.Text.Json.Nodes;
+
+namespace GameServer
+{
+    /// <summary>
+    /// /iap/packages (NetworkManager.GetIAPPackages) and the billing API under /rest/ (WWWRequest
+    /// ProcessRequestAllopass / ProcessRequestAllopassGET). The billing stand-in lists markets and prices
+    /// and creates buy buttons, but no payment ever completes.
+    /// </summary>
+    public static class StoreRoutes
+    {
+        private static readonly JsonObject Packages = (JsonObject)JsonNode.Parse(ServerState.ReadDataFile("iap_packages.json"));
+        private static readonly JsonObject Pricing = (JsonObject)JsonNode.Parse(ServerState.ReadDataFile("allopass_pricing.json"));
+
+        public static void Register(Router router)
+        {
+            router.Add("GET", "/iap/packages", AuthMode.Required, GetPackages);
+            router.AddPrefix("*", "/rest/", AuthMode.None, Billing);
+        }
+
+        /// <summary>
+        /// GET /iap/packages?store=google_play -> [{"ItemStoreID","ID","Currency":{"0":tokens},
+        /// "AppSpecificData":{"Base","Bonus"[,"OnSale"]}}].
+        /// </summary>
+        private static ApiResult GetPackages(ApiRequest r)
+        {
+            string store = r.Param("store");
+            JsonArray stores = (JsonArray)Packages["stores"];
+            if (string.IsNullOrEmpty(store) || !stores.Any(s => (string)s == store))
+            {
+                return ApiResult.Error(400, "Unknown store: " + (store ?? "(none)") + ".");
+            }
+            JsonArray list = new JsonArray();
+            int index = 0;
+            foreach (JsonNode node in (JsonArray)Packages["packages"])
+            {
+                index++;
+                int baseTokens = (int)node["Base"];
+                int bonus = (int)node["Bonus"];
+                JsonObject appData = new JsonObject
+                {
+                    ["Base"] = baseTokens,
+                    ["Bonus"] = bonus
+                };
+                if (node["OnSale"] != null)
+                {
+                    appData["OnSale"] = (int)node["OnSale"];
+                }
+                list.Add(new JsonObject
+                {
+                    ["ID"] = index.ToString(CultureInfo.InvariantCulture),
+                    ["ItemStoreID"] = (string)node["ItemStoreID"],
+                    ["Store"] = store,
+                    ["Currency"] = new JsonObject { ["0"] = baseTokens + baseTokens * bonus / 100 },
+                    ["AppSpecificData"] = appData
+                });
+            }
+            return ApiResult.Ok(list);
+        }
+
+        /* ---------------------------------------------------------------- billing (Allopass) */
+
+        private static ApiResult Billing(ApiRequest r)
+        {
+            string api = r.Path.Substring("/rest/".Length).Trim('/').ToLowerInvariant();
+            if (api.StartsWith("buy/") && r.Verb == "GET")
+            {
+                return BuyPage(r, api.Substring("buy/".Length));
+            }
+            if (string.IsNullOrEmpty(r.Param("api_key")) || string.IsNullOrEmpty(r.Param("api_sig")))
+            {
+                return BillingError(400, "1", "api_key and api_sig are required.");
+            }
+            bool discrete = api.Contains("discrete");
+            if (api.EndsWith("pricing") && r.Verb == "GET")
+            {
+                return ListPricing(r, discrete);
+            }
+            if (api.EndsWith("button") && r.Verb == "POST")
+            {
+                return CreateButton(r, discrete);
+            }
+            if (api == "transaction/detail" && r.Verb == "GET")
+            {
+                return TransactionDetail(r);
+            }
+            if (api.EndsWith("validate-codes") && r.Verb == "POST")
+            {
+                return Envelope("1", "Invalid code", new JsonObject { ["status"] = "1", ["status_description"] = "code not valid" });
+            }
+            return BillingError(404, "4", "Unknown billing service " + r.Verb + " /rest/" + api + ".");
+        }
+
+        /// <summary>
+        /// {"response":{"@attributes":{"code","message"}, ...}} as the client reads it.
+        /// </summary>
+        private static ApiResult Envelope(string code, string message, JsonObject fields)
+        {
+            JsonObject response = new JsonObject
+            {
+                ["@attributes"] = new JsonObject { ["code"] = code, ["message"] = message }
+            };
+            foreach (KeyValuePair<string, JsonNode> field in fields.ToList())
+            {
+                fields.Remove(field.Key);
+                response[field.Key] = field.Value;
+            }
+            return ApiResult.Json(new JsonObject { ["response"] = response });
+        }
+
+        /// <summary>
+        /// A billing failure is an HTTP error, so the client's error callback runs.
+        /// </summary>
+        private static ApiResult BillingError(int status, string code, string message)
+        {
+            ApiResult result = Envelope(code, message, new JsonObject());
+            result.HttpStatus = status;
+            result.Code = status;
+            return result;
+        }
+
+        /// <summary>
+        /// One element stands alone, several make a list (the way the billing API turns XML into JSON).
+        /// </summary>
+        private static JsonNode OneOrList(JsonArray items)
+        {
+            if (items.Count == 1)
+            {
+                JsonNode single = items[0];
+                items.RemoveAt(0);
+                return single;
+            }
+            return items;
+        }
+
+        /// <summary>
+        /// GET /rest/onetime[/discrete]/pricing[?country_code=XX] -> markets with their price points.
+        /// </summary>
+        private static ApiResult ListPricing(ApiRequest r, bool discrete)
+        {
+            string country = r.Param("country_code");
+            JsonArray markets = new JsonArray();
+            foreach (JsonNode marketNode in (JsonArray)Pricing["markets"])
+            {
+                string code = (string)marketNode["country_code"];
+                if (!string.IsNullOrEmpty(country) && !string.Equals(country, code, StringComparison.OrdinalIgnoreCase))
+                {
+                    continue;
+                }
+                JsonArray pricepoints = new JsonArray();
+                foreach (JsonNode point in (JsonArray)marketNode["pricepoints"])
+                {
+                    if (discrete && !(bool)point["discrete"])
+                    {
+                        continue;
+                    }
+                    pricepoints.Add(new JsonObject
+                    {
+                        ["@attributes"] = new JsonObject
+                        {
+                            ["id"] = (string)point["id"],
+                            ["type"] = (string)point["type"],
+                            ["country_code"] = code
+                        },
+                        ["price"] = new JsonObject
+                        {
+                            ["@attributes"] = new JsonObject { ["amount"] = (string)point["amount"], ["currency"] = (string)marketNode["currency"] }
+                        }
+                    });
+                }
+                if (pricepoints.Count == 0)
+                {
+                    continue;
+                }
+                markets.Add(new JsonObject
+                {
+                    ["@attributes"] = new JsonObject { ["country_code"] = code, ["country"] = (string)marketNode["country"] },
+                    ["pricepoint"] = OneOrList(pricepoints)
+                });
+            }
+            if (markets.Count == 0)
+            {
+                return Envelope("0", "OK", new JsonObject { ["markets"] = string.Empty });
+            }
+            return Envelope("0", "OK", new JsonObject { ["markets"] = new JsonObject { ["market"] = OneOrList(markets) } });
+        }
+
+        /// <summary>
+        /// POST /rest/onetime[/discrete]/button (form: pricepoint_id, or type + country_code; product_name)
+        /// -> price and buy_url of a new button. The buy page never completes the payment.
+        /// </summary>
+        private static ApiResult CreateButton(ApiRequest r, bool discrete)
+        {
+            string pricepointId = r.Param("pricepoint_id");
+            string type = r.Param("type");
+            string country = r.Param("country_code") ?? "FR";
+            foreach (JsonNode marketNode in (JsonArray)Pricing["markets"])
+            {
+                foreach (JsonNode point in (JsonArray)marketNode["pricepoints"])
+                {
+                    bool matches = !string.IsNullOrEmpty(pricepointId)
+                        ? (string)point["id"] == pricepointId
+                        : string.Equals((string)marketNode["country_code"], country, StringComparison.OrdinalIgnoreCase) && (string)point["type"] == type;
+                    if (!matches || (discrete && !(bool)point["discrete"]))
+                    {
+                        continue;
+                    }
+                    BillingButton button = new BillingButton
+                    {
+                        Id = r.State.NextBillingId(),
+                        PricepointId = (string)point["id"],
+                        Type = (string)point["type"],
+                        Amount = (string)point["amount"],
+                        Currency = (string)marketNode["currency"],
+                        CountryCode = (string)marketNode["country_code"],
+                        ProductName = r.Param("product_name") ?? string.Empty,
+                        Created = r.Now
+                    };
+                    r.State.BillingButtons[button.Id] = button;
+                    return Envelope("0", "OK", new JsonObject
+                    {
+                        ["button_id"] = button.Id,
+                        ["pricepoint_id"] = button.PricepointId,
+                        ["price"] = new JsonObject
+                        {
+                            ["@attributes"] = new JsonObject { ["amount"] = button.Amount, ["currency"] = button.Currency }
+                        },
+                        ["buy_url"] = "https://" + r.State.Options.BillingHost + "/rest/buy/" + button.Id
+                    });
+                }
+            }
+            return BillingError(400, "3", "No price point matches (pricepoint_id, or type and country_code).");
+        }
+
+        /// <summary>
+        /// The buy page of a button: it shows the price and waits; nothing here ever pays.
+        /// </summary>
+        private static ApiResult BuyPage(ApiRequest r, string buttonId)
+        {
+            BillingButton button;
+            if (!r.State.BillingButtons.TryGetValue(buttonId, out button))
+            {
+                return ApiResult.Http(404, "Unknown button " + buttonId + ".");
+            }
+            string page = "<!DOCTYPE html><html><head><meta charset=\"utf-8\"><title>Paiement</title></head><body>"
+                + "<h1>" + WebUtility.HtmlEncode(button.ProductName) + "</h1>"
+                + "<p>Prix : " + WebUtility.HtmlEncode(button.Amount + " " + button.Currency) + " (" + WebUtility.HtmlEncode(button.Type) + ")</p>"
+                + "<p>Paiement en attente.</p></body></html>";
+            return ApiResult.Http(200, page, "text/html; charset=utf-8");
+        }
+
+        /// <summary>
+        /// GET /rest/transaction/detail?button_id= (or transaction_id=) -> the button's state: never paid.
+        /// </summary>
+        private static ApiResult TransactionDetail(ApiRequest r)
+        {
+            string id = r.Param("transaction_id") ?? r.Param("button_id");
+            BillingButton button;
+            if (string.IsNullOrEmpty(id) || !r.State.BillingButtons.TryGetValue(id, out button))
+            {
+                return BillingError(404, "4", "Unknown transaction.");
+            }
+            return Envelope("0", "OK", new JsonObject
+            {
+                ["transaction_id"] = button.Id,
+                ["status"] = "-1",
+                ["status_description"] = "not paid",
+                ["paid"] = new JsonObject
+                {
+                    ["@attributes"] = new JsonObject { ["amount"] = "0.00", ["currency"] = button.Currency }
+                },
+                ["price"] = new JsonObject
+                {
+                    ["@attributes"] = new JsonObject { ["amount"] = button.Amount, ["currency"] = button.Currency }
+                }
+            });
+        }
+    }
+}
