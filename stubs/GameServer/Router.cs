@@ -8,6 +8,8 @@ using System.Text.Json;
 using System.Text.Json.Nodes;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Http;
+using Microsoft.AspNetCore.WebUtilities;
+using Microsoft.Extensions.Primitives;
 
 namespace GameServer
 {
@@ -129,14 +131,16 @@ namespace GameServer
         }
 
         /// <summary>
-        /// Reads a JSON body (or a form); answers a 400 envelope when the JSON does not parse.
+        /// Reads the body: JSON when it looks like JSON (whatever the Content-Type says), else a
+        /// url-encoded or multipart form. Answers a 400 envelope when the JSON does not parse.
         /// </summary>
         private static async Task<ApiResult> ReadBodyAsync(HttpContext context, ApiRequest request)
         {
-            if (context.Request.HasFormContentType)
+            string contentType = context.Request.ContentType ?? string.Empty;
+            if (contentType.StartsWith("multipart/", StringComparison.OrdinalIgnoreCase))
             {
                 IFormCollection form = await context.Request.ReadFormAsync();
-                foreach (KeyValuePair<string, Microsoft.Extensions.Primitives.StringValues> field in form)
+                foreach (KeyValuePair<string, StringValues> field in form)
                 {
                     request.Form[field.Key] = field.Value.ToString();
                 }
@@ -151,6 +155,14 @@ namespace GameServer
             text = text.Trim().TrimStart('\uFEFF');
             if (text.Length == 0)
             {
+                return null;
+            }
+            if (!text.StartsWith("{") && !text.StartsWith("["))
+            {
+                foreach (KeyValuePair<string, StringValues> field in QueryHelpers.ParseQuery(text))
+                {
+                    request.Form[field.Key] = field.Value.ToString();
+                }
                 return null;
             }
             try
