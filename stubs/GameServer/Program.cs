@@ -63,7 +63,16 @@ namespace GameServer
                 return Fail("--resources must name an existing folder.");
             }
 
-            WebApplication app = ServerHost.Start(port, resources, options);
+            WebApplication app;
+            try
+            {
+                app = ServerHost.Start(port, resources, options);
+            }
+            catch (IOException exception)
+            {
+                Console.Error.WriteLine("Cannot listen on 127.0.0.1:" + port + ": " + exception.Message);
+                return 1;
+            }
             Console.WriteLine("Game server stand-in listening on http://127.0.0.1:" + ServerHost.GetPort(app) + "/ (resources: " + Path.GetFullPath(resources) + ")");
 
             ManualResetEventSlim stop = new ManualResetEventSlim();

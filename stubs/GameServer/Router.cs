@@ -100,7 +100,7 @@ namespace GameServer
 
             if (_state.Options.LogRequests)
             {
-                Console.WriteLine("{0} {1} ({2}){3} -> {4} {5}", _state.Clock.Now.ToString("HH:mm:ss"), method, request.Verb,
+                Console.WriteLine("{0} {1} ({2}) {3} -> HTTP {4}, code {5}", _state.Clock.Now.ToString("HH:mm:ss"), method, request.Verb,
                     context.Request.Path.Value + context.Request.QueryString.Value, result.HttpStatus, result.Code);
             }
 

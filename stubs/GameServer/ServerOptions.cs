@@ -15,9 +15,9 @@ namespace GameServer
         public int StartingTokens { get; set; } = 0;
 
         /// <summary>
-        /// How long a session stays valid after its last use.
+        /// How long a session stays valid after its last use (an unknown or expired one gets the 405 SessionExpiredException).
         /// </summary>
-        public TimeSpan SessionLifetime { get; set; } = TimeSpan.FromHours(24);
+        public TimeSpan SessionLifetime { get; set; } = TimeSpan.FromDays(7);
 
         /// <summary>
         /// How long a broadcaster access token stays valid after it was issued.

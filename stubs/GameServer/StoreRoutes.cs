@@ -126,20 +126,6 @@ namespace GameServer
         }
 
         /// <summary>
-        /// One element stands alone, several make a list (the way the billing API turns XML into JSON).
-        /// </summary>
-        private static JsonNode OneOrList(JsonArray items)
-        {
-            if (items.Count == 1)
-            {
-                JsonNode single = items[0];
-                items.RemoveAt(0);
-                return single;
-            }
-            return items;
-        }
-
-        /// <summary>
         /// GET /rest/onetime[/discrete]/pricing[?country_code=XX] -> markets with their price points.
         /// </summary>
         private static ApiResult ListPricing(ApiRequest r, bool discrete)
@@ -181,14 +167,15 @@ namespace GameServer
                 markets.Add(new JsonObject
                 {
                     ["@attributes"] = new JsonObject { ["country_code"] = code, ["country"] = (string)marketNode["country"] },
-                    ["pricepoint"] = OneOrList(pricepoints)
+                    ["pricepoint"] = pricepoints
                 });
             }
             if (markets.Count == 0)
             {
                 return Envelope("0", "OK", new JsonObject { ["markets"] = string.Empty });
             }
-            return Envelope("0", "OK", new JsonObject { ["markets"] = new JsonObject { ["market"] = OneOrList(markets) } });
+            // Always lists: the client's branch for a single market object expects a single price point.
+            return Envelope("0", "OK", new JsonObject { ["markets"] = new JsonObject { ["market"] = markets } });
         }
 
         /// <summary>

@@ -3,6 +3,7 @@
 // placeholders: nothing is drawn or played.
 using System;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using System.Text;
 
@@ -55,6 +56,48 @@ namespace UnityEngine
             width = 8;
             height = 8;
             return false;
+        }
+
+        /// <summary>The texture as a PNG file: a blank image of its size.</summary>
+        public byte[] EncodeToPNG()
+        {
+            var png = new MemoryStream();
+            png.Write(new byte[] { 137, 80, 78, 71, 13, 10, 26, 10 }, 0, 8);
+            var header = new MemoryStream();
+            WriteInt(header, width);
+            WriteInt(header, height);
+            header.Write(new byte[] { 8, 6, 0, 0, 0 }, 0, 5);
+            WriteChunk(png, "IHDR", header.ToArray());
+            var pixels = new MemoryStream();
+            using (var zlib = new ZLibStream(pixels, CompressionLevel.Optimal, true))
+            {
+                var row = new byte[1 + width * 4];
+                for (int y = 0; y < height; y++)
+                    zlib.Write(row, 0, row.Length);
+            }
+            WriteChunk(png, "IDAT", pixels.ToArray());
+            WriteChunk(png, "IEND", new byte[0]);
+            return png.ToArray();
+        }
+
+        private static void WriteInt(Stream s, int value)
+        {
+            s.Write(new[] { (byte)(value >> 24), (byte)(value >> 16), (byte)(value >> 8), (byte)value }, 0, 4);
+        }
+
+        private static void WriteChunk(Stream s, string type, byte[] data)
+        {
+            WriteInt(s, data.Length);
+            byte[] typeAndData = Encoding.ASCII.GetBytes(type).Concat(data).ToArray();
+            s.Write(typeAndData, 0, typeAndData.Length);
+            uint crc = 0xFFFFFFFF;
+            foreach (byte b in typeAndData)
+            {
+                crc ^= b;
+                for (int k = 0; k < 8; k++)
+                    crc = (crc & 1) != 0 ? (crc >> 1) ^ 0xEDB88320 : crc >> 1;
+            }
+            WriteInt(s, (int)~crc);
         }
     }
 

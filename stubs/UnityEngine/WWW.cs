@@ -1,11 +1,12 @@
-// Stand-in for the Unity engine: WWW (HTTP) and Ping. Both reach a host only through
-// EngineSettings.HostMap, which points the names and addresses the game uses at this machine;
-// any other host is reported unreachable without being contacted. A request completes in its
-// constructor, so isDone is true at once.
+// Stand-in for the Unity engine: WWW (HTTP, and file:// for local files) and Ping. Both reach a
+// host only through EngineSettings.HostMap, which points the names and addresses the game uses at
+// this machine; any other host is reported unreachable without being contacted. A request
+// completes in its constructor, so isDone is true at once.
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.IO;
 using System.Net;
 using System.Net.Http;
 using System.Net.Sockets;
@@ -103,6 +104,15 @@ namespace UnityEngine
         private void Send(byte[] postData, Hashtable headers)
         {
             isDone = true;
+            if (url.StartsWith("file://", StringComparison.OrdinalIgnoreCase))
+            {
+                string path = new Uri(url).LocalPath;
+                if (File.Exists(path))
+                    _bytes = File.ReadAllBytes(path);
+                else
+                    error = "Couldn't open file " + path;
+                return;
+            }
             string target = MapUrl(url);
             if (target == null)
             {

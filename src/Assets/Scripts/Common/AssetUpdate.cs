@@ -72,12 +72,18 @@ namespace Assets.Scripts.Common
         }
 
         /// <summary>
-        /// The shipped avatars stay in Resources: Avatar and GameGlobals.LoadAvatar fall back to
-        /// Resources/Avatars when no saved file exists, so nothing is copied.
+        /// Copies the shipped opponent pictures (Resources/Avatars/Opponent&lt;Difficulty&gt;&lt;n&gt;) to the
+        /// avatars folder as the "&lt;name&gt;.png" files Avatar loads.
         /// </summary>
         public void SaveInitialOpponentsAvatars()
         {
-            Utils.Log("Opponents avatars are read from Resources");
+            for (int i = (int)NetworkManager.PackType.OpponentEasy1Avatar; i <= (int)NetworkManager.PackType.OpponentHard3Avatar; i++)
+            {
+                string name = ((NetworkManager.PackType)i).ToString().Replace("Avatar", string.Empty);
+                Texture2D picture = Resources.Load("Avatars/" + name) as Texture2D;
+                if (picture != null)
+                    GameGlobals.SaveLocalFile(GameGlobals.AvatarsSavePath, name + ".png", picture.EncodeToPNG());
+            }
         }
 
         /// <summary>
