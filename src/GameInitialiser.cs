@@ -594,8 +594,7 @@ public class GameInitialiser : MonoBehaviour
                     {
                         if (listOfMessages != null && listOfMessages.Count > 0)
                         {
-                            // When the first message is already read, no branch continues, so the
-                            // flow stays here until the Update loop re-enters.
+                            // An already read first message goes straight to the game.
                             if (!listOfMessages[0].IsRead)
                             {
                                 NetworkManager.Instance.ReadMessage(listOfMessages[0].ID.ToString(), () =>
@@ -622,12 +621,16 @@ public class GameInitialiser : MonoBehaviour
                                         }
                                     });
                             }
+                            else
+                            {
+                                GoToGame();
+                            }
                         }
                         else
                         {
                             GoToGame();
                         }
-                    });
+                    }, delegate { GoToGame(); });
             }
             else
             {

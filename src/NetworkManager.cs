@@ -412,6 +412,8 @@ public class NetworkManager : MonoBehaviour
 				callback(_messagesList);
 		}, delegate(object sender, PlayLiveEventArgs e) {
 				Utils.Log("ERROR MESSAGE = " + e.Message);
+				if (onError != null)
+					onError(sender, e);
 		}, _strCommand, null, true, "POST", null);
 	}
 

@@ -31,9 +31,8 @@ namespace GameServer
         /* ---------------------------------------------------------------- messages */
 
         /// <summary>
-        /// POST /message/get -> the caller's unread messages, newest first. The first call of each calendar
-        /// day (server time) adds that day's message. Read messages are not listed: the client's start
-        /// (GameInitialiser.EnterGame) stops for good when the first message it gets is already read.
+        /// POST /message/get -> the caller's messages, newest first. The first call of each calendar day
+        /// (server time) adds that day's message.
         /// </summary>
         private static ApiResult GetMessages(ApiRequest r)
         {
@@ -55,7 +54,7 @@ namespace GameServer
                 });
             }
             JsonArray list = new JsonArray();
-            foreach (InboxMessage message in account.Messages.Where(m => !m.IsRead).OrderByDescending(m => m.Created).ThenByDescending(m => m.Id))
+            foreach (InboxMessage message in account.Messages.OrderByDescending(m => m.Created).ThenByDescending(m => m.Id))
             {
                 list.Add(new JsonObject
                 {

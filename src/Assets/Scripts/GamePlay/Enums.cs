@@ -6,9 +6,9 @@ namespace Assets.Scripts.GamePlay
     public enum GameplayType
     {
         Classic,
-        Intruder,
         Empty,
         Picture,
+        Intruder,
         SemiFinale,
         Finale,
         Tournament
