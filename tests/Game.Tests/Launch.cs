@@ -60,6 +60,8 @@ namespace Game.Tests
             {
                 if (name == "Initialiser")
                     Scenes.Initialiser();
+                else
+                    Kit.Builder(name)?.Invoke(null, null);
             };
         }
 
