@@ -18,7 +18,6 @@ namespace UnityEngine
         public bool loop { get; set; }
         public bool mute { get; set; }
         public float volume { get; set; } = 1f;
-        public bool playOnAwake { get; set; } = true;
 
         /// <summary>A clip plays for its length in game time, or until stopped.</summary>
         public bool isPlaying
@@ -45,10 +44,6 @@ namespace UnityEngine
         public void Pause()
         {
             _startTime = -1f;
-        }
-
-        public void PlayOneShot(AudioClip clip)
-        {
         }
 
         public static void PlayClipAtPoint(AudioClip clip, Vector3 position)
