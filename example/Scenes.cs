@@ -72,7 +72,9 @@ namespace Example
 
         /// <summary>
         /// The "Initialiser" scene: the start-up script, and one object that ScreenFlowManager keeps
-        /// across levels, holding the network, request, token and scene-flow managers.
+        /// across levels, holding the network, request, token and scene-flow managers; and the
+        /// ImmortalManager, which keeps itself and starts the store (PurchaseManager.InitStore); and the
+        /// Facebook wrapper SocialFramework, which keeps itself too.
         /// </summary>
         public static void Initialiser()
         {
@@ -81,6 +83,8 @@ namespace Example
             managers.AddComponent<NetworkManager>();
             managers.AddComponent<TokenManager>();
             managers.AddComponent<ScreenFlowManager>();
+            new GameObject("ImmortalManager").AddComponent<ImmortalManager>();
+            new GameObject("SocialFramework").AddComponent<SocialFramework>();
             Popups();
             var initialiser = new GameObject("GameInitialiser").AddComponent<GameInitialiser>();
             initialiser.avatar_prefab_hax = Engine.Prefab("Avatar").AddComponent<Avatar>();

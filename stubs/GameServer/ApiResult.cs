@@ -95,12 +95,5 @@ namespace GameServer
             result.Body = bytes;
             return result;
         }
-
-        public static ApiResult Redirect(string location)
-        {
-            ApiResult result = Http(302, "Redirecting to " + location);
-            result.Headers["Location"] = location;
-            return result;
-        }
     }
 }

@@ -1,21 +1,19 @@
 // Stand-in for the game's server: the broadcaster ("evmeRia") sign-in, its tokens and account links.
 using System;
-using System.Net;
-using System.Text;
 using System.Text.Json.Nodes;
 
 namespace GameServer
 {
     /// <summary>
-    /// The broadcaster OAuth: the sign-in page, the code-for-token redirect target, token refresh,
-    /// and the links between broadcaster users and game accounts.
+    /// The broadcaster OAuth: the code-for-token redirect target (the sign-in stand-in, AndroidExternal,
+    /// asks it directly with code=&lt;user id&gt;), token refresh, and the links between broadcaster users
+    /// and game accounts.
     /// </summary>
     public static class BroadcasterRoutes
     {
         public static void Register(Router router)
         {
             router.Add("*", "/EvmeRia/token", AuthMode.None, IssueToken);
-            router.Add("GET", "/oauth/signin_mobile", AuthMode.None, SignInPage);
             router.Add("GET", "/account/oauth/toaccount", AuthMode.Required, ToAccount);
             router.Add("POST", "/account/oauth/refresh_token", AuthMode.Required, RefreshToken);
             router.Add("POST", "/account/merge", AuthMode.Required, Merge);
@@ -43,41 +41,6 @@ namespace GameServer
                 ["user_id"] = token.UserId
             };
             return ApiResult.Json(flat);
-        }
-
-        /// <summary>
-        /// The broadcaster's sign-in page. Without "login" it shows a form; with login=&lt;userId&gt; the user
-        /// is signed in and sent to redirect_uri with code=&lt;userId&gt; appended, as an OAuth server does.
-        /// </summary>
-        private static ApiResult SignInPage(ApiRequest r)
-        {
-            string redirectUri = r.Query("redirect_uri");
-            string login = r.Query("login");
-            if (string.IsNullOrEmpty(redirectUri))
-            {
-                return ApiResult.Http(400, "redirect_uri is required.");
-            }
-            if (!string.IsNullOrWhiteSpace(login))
-            {
-                string separator = redirectUri.Contains("?") ? "&" : "?";
-                return ApiResult.Redirect(redirectUri + separator + "code=" + Uri.EscapeDataString(login.Trim()));
-            }
-
-            StringBuilder page = new StringBuilder();
-            page.Append("<!DOCTYPE html><html><head><meta charset=\"utf-8\"><title>Connexion</title></head><body>");
-            page.Append("<h1>Connexion</h1><form method=\"get\" action=\"/oauth/signin_mobile\">");
-            foreach (string key in r.Http.Request.Query.Keys)
-            {
-                if (key == "login")
-                {
-                    continue;
-                }
-                page.Append("<input type=\"hidden\" name=\"").Append(WebUtility.HtmlEncode(key)).Append("\" value=\"")
-                    .Append(WebUtility.HtmlEncode(r.Http.Request.Query[key].ToString())).Append("\">");
-            }
-            page.Append("<label>Identifiant <input name=\"login\"></label> <button type=\"submit\">Se connecter</button>");
-            page.Append("</form></body></html>");
-            return ApiResult.Http(200, page.ToString(), "text/html; charset=utf-8");
         }
 
         /// <summary>

@@ -51,8 +51,7 @@ namespace GameServer
             router.AddPrefix("GET", "/files/" + PicturesPackage + "/", AuthMode.None, PictureFile);
             router.AddPrefix("*", "/2/", AuthMode.None, Ad);
             router.AddPrefix("GET", "/files/ads/", AuthMode.None, AdPicture);
-            router.AddPrefix("GET", "/ads/click/", AuthMode.None, r => AdHit(r, true));
-            router.AddPrefix("GET", "/ads/stat/", AuthMode.None, r => AdHit(r, false));
+            router.AddPrefix("GET", "/ads/stat/", AuthMode.None, AdStat);
             router.AddPrefix("*", "/application/", AuthMode.None, Launch);
             router.AddPattern("GET", path => ProfilePicturePath.IsMatch(path), AuthMode.None, ProfilePicture);
         }
@@ -226,23 +225,19 @@ namespace GameServer
         }
 
         /// <summary>
-        /// /ads/click/&lt;id&gt; and /ads/stat/&lt;id&gt;/&lt;n&gt;: counted against the ad that was served.
+        /// /ads/stat/&lt;id&gt;/&lt;n&gt;: counted against the ad that was served. (The click-url is only handed to
+        /// the device's browser, which the stand-in does not open.)
         /// </summary>
-        private static ApiResult AdHit(ApiRequest r, bool click)
+        private static ApiResult AdStat(ApiRequest r)
         {
-            string rest = r.Path.Substring(click ? "/ads/click/".Length : "/ads/stat/".Length);
-            string idText = rest.Split('/')[0];
+            string idText = r.Path.Substring("/ads/stat/".Length).Split('/')[0];
             int id;
             AdImpression impression;
             if (!ApiRequest.TryInt(idText, out id) || !r.State.AdImpressions.TryGetValue(id, out impression))
             {
                 return ApiResult.Http(404, "Unknown ad.");
             }
-            if (click)
-            {
-                impression.Clicks++;
-                return ApiResult.Http(200, "<!DOCTYPE html><html><body><p>Publicite " + id + "</p></body></html>", "text/html; charset=utf-8");
-            }
+            impression.Stats++;
             return ApiResult.Http(200, "OK");
         }
 

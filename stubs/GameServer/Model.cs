@@ -169,7 +169,8 @@ namespace GameServer
         public int Id;
         public string Site;
         public string Slot;
-        public int Clicks;
+        /// <summary>Hits on the ad's click-stat URLs (click-stat1 when shown, click-stat2 when clicked).</summary>
+        public int Stats;
     }
 
     /// <summary>

@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
-using System.Net;
 using System.Text.Json.Nodes;
 
 namespace GameServer
@@ -11,7 +10,7 @@ namespace GameServer
     /// <summary>
     /// /iap/packages (NetworkManager.GetIAPPackages) and the billing API under /rest/ (WWWRequest
     /// ProcessRequestAllopass / ProcessRequestAllopassGET). The billing stand-in lists markets and prices
-    /// and creates buy buttons, but no payment ever completes.
+    /// and creates buy buttons; it serves no buy page, so no payment is ever made.
     /// </summary>
     public static class StoreRoutes
     {
@@ -69,10 +68,6 @@ namespace GameServer
         private static ApiResult Billing(ApiRequest r)
         {
             string api = r.Path.Substring("/rest/".Length).Trim('/').ToLowerInvariant();
-            if (api.StartsWith("buy/") && r.Verb == "GET")
-            {
-                return BuyPage(r, api.Substring("buy/".Length));
-            }
             if (string.IsNullOrEmpty(r.Param("api_key")) || string.IsNullOrEmpty(r.Param("api_sig")))
             {
                 return BillingError(400, "1", "api_key and api_sig are required.");
@@ -85,14 +80,6 @@ namespace GameServer
             if (api.EndsWith("button") && r.Verb == "POST")
             {
                 return CreateButton(r, discrete);
-            }
-            if (api == "transaction/detail" && r.Verb == "GET")
-            {
-                return TransactionDetail(r);
-            }
-            if (api.EndsWith("validate-codes") && r.Verb == "POST")
-            {
-                return Envelope("1", "Invalid code", new JsonObject { ["status"] = "1", ["status_description"] = "code not valid" });
             }
             return BillingError(404, "4", "Unknown billing service " + r.Verb + " /rest/" + api + ".");
         }
@@ -180,7 +167,7 @@ namespace GameServer
 
         /// <summary>
         /// POST /rest/onetime[/discrete]/button (form: pricepoint_id, or type + country_code; product_name)
-        /// -> price and buy_url of a new button. The buy page never completes the payment.
+        /// -> price and buy_url of a new button, kept unpaid in State.BillingButtons.
         /// </summary>
         private static ApiResult CreateButton(ApiRequest r, bool discrete)
         {
@@ -223,50 +210,6 @@ namespace GameServer
                 }
             }
             return BillingError(400, "3", "No price point matches (pricepoint_id, or type and country_code).");
-        }
-
-        /// <summary>
-        /// The buy page of a button: it shows the price and waits; nothing here ever pays.
-        /// </summary>
-        private static ApiResult BuyPage(ApiRequest r, string buttonId)
-        {
-            BillingButton button;
-            if (!r.State.BillingButtons.TryGetValue(buttonId, out button))
-            {
-                return ApiResult.Http(404, "Unknown button " + buttonId + ".");
-            }
-            string page = "<!DOCTYPE html><html><head><meta charset=\"utf-8\"><title>Paiement</title></head><body>"
-                + "<h1>" + WebUtility.HtmlEncode(button.ProductName) + "</h1>"
-                + "<p>Prix : " + WebUtility.HtmlEncode(button.Amount + " " + button.Currency) + " (" + WebUtility.HtmlEncode(button.Type) + ")</p>"
-                + "<p>Paiement en attente.</p></body></html>";
-            return ApiResult.Http(200, page, "text/html; charset=utf-8");
-        }
-
-        /// <summary>
-        /// GET /rest/transaction/detail?button_id= (or transaction_id=) -> the button's state: never paid.
-        /// </summary>
-        private static ApiResult TransactionDetail(ApiRequest r)
-        {
-            string id = r.Param("transaction_id") ?? r.Param("button_id");
-            BillingButton button;
-            if (string.IsNullOrEmpty(id) || !r.State.BillingButtons.TryGetValue(id, out button))
-            {
-                return BillingError(404, "4", "Unknown transaction.");
-            }
-            return Envelope("0", "OK", new JsonObject
-            {
-                ["transaction_id"] = button.Id,
-                ["status"] = "-1",
-                ["status_description"] = "not paid",
-                ["paid"] = new JsonObject
-                {
-                    ["@attributes"] = new JsonObject { ["amount"] = "0.00", ["currency"] = button.Currency }
-                },
-                ["price"] = new JsonObject
-                {
-                    ["@attributes"] = new JsonObject { ["amount"] = button.Amount, ["currency"] = button.Currency }
-                }
-            });
         }
     }
 }
