@@ -1,0 +1,86 @@
+using System;
+using Assets.Scripts.GamePlay.Globals;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    public class TokenTests : IClassFixture<Server>
+    {
+        private readonly Server _server;
+
+        public TokenTests(Server server)
+        {
+            _server = server;
+        }
+
+        private static string Account
+        {
+            get { return ProfileManager.Instance.GetAccountID; }
+        }
+
+        /// <summary>Spends 25, earns 40, then spends more than is left; the server gets each change at the next sync.</summary>
+        public static void SpendAndEarn(int port, string dataPath, Func<string, int> serverTokens)
+        {
+            Launch.Prepare(port, dataPath);
+            Assert.True(Launch.Start());
+            int[] amounts = { -25, 40, -1000 }, balances = { 325, 365, 0 };
+            for (int i = 0; i < amounts.Length; i++)
+            {
+                TokenManager.Instance.AddTokens(amounts[i]);
+                Assert.Equal(balances[i], TokenManager.Instance.GetTokens);
+                Assert.Equal(balances[i], serverTokens(Account) + PlayerPrefs.GetInt("offline_tokens" + Account));
+                Engine.RunFrames(60);
+                Assert.Equal(balances[i], serverTokens(Account));
+                Assert.Equal(balances[i] + "/150", TopHUD.Instance.tokenWidget.CountToken.text);
+            }
+            Assert.Empty(Engine.Exceptions);
+        }
+
+        [Fact]
+        public void SpendingAndEarningReachTheServerAndTheBalanceNeverGoesBelowZero()
+        {
+            Isolated.Run(GetType(), nameof(SpendAndEarn), _server.Port, Launch.TempFolder(), (Func<string, int>)(id => _server.State.GetAccount(id).Tokens));
+        }
+
+        /// <summary>
+        /// A refill interval at 350 (above the cap of 150) adds nothing, one at 100 adds a token. Then the
+        /// game is paused for 33 minutes (real time, which the game adds to the server time it was given)
+        /// while the device clock moves an hour: 5 tokens come back, not 10.
+        /// </summary>
+        public static void RefillAndTimeAway(int port, string dataPath, Func<string, int> serverTokens)
+        {
+            Launch.Prepare(port, dataPath);
+            Assert.True(Launch.Start());
+            TokenWidget widget = TopHUD.Instance.tokenWidget;
+            Engine.DeltaTime = 1f;
+            Engine.RunFrames(361);
+            Assert.Equal(350, TokenManager.Instance.GetTokens);
+            Assert.False(widget.TimerToken.gameObject.activeSelf);
+            TokenManager.Instance.AddTokens(-250);
+            Engine.RunFrames(361);
+            Assert.Equal("101/150", widget.CountToken.text);
+            Assert.True(widget.TimerToken.gameObject.activeSelf);
+            Assert.Equal(101, serverTokens(Account));
+
+            Engine.ApplicationPause(true);
+            // 33 minutes of real time in the background, with no game time.
+            Time.timeScale = 0f;
+            Engine.DeltaTime = 33 * 60;
+            Engine.Frame();
+            Time.timeScale = Engine.DeltaTime = 1f;
+            PlayerPrefs.SetString("lastTimeOfOfflineRefillToken" + Account, DateTime.Now.AddHours(-1).ToString());
+            Engine.ApplicationPause(false);
+            Engine.RunFrames(3);
+            Assert.Equal(106, TokenManager.Instance.GetTokens);
+            Assert.Equal(106, serverTokens(Account));
+            Assert.Empty(Engine.Exceptions);
+        }
+
+        [Fact]
+        public void TokensRefillOverTimeUpToTheCapAndAfterTimeAwayAsFarAsServerTimeAllows()
+        {
+            Isolated.Run(GetType(), nameof(RefillAndTimeAway), _server.Port, Launch.TempFolder(), (Func<string, int>)(id => _server.State.GetAccount(id).Tokens));
+        }
+    }
+}
