@@ -142,12 +142,14 @@ namespace Assets.Scripts.GamePlay.Globals
             {
                 // The whole banked amount is sent, plus banked tokens, not just the XP from this
                 // call.
-                NetworkManager.Instance.AddRewardToProfile(PlayerPrefs.GetInt("offline_experience" + Instance.GetAccountID, 0), PlayerPrefs.GetInt("offline_tokens" + Instance.GetAccountID, 0), profileData =>
+                int sentExp = PlayerPrefs.GetInt("offline_experience" + Instance.GetAccountID, 0);
+                int sentTokens = PlayerPrefs.GetInt("offline_tokens" + Instance.GetAccountID, 0);
+                NetworkManager.Instance.AddRewardToProfile(sentExp, sentTokens, profileData =>
                 {
-                    // Counters are zeroed only after the server accepts them; on failure both stay
-                    // banked for the next send.
-                    PlayerPrefs.SetInt("offline_experience" + Instance.GetAccountID, 0);
-                    PlayerPrefs.SetInt("offline_tokens" + Instance.GetAccountID, 0);
+                    // The sent amounts leave the bank only after the server accepts them; on failure
+                    // both stay banked for the next send, and what was banked meanwhile stays too.
+                    PlayerPrefs.SetInt("offline_experience" + Instance.GetAccountID, PlayerPrefs.GetInt("offline_experience" + Instance.GetAccountID, 0) - sentExp);
+                    PlayerPrefs.SetInt("offline_tokens" + Instance.GetAccountID, PlayerPrefs.GetInt("offline_tokens" + Instance.GetAccountID, 0) - sentTokens);
 
                     TokenManager.Instance.HandleProfileData(profileData);
 
