@@ -278,7 +278,6 @@ delegate
 
             String date = ES.Load<string>(us, string.Empty);
             // Copied into a local so each callback removes its own entry.
-            string us1 = us;
             string tourID = us.Replace("TOURNAMENT_UNCLAIMED_", string.Empty);
 
             // A rank or score of -1 means no result, so the entry is kept and the next one is
@@ -290,7 +289,7 @@ delegate
                         PopupManager.Instance.GetPopup<EndTournamentPopup>().FillPopup(r, s, date);
                         PopupManager.Instance.ShowPopup<EndTournamentPopup>(delegate
                         {
-                            GameGlobals.RemoveTournamentFromUnclaimedList(us1);
+                            GameGlobals.RemoveTournamentFromUnclaimedList(tourID);
                             // Each close reloads the list from storage and shows the next one, so
                             // results appear one after another.
                             ShowEndedTournamentsPopups();
@@ -487,7 +486,7 @@ delegate
     void SwitchLanguage(global::Assets.Scripts.GamePlay.Language language)
     {
         // Returning early avoids reloading localization when the language is unchanged.
-        if (GameGlobals.language == language)
+        if (Localization.instance.currentLanguage == language.ToString())
             return;
 
         Localization.instance.currentLanguage = language.ToString();

@@ -274,7 +274,7 @@ public class MiniLeaderboardsManager : MonoBehaviour
 
     IEnumerator IncreaseRankPlayer(int currentPoints)
     {
-        int targetRank = 0;
+        int targetRank = 1;
         MiniLeaderboardEntry[] temp = rowData.ToArray();
         // Scans from the worst rank upward for the first entry still ahead of the player. The
         // player's own entry already holds currentPoints, so it never matches itself. Example:

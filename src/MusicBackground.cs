@@ -12,7 +12,8 @@ public class MusicBackground : MonoBehaviour
     void Start()
     {
         if (isMusicBackground) {
-            DestroyObject(this);
+            // At once, or this frame's Update would run with no audio source.
+            DestroyImmediate(this);
             return;
         }
 

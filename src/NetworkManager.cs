@@ -1072,7 +1072,7 @@ public class NetworkManager : MonoBehaviour
 			if (e.IsSucceed && e.Scores.Length > 0)
 			{
 				_rank = e.Scores[0].Rank;
-				_score = e.Scores[0].Value;
+				_score = e.Scores[0].Value / GameGlobals.ScoreMultiplier;
 			}
 			
 			if (callback != null)

@@ -68,7 +68,7 @@ public class ResultScreenModeTV : MonoBehaviour {
             avatars[i].Rank = i + 1;
 
             if (i < OpponentManager.Instance.players.Count) {
-                avatars[i].SetUp(OpponentManager.Instance.players[i]);
+                avatars[i].SetUp(OpponentManager.Instance.players[i], false);
             } else {
                 avatars[i].gameObject.SetActive(false);
             }

@@ -169,7 +169,7 @@ public class TournamentLeaderboardsController : MonoBehaviour
 					PopulateLeaderboard(_listOfScores, addToTop);
 				}, null);
 			}
-		}, end, start, currentIsFriend);
+		}, end - start + 1, start, currentIsFriend);
 	}
 
 	private void Start()

@@ -30,14 +30,14 @@ namespace Game.Tests
             button.GetComponent<UIButtonMessage>().OnClick();
         }
 
-        private static void Load(string level)
+        internal static void Load(string level)
         {
             Assert.True(Engine.RunUntil(() => Application.loadedLevelName == level, 30f), "no " + level + " but " + Application.loadedLevelName);
             Engine.RunFrames(30);
         }
 
         /// <summary>A launch into the main menu with its first popup closed, the tutorial already seen on this device.</summary>
-        private static void Menu(int port, string dataPath)
+        internal static void Menu(int port, string dataPath)
         {
             Launch.Prepare(port, dataPath);
             PlayerPrefs.SetInt("isTutorialAlreadyDisplayedOnDevice", 1);
@@ -48,7 +48,7 @@ namespace Game.Tests
         }
 
         /// <summary>Menu, type and difficulty buttons into a quick game.</summary>
-        private static void StartQuickGame(Func<TypeMenuScreen, GameObject> type, Func<DifficultyMenuScreen, GameObject> difficulty)
+        internal static void StartQuickGame(Func<TypeMenuScreen, GameObject> type, Func<DifficultyMenuScreen, GameObject> difficulty)
         {
             UnityEngine.Object.FindObjectOfType<MainMenuScreen>().SendMessage("GameQuick");
             Load("MenuTypeChoose");
@@ -63,7 +63,7 @@ namespace Game.Tests
         /// order (reversed for a wrong answer; reversed, deleted and tapped again for a retry) and
         /// confirms, or lets the time run out; answers the word's average time and the time taken.
         /// </summary>
-        private static float[] Play(int k, float think, bool? right, bool retry = false)
+        internal static float[] Play(int k, float think, bool? right, bool retry = false)
         {
             Assert.True(Engine.RunUntil(() => Game != null && Game.IsGameReady && Game.actualQuestion == k, 30f), "word " + k);
             Engine.RunUntil(() => false, think);
@@ -101,7 +101,7 @@ namespace Game.Tests
         }
 
         /// <summary>The result screen, once its buttons show.</summary>
-        private static ResultScreenModeQuick Result()
+        internal static ResultScreenModeQuick Result()
         {
             Load("MenuResult");
             var quick = UnityEngine.Object.FindObjectOfType<ResultScreenModeQuick>();

@@ -206,7 +206,7 @@ namespace Game.Tests
         public static void MenuResult()
         {
             Kit.TopHud();
-            Scenes.Popups(LevelUpPopup, a => Kit.Popup<OutOfCoinsPopup>(a), a => Kit.Popup<HelpPopup>(a));
+            Scenes.Popups(LevelUpPopup, a => Kit.Popup<OutOfCoinsPopup>(a), TournamentScenes.HelpPopup);
             Scenes.Add<AudioSource>(null, "MusicResultScreen").gameObject.AddComponent<MusicResultScreen>();
             var screen = new GameObject("ResultScreenManager");
             screen.SetActive(false);

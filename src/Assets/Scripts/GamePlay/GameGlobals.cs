@@ -599,7 +599,7 @@ namespace Assets.Scripts.GamePlay
 			ES.Delete ("TOURNAMENT_UNCLAIMED_" + ID);
 			// Empty and single-space entries are dropped along with the ID, so stray separators do
 			// not build up in the saved index.
-			ids.RemoveAll (x => x == null || x == ID || x == string.Empty || x == " ");
+			ids.RemoveAll (x => x == null || x == "TOURNAMENT_UNCLAIMED_" + ID || x == string.Empty || x == " ");
 			ES.Save ("TOURNAMENT_UNCLAIMED_INDEX_" + ProfileManager.Instance.GetAccountID, string.Join (";", ids.ToArray ()));
 		}
 

@@ -76,6 +76,8 @@ namespace Assets.Scripts.GamePlay.IngameManagement
         public void InitialiseGame(bool freeOfCharge = false)
         {
             achievementsFromThisSession.Clear();
+            // Loaded before play, so the game's unlocks are told from those made before it.
+            AchievementsController.GetLoadedAchievements(x => { });
             this.ThereWasCheating = false;
             if (GameGlobals.currentGameMode == GameplayMode.Quick)
             {
@@ -254,6 +256,12 @@ namespace Assets.Scripts.GamePlay.IngameManagement
             if (GameGlobals.currentGameMode == GameplayMode.Tournament)
             {
                 TournamentManager.Instance.StartRound();
+            }
+            else if (Application.loadedLevelName == "GamePlay")
+            {
+                // A restart from the losing popup: ScreenFlowManager ignores a load of the level
+                // already shown, so the level is reloaded directly.
+                Application.LoadLevel("GamePlay");
             }
             else
             {

@@ -285,7 +285,7 @@ namespace Assets.Scripts.GamePlay.IngameManagement
                                  {
                                      avatar = profiles[parsed[i].AccountID].Picture,
                                      name = parsed[i].AccountName,
-                                     points = parsed[i].Value,
+                                     points = parsed[i].Value / GameGlobals.ScoreMultiplier,
                                      rank = parsed[i].Rank,
                                      isPlayer = ProfileManager.Instance.GetAccountID == parsed[i].AccountID
                                  });
@@ -308,7 +308,7 @@ namespace Assets.Scripts.GamePlay.IngameManagement
                                  });
                              }
                          }, null);
-                    }, _rankEnd, _rankOffset, false);
+                    }, Mathf.Min(100, _rankEnd - _rankOffset), _rankOffset, false);
                     _numberOfOffsetsLeftToDownload--;
                     _rankOffset += 100;
                 }
