@@ -1,6 +1,6 @@
 // Stand-in for the game's Android bridge plug-in (AndroidExternal): native popups, opening a URL
 // in the device browser, and the web view the broadcaster's sign-in page opens in.
-// ShowNativePopup and OpenUrl log and keep the last values for tests to read. DisplayWebView signs
+// ShowNativePopup and OpenUrl log (OpenUrl keeps the last URL for tests). DisplayWebView signs
 // nobody in unless a test has called SignInBroadcasterUser (nothing in the game or the start
 // does); then it plays the page: it asks the page's redirect_uri with code=<user id> added and
 // sends the answer's text to the "NetworkManager" object's webViewReloaded, as the plug-in does.
@@ -17,20 +17,8 @@ public static class AndroidExternal
     /// </summary>
     public static string LastOpenedUrl { get; private set; }
 
-    /// <summary>
-    /// The title given to the last ShowNativePopup call, or null.
-    /// </summary>
-    public static string LastNativePopupTitle { get; private set; }
-
-    /// <summary>
-    /// The description given to the last ShowNativePopup call, or null.
-    /// </summary>
-    public static string LastNativePopupDescription { get; private set; }
-
     public static void ShowNativePopup(string title, string description)
     {
-        LastNativePopupTitle = title;
-        LastNativePopupDescription = description;
         Debug.Log("AndroidExternal stand-in: native popup \"" + title + "\": " + description);
     }
 

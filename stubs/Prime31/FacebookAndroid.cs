@@ -138,17 +138,6 @@ public static class FacebookAndroid
         logout();
     }
 
-    /// <summary>
-    /// Test-only: removes the test user and closes the session.
-    /// </summary>
-    public static void ClearTestUser()
-    {
-        _userId = null;
-        _userName = null;
-        _friends = new List<KeyValuePair<string, string>>();
-        logout();
-    }
-
     internal static string SessionUserId
     {
         get { return _sessionOpen ? _userId : null; }

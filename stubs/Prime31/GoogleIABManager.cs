@@ -1,6 +1,5 @@
 // Stand-in for the Prime31 Google billing plug-in: the events through which the store answers
 // GoogleIAB's calls. They are raised synchronously, inside the GoogleIAB call that causes them.
-// SimulatePurchaseSucceeded is for tests only: nothing in the game or the start calls it.
 using System;
 using System.Collections.Generic;
 
@@ -24,15 +23,6 @@ public static class GoogleIABManager
     public static event Action<string, int> purchaseFailedEvent;
 
     public static event Action<GooglePurchase> purchaseSucceededEvent;
-
-    /// <summary>
-    /// Test-only: reports right now that the given product was bought and paid.
-    /// </summary>
-    public static void SimulatePurchaseSucceeded(string sku)
-    {
-        RaisePurchaseSucceeded(new GooglePurchase(sku, GooglePurchase.Purchased,
-            DateTimeOffset.UtcNow.ToUnixTimeMilliseconds()));
-    }
 
     internal static void RaiseBillingSupported()
     {
