@@ -183,10 +183,7 @@ public static class ES
     private static void WriteFile(string file, JsonObject tags)
     {
         Directory.CreateDirectory(FolderPath);
-        string path = FilePath(file);
-        string temporaryPath = path + ".tmp";
-        File.WriteAllText(temporaryPath, tags.ToJsonString(), Encoding.UTF8);
-        File.Move(temporaryPath, path, true);
+        File.WriteAllText(FilePath(file), tags.ToJsonString(), Encoding.UTF8);
     }
 
     private static bool TryReadNode(string key, out JsonNode node)

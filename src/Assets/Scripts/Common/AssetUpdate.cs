@@ -1,4 +1,3 @@
-using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
@@ -157,28 +156,12 @@ namespace Assets.Scripts.Common
             }
         }
 
-        /// <summary>
-        /// A pack that does not parse is neither kept nor saved, so the one on the device stays.
-        /// </summary>
         private void StoreDownloadedPack(NetworkManager.PackType packType, PackInfoEntity info, string text)
         {
             QuestionDescriptor descriptor = NetworkManager.Instance.PackTypeToDescriptor(packType);
-            try
-            {
-                WordRepository.Instance.SynchronisePacks(descriptor, text);
-            }
-            catch (Exception e)
-            {
-                Utils.LogError("Pack " + packType + " is not valid: " + e.Message);
-                return;
-            }
-
+            WordRepository.Instance.SynchronisePacks(descriptor, text);
             SavePack(descriptor, text);
             PlayerPrefs.SetString(packType + "MD5", info.MD5);
-            if (Utils.Md5Sum(LoadSavedPack(descriptor)) != info.MD5)
-            {
-                Utils.LogError("Checksum of " + packType + " differs from the server's");
-            }
             Utils.Log("Pack " + packType + " updated");
         }
 
