@@ -69,19 +69,7 @@ namespace Assets.Scripts.Tools
         /// </summary>
         public static string Md5Sum(string text)
         {
-            byte[] bytes = Encoding.UTF8.GetBytes(text ?? string.Empty);
-            byte[] hash;
-            using (MD5 md5 = MD5.Create())
-            {
-                hash = md5.ComputeHash(bytes);
-            }
-
-            StringBuilder result = new StringBuilder(hash.Length * 2);
-            for (int i = 0; i < hash.Length; i++)
-            {
-                result.Append(hash[i].ToString("x2"));
-            }
-            return result.ToString();
+            return Convert.ToHexString(MD5.HashData(Encoding.UTF8.GetBytes(text ?? string.Empty))).ToLowerInvariant();
         }
 
         /// <summary>
