@@ -8,198 +8,113 @@ using System.Text.Json.Nodes;
 namespace GameServer
 {
     /// <summary>
-    /// /tbg/profiledata/get, /tbg/rewardplayer (TurnBasedGameServices.cs) and /profile (ProfileServices,
-    /// paths from DESIGN.md).
+    /// /tbg/profiledata/get, /tbg/rewardplayer (TurnBasedGameServices.cs) and /profile (ProfileServices.cs).
     /// </summary>
     public static class ProfileRoutes
     {
         public const string GameSection = "local.harry_profile";
-        public const string GuestNamePlaceholder = "$InitialHarryGuestName$";
 
         public static void Register(Router router)
         {
-            router.Add("GET", "/tbg/profiledata/get", AuthMode.Required, r => ApiResult.Ok(BuildProfileData(r.State, r.Account)));
-            router.Add("POST", "/tbg/rewardplayer", AuthMode.Required, RewardPlayer);
-            router.Add("GET", "/profile", AuthMode.Required, GetProfiles);
-            router.Add("PUT", "/profile", AuthMode.Required, UpdateProfiles);
+            router.Add("GET", "/tbg/profiledata/get", true, r => ApiResult.Ok(ProfileData(r.State, r.Account)));
+            router.Add("POST", "/tbg/rewardplayer", true, RewardPlayer);
+            router.Add("GET", "/profile", true, GetProfiles);
+            router.Add("PUT", "/profile", true, UpdateProfiles);
         }
 
         /// <summary>
-        /// The profile as ProfileDataEntity reads it. Points and answering time come from the account's
-        /// tournament rounds. It never holds the client's unlockRank_* or tutorial keys.
+        /// The profile as ProfileDataEntity reads it; points and answering time come from the account's
+        /// tournament rounds.
         /// </summary>
-        public static JsonObject BuildProfileData(ServerState state, Account account)
+        private static JsonObject ProfileData(ServerState state, Account account)
         {
-            int points = 0;
-            long timeMs = 0;
-            foreach (Match match in state.Matches.Values.Where(m => m.AccountId == account.Id))
-            {
-                foreach (RoundStat round in match.Rounds.Values)
-                {
-                    points += round.Score;
-                    timeMs += round.TimeMs;
-                }
-            }
+            List<RoundStat> rounds = state.Matches.Values.Where(m => m.AccountId == account.Id).SelectMany(m => m.Rounds.Values).ToList();
             return new JsonObject
             {
                 ["AccountID"] = account.Id,
-                ["PlayerName"] = string.IsNullOrEmpty(account.FullName) ? GuestNamePlaceholder : account.FullName,
+                ["PlayerName"] = account.FullName.Length == 0 ? "$InitialHarryGuestName$" : account.FullName,
                 ["Picture"] = account.Picture,
                 ["Experience"] = account.Experience,
-                ["Money"] = new JsonArray(new JsonObject
-                {
-                    ["CurrencyID"] = 0,
-                    ["quantity"] = account.Tokens
-                }),
-                ["Points"] = points,
+                ["Money"] = new JsonArray(new JsonObject { ["CurrencyID"] = 0, ["quantity"] = account.Tokens }),
+                ["Points"] = rounds.Sum(round => round.Score),
                 ["TotalAnswersCorrect"] = 0,
                 ["TotalAnswersWrong"] = 0,
                 // Whole seconds: the client parses this text with its current culture.
-                ["TotalTimeAnsweringQuestionsSeconds"] = (timeMs / 1000).ToString(CultureInfo.InvariantCulture),
-                ["LastCoinIncrementDateTime"] = ServerState.FormatTime(account.LastCoinIncrement)
+                ["TotalTimeAnsweringQuestionsSeconds"] = (rounds.Sum(round => (long)round.TimeMs) / 1000).ToString(CultureInfo.InvariantCulture),
+                ["LastCoinIncrementDateTime"] = ServerState.Time(account.LastCoinIncrement)
             };
         }
 
         /// <summary>
-        /// POST /tbg/rewardplayer {"xp":"n","money":{"0":"n"}}: adds both amounts (either may be
-        /// negative; neither total goes below 0) and answers the whole profile.
+        /// {"xp":"n","money":{"0":"n"}}: adds both amounts (neither total goes below 0) and answers the whole profile.
         /// </summary>
         private static ApiResult RewardPlayer(ApiRequest r)
         {
-            int xp = 0;
-            string xpText = r.Param("xp");
-            if (xpText != null && !ApiRequest.TryInt(xpText, out xp))
-            {
-                return ApiResult.Error(400, "xp must be an integer.");
-            }
-            int tokens = 0;
-            JsonObject money = r.BodyNode("money") as JsonObject;
-            if (money != null && money["0"] != null)
-            {
-                if (!ApiRequest.TryInt(ApiRequest.NodeText(money["0"]), out tokens))
-                {
-                    return ApiResult.Error(400, "money.0 must be an integer.");
-                }
-            }
-            Account account = r.Account;
-            account.Experience = (int)Math.Max(0L, (long)account.Experience + xp);
+            int tokens = int.Parse(r.Body["money"]["0"].ToString());
+            r.Account.Experience = Math.Max(0, r.Account.Experience + int.Parse(r.Param("xp")));
             if (tokens != 0)
             {
-                account.Tokens = (int)Math.Max(0L, (long)account.Tokens + tokens);
-                account.LastCoinIncrement = r.Now;
+                r.Account.Tokens = Math.Max(0, r.Account.Tokens + tokens);
+                r.Account.LastCoinIncrement = r.Now;
             }
-            account.UpdateTime = r.Now;
-            return ApiResult.Ok(BuildProfileData(r.State, account));
+            r.Account.UpdateTime = r.Now;
+            return ApiResult.Ok(ProfileData(r.State, r.Account));
         }
 
         /// <summary>
-        /// GET /profile?section=s[&amp;ids=a,b] -> {"&lt;accountId&gt;":{"s":{k:v}}} for the caller, or one entry per
-        /// requested id (unknown ids get an empty section). The game section also carries the account's
-        /// Experience (text) and Picture.
+        /// ?section=s[&amp;ids=a,b] -> {"&lt;accountId&gt;":{"s":{k:v}}} for the caller, or one entry per requested id
+        /// (an unknown id gets an empty section). The game section also carries the account's Experience (text) and Picture.
         /// </summary>
         private static ApiResult GetProfiles(ApiRequest r)
         {
             string section = r.Param("section");
-            if (string.IsNullOrEmpty(section))
-            {
-                return ApiResult.Error(400, "section is required.");
-            }
-            List<string> ids = ApiRequest.SplitList(r.Param("ids"));
-            if (ids.Count == 0)
-            {
-                ids.Add(r.Account.Id);
-            }
             JsonObject response = new JsonObject();
-            foreach (string id in ids)
+            foreach (string id in (r.Param("ids") ?? r.Account.Id).Split(','))
             {
-                if (response.ContainsKey(id))
+                JsonObject properties = new JsonObject();
+                Account account = r.State.GetAccount(id);
+                if (account != null)
                 {
-                    continue;
+                    foreach (KeyValuePair<string, string> pair in account.Sections.GetValueOrDefault(section, new Dictionary<string, string>()))
+                    {
+                        properties[pair.Key] = pair.Value;
+                    }
+                    if (section == GameSection)
+                    {
+                        properties["Experience"] = account.Experience.ToString(CultureInfo.InvariantCulture);
+                        properties["Picture"] = account.Picture;
+                    }
                 }
-                Account account;
-                r.State.Accounts.TryGetValue(id, out account);
-                response[id] = new JsonObject { [section] = SectionObject(account, section) };
+                response[id] = new JsonObject { [section] = properties };
             }
             return ApiResult.Ok(response);
         }
 
-        private static JsonObject SectionObject(Account account, string section)
-        {
-            JsonObject properties = new JsonObject();
-            if (account == null)
-            {
-                return properties;
-            }
-            Dictionary<string, string> stored;
-            if (account.Sections.TryGetValue(section, out stored))
-            {
-                foreach (KeyValuePair<string, string> pair in stored)
-                {
-                    properties[pair.Key] = pair.Value;
-                }
-            }
-            if (section == GameSection)
-            {
-                properties["Experience"] = account.Experience.ToString(CultureInfo.InvariantCulture);
-                properties["Picture"] = account.Picture;
-            }
-            return properties;
-        }
-
         /// <summary>
-        /// PUT /profile {"profiles":[{"name":"s","properties":{k:"v"}}]}: merges the keys and answers {}.
-        /// PlayerName and Picture in the game section also rename the account and change its picture.
+        /// {"profiles":[{"name":"s","properties":{k:"v"}}]}: merges the keys and answers {}. PlayerName and
+        /// Picture in the game section also rename the account and change its picture.
         /// </summary>
         private static ApiResult UpdateProfiles(ApiRequest r)
         {
-            JsonArray profiles = r.BodyNode("profiles") as JsonArray;
-            if (profiles == null)
-            {
-                return ApiResult.Error(400, "profiles must be a list.");
-            }
-            List<KeyValuePair<string, Dictionary<string, string>>> updates = new List<KeyValuePair<string, Dictionary<string, string>>>();
-            foreach (JsonNode item in profiles)
-            {
-                JsonObject profile = item as JsonObject;
-                string name = profile == null ? null : ApiRequest.NodeText(profile["name"]);
-                JsonObject properties = profile == null ? null : profile["properties"] as JsonObject;
-                if (string.IsNullOrEmpty(name) || properties == null)
-                {
-                    return ApiResult.Error(400, "Each profile needs a name and a properties object.");
-                }
-                Dictionary<string, string> values = new Dictionary<string, string>(StringComparer.Ordinal);
-                foreach (KeyValuePair<string, JsonNode> property in properties)
-                {
-                    string text = ApiRequest.NodeText(property.Value);
-                    values[property.Key] = text ?? (property.Value == null ? string.Empty : property.Value.ToJsonString());
-                }
-                updates.Add(new KeyValuePair<string, Dictionary<string, string>>(name, values));
-            }
-
             Account account = r.Account;
-            foreach (KeyValuePair<string, Dictionary<string, string>> update in updates)
+            foreach (JsonNode profile in r.Body["profiles"].AsArray())
             {
-                Dictionary<string, string> stored;
-                if (!account.Sections.TryGetValue(update.Key, out stored))
+                string name = profile["name"].ToString();
+                if (!account.Sections.ContainsKey(name))
                 {
-                    stored = new Dictionary<string, string>(StringComparer.Ordinal);
-                    account.Sections[update.Key] = stored;
+                    account.Sections[name] = new Dictionary<string, string>();
                 }
-                foreach (KeyValuePair<string, string> pair in update.Value)
+                foreach (KeyValuePair<string, JsonNode> property in profile["properties"].AsObject())
                 {
-                    if (update.Key == GameSection && pair.Key == "Experience")
+                    string value = property.Value?.ToString() ?? string.Empty;
+                    account.Sections[name][property.Key] = value;
+                    if (name == GameSection && property.Key == "Picture")
                     {
-                        // Experience is the server's own number; rewards change it.
-                        continue;
+                        account.Picture = value;
                     }
-                    stored[pair.Key] = pair.Value;
-                    if (update.Key == GameSection && pair.Key == "Picture")
+                    if (name == GameSection && property.Key == "PlayerName" && value.Length > 0)
                     {
-                        account.Picture = pair.Value;
-                    }
-                    if (update.Key == GameSection && pair.Key == "PlayerName" && pair.Value.Length > 0)
-                    {
-                        account.FullName = pair.Value;
+                        account.FullName = value;
                     }
                 }
             }

@@ -1,4 +1,4 @@
-// Stand-in for the game's server: starts and stops it, in this process or from the command line.
+// Stand-in for the game's server: starts and stops it, in a test's process or from the command line.
 using System;
 using System.Linq;
 using System.Net;
@@ -8,42 +8,33 @@ using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Hosting.Server;
 using Microsoft.AspNetCore.Hosting.Server.Features;
-using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
 using Microsoft.Extensions.Logging;
 
 namespace GameServer
 {
-    /// <summary>
-    /// Starts the server on 127.0.0.1 only. Tests use Start/GetState/Stop; Program uses it for the
-    /// command line.
-    /// </summary>
     public static class ServerHost
     {
         /// <summary>
-        /// Starts a server listening on 127.0.0.1:port (0 = any free port, see GetPort) that serves the
-        /// game's Resources folder (packs, pictures, Config/gameconfig.json, AchievementsDescription.txt).
-        /// Returns once it accepts connections.
+        /// Starts a server on 127.0.0.1:port (0 = any free port, see GetPort) that serves the game's
+        /// Resources folder. Returns once it accepts connections.
         /// </summary>
-        public static WebApplication Start(int port, string resourcesDir, ServerOptions options = null)
+        public static WebApplication Start(int port, string resourcesDir, bool logRequests = false)
         {
-            ServerState state = new ServerState(resourcesDir, options ?? new ServerOptions());
-
-            WebApplicationBuilder builder = WebApplication.CreateSlimBuilder(new WebApplicationOptions
-            {
-                ContentRootPath = AppContext.BaseDirectory
-            });
+            ServerState state = new ServerState(resourcesDir);
+            WebApplicationBuilder builder = WebApplication.CreateSlimBuilder(new WebApplicationOptions { ContentRootPath = AppContext.BaseDirectory });
             builder.Logging.ClearProviders();
             builder.WebHost.ConfigureKestrel(kestrel => kestrel.Listen(IPAddress.Loopback, port));
             builder.Services.AddSingleton(state);
-            // No console lifetime: the host must not take over Ctrl+C or SIGTERM of the process that runs it.
+            // The host must not take over Ctrl+C or SIGTERM of the process that runs it.
             builder.Services.AddSingleton<IHostLifetime, PassiveLifetime>();
 
             WebApplication app = builder.Build();
-            Router router = new Router(state);
+            app.UseHttpMethodOverride();
+            app.UseRouting();
+            Router router = new Router(app, state, logRequests);
             AccountRoutes.Register(router);
-            BroadcasterRoutes.Register(router);
             ProfileRoutes.Register(router);
             TournamentRoutes.Register(router);
             LeaderboardRoutes.Register(router);
@@ -51,42 +42,27 @@ namespace GameServer
             SocialRoutes.Register(router);
             StoreRoutes.Register(router);
             ContentRoutes.Register(router);
-            app.Run(context => router.HandleAsync(context));
-
             app.StartAsync().GetAwaiter().GetResult();
             return app;
         }
 
-        /// <summary>
-        /// The in-memory state of a started server (clock, accounts, tournaments...).
-        /// </summary>
         public static ServerState GetState(WebApplication app)
         {
             return app.Services.GetRequiredService<ServerState>();
         }
 
-        /// <summary>
-        /// The port the server listens on (useful after Start(0, ...)).
-        /// </summary>
         public static int GetPort(WebApplication app)
         {
-            IServerAddressesFeature addresses = app.Services.GetRequiredService<IServer>().Features.Get<IServerAddressesFeature>();
-            string address = addresses.Addresses.First();
+            string address = app.Services.GetRequiredService<IServer>().Features.Get<IServerAddressesFeature>().Addresses.First();
             return new Uri(address).Port;
         }
 
-        /// <summary>
-        /// Stops the server and frees its port.
-        /// </summary>
         public static void Stop(WebApplication app)
         {
             app.StopAsync().GetAwaiter().GetResult();
             ((IDisposable)app).Dispose();
         }
 
-        /// <summary>
-        /// A host lifetime that waits for nothing and listens to no signal.
-        /// </summary>
         private sealed class PassiveLifetime : IHostLifetime
         {
             public Task WaitForStartAsync(CancellationToken cancellationToken)
