@@ -58,7 +58,7 @@ public class PlayerUnlockContentManager
             return true;
 
 
-        // For modes other than RecordBreaker and TV the key is empty, and the indexer throws if
+        // For modes other than Quick and TV the key is empty, and the indexer throws if
         // the rank check above failed.
         if (unlocked[prefix])
             return true;
@@ -67,7 +67,7 @@ public class PlayerUnlockContentManager
     }
 
     /// <summary>
-    /// The type argument only affects RecordBreaker keys; TV keys use difficulty alone.
+    /// The type argument only affects Quick keys; TV keys use difficulty alone.
     /// </summary>
     public int getRequiredRank(GameplayMode mode, Difficulty diff, GameplayType type = GameplayType.Classic)
     {
