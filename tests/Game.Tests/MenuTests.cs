@@ -1,4 +1,3 @@
-using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -13,20 +12,36 @@ namespace Game.Tests
             _server = server;
         }
 
-        /// <summary>A first launch into the main menu; answers the popup the menu opened.</summary>
+        /// <summary>
+        /// A first launch into the main menu, then Escape twice and Yes: answers the popups seen, the
+        /// tournament countdown and whether the game quit.
+        /// </summary>
         public static string FirstMenu(int port, string dataPath)
         {
             Launch.Prepare(port, dataPath);
             Assert.True(Launch.Start());
             Engine.RunFrames(60);
+            bool tutorial = PopupManager.Instance.IsPopupVisible<TutorialPopup>();
+            string countdown = Object.FindObjectOfType<MainMenuScreen>().timeLeftToTournament_label.text;
+            Input.PressKey(KeyCode.Escape);
+            Engine.RunFrames(2);
+            bool closed = !PopupManager.Instance.HasActivePopups();
+            Input.PressKey(KeyCode.Escape);
+            Engine.RunFrames(2);
+            bool asked = PopupManager.Instance.IsPopupVisible<InformPopup>();
+            PopupManager.Instance.GetPopup<InformPopup>().Yes();
+            Engine.RunFrames(10);
             Assert.Empty(Engine.Exceptions);
-            return PopupManager.Instance.IsPopupVisible<TutorialPopup>() ? "tutorial" : "none";
+            return string.Join("|", tutorial, countdown, closed, asked, Engine.QuitRequested);
         }
 
         [Fact]
-        public void TheFirstMenuOpensTheTutorial()
+        public void TheFirstMenuOpensTheTutorialCountsDownTheTournamentAndAsksBeforeQuitting()
         {
-            Assert.Equal("tutorial", Isolated.Run(GetType(), nameof(FirstMenu), _server.Port, Launch.TempFolder()));
+            string[] result = ((string)Isolated.Run(GetType(), nameof(FirstMenu), _server.Port, Launch.TempFolder())).Split('|');
+            Assert.Equal("True", result[0]);
+            Assert.Matches(@"^4\dh \d+m \d+s$", result[1]);
+            Assert.Equal(new[] { "True", "True", "True" }, result[2..]);
         }
     }
 }
