@@ -59,16 +59,6 @@ public class LeaderboardServices
         }
     }
 
-    private static string JoinEscaped(string[] values)
-    {
-        string[] escaped = new string[values.Length];
-        for (int i = 0; i < values.Length; i++)
-        {
-            escaped[i] = Uri.EscapeDataString(values[i] ?? string.Empty);
-        }
-        return string.Join(",", escaped);
-    }
-
     #endregion
 
     #region GetLeaderboardScores
@@ -79,7 +69,7 @@ public class LeaderboardServices
     /// </summary>
     public static void GetLeaderboardScores(GetScoresEventHandler onSuccess, PlayLiveEventHandler onError, string leaderboardId, string filter, int limit, int offset)
     {
-        string url = "/leaderboard/scores?leaderboard_id=" + Uri.EscapeDataString(leaderboardId);
+        string url = "/leaderboard/scores?leaderboard_id=" + leaderboardId;
         if (!string.IsNullOrEmpty(filter))
         {
             url += "&" + filter;
@@ -109,9 +99,9 @@ public class LeaderboardServices
     /// </summary>
     public static void GetFriendsLeaderboardScores(GetScoresEventHandler onSuccess, PlayLiveEventHandler onError, string leaderboardId, string provider, string[] providerIds)
     {
-        string url = "/leaderboard/scores/friends?leaderboard_id=" + Uri.EscapeDataString(leaderboardId)
-            + "&provider=" + Uri.EscapeDataString(provider)
-            + "&ids=" + JoinEscaped(providerIds);
+        string url = "/leaderboard/scores/friends?leaderboard_id=" + leaderboardId
+            + "&provider=" + provider
+            + "&ids=" + string.Join(",", providerIds);
         ServiceManager.Instance.ProcessRequest(
             (s, e) =>
             {
@@ -146,7 +136,7 @@ public class LeaderboardServices
     #region GetLeaderboardsScoresCount
     public static void GetLeaderboardsScoresCount(GetLeaderboardsScoreCountEventHandler onSuccess, PlayLiveEventHandler onError, string leaderboardId)
     {
-        string url = "/leaderboard/count?leaderboard_id=" + Uri.EscapeDataString(leaderboardId);
+        string url = "/leaderboard/count?leaderboard_id=" + leaderboardId;
         ServiceManager.Instance.ProcessRequest(
             (s, e) =>
             {

@@ -47,16 +47,6 @@ public class ProfileServices
         }
     }
 
-    private static string JoinEscaped(string[] values)
-    {
-        string[] escaped = new string[values.Length];
-        for (int i = 0; i < values.Length; i++)
-        {
-            escaped[i] = Uri.EscapeDataString(values[i] ?? string.Empty);
-        }
-        return string.Join(",", escaped);
-    }
-
     #endregion
 
     #region GetProfile
@@ -65,7 +55,7 @@ public class ProfileServices
     /// </summary>
     public static void GetProfile(ProfileEventHandler onSuccess, PlayLiveEventHandler onError, string section)
     {
-        string url = "/profile?section=" + Uri.EscapeDataString(section);
+        string url = "/profile?section=" + section;
         ServiceManager.Instance.ProcessRequest(
             (s, e) =>
             {
@@ -83,7 +73,7 @@ public class ProfileServices
     /// </summary>
     public static void GetProfiles(PlayLiveEventHandler onSuccess, PlayLiveEventHandler onError, string section, string[] ids)
     {
-        string url = "/profile?section=" + Uri.EscapeDataString(section) + "&ids=" + JoinEscaped(ids);
+        string url = "/profile?section=" + section + "&ids=" + string.Join(",", ids);
         ServiceManager.Instance.ProcessRequest(onSuccess, onError, url, null, true, "GET");
     }
     #endregion
