@@ -52,8 +52,8 @@ public class EndTournamentPopup : BasePopup
 		int rank2 = ParametersManager.Instance.getInt("reward_tournament_finished_top2PlayersCount", 9);
 		int rank3 = ParametersManager.Instance.getInt("reward_tournament_finished_top3PlayersCount", 90);
 
-		// tokenReward is only assigned inside a tier. Outside the tiers it keeps its earlier
-		// value, which is zero on a fresh instance.
+		// Outside the tiers there is no reward.
+		tokenReward = 0;
 		if (rank <= rank1)
 		{
 			tokenReward = ParametersManager.Instance.getInt("reward_tournament_finished_top1PlayersTokens", 250);
@@ -81,6 +81,7 @@ public class EndTournamentPopup : BasePopup
 		}
 		else
 		{
+			TokensGained_label.transform.parent.gameObject.SetActive(true);
 			TokensGained_label.text = tokenReward.ToString();
 		}
 

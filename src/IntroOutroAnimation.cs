@@ -47,12 +47,12 @@ public class IntroOutroAnimation : MonoBehaviour
     #region Animation control methods
     public float PlayIntro()
     {
-        this.beingPlayed = true;
         FindAllAdequate(true);
         if(steps.Count == 0)
         {
             return 0.0f;
         }
+        this.beingPlayed = true;
         // Total length is the latest delay + duration over all steps, e.g. steps (0, 0.5) and
         // (0.3, 0.4) give 0.7, plus globalOutroDelay.
         timeIntroPredictedTime = Mathf.Max(steps.Select(x => x.delay + x.duration).ToArray())+globalOutroDelay;

@@ -248,14 +248,13 @@ delegate
         string unclaimed = ES.Load<string>("TOURNAMENT_UNCLAIMED_INDEX_" + ProfileManager.Instance.GetAccountID, string.Empty);
         List<string> separateUnclaimed = unclaimed.Split(';').ToList();
 
-        // Splitting an empty string gives one empty entry, which does not contain the id, so this
-        // also returns true when nothing is stored; the running tournament's entry is never
-        // counted.
-        return separateUnclaimed.Count(x => !x.Contains(NetworkManager.Instance.CurrentlyRunningTournament.LeaderboardID)) > 0;
+        // Empty entries (an empty string splits into one) and the running tournament's entry are
+        // not counted.
+        return separateUnclaimed.Count(x => x.Trim() != string.Empty && !x.Contains(NetworkManager.Instance.CurrentlyRunningTournament.LeaderboardID)) > 0;
 
     }
 
-    void ShowEndedTournamentsPopups()
+    void ShowEndedTournamentsPopups(int skip = 0)
     {
         string unclaimed = ES.Load<string>("TOURNAMENT_UNCLAIMED_INDEX_" + ProfileManager.Instance.GetAccountID, string.Empty);
         List<string> separateUnclaimed = unclaimed.Split(';').ToList();
@@ -268,10 +267,12 @@ delegate
             }
 	    }
 
+        int index = 0;
         foreach (string us in separateUnclaimed)
         {
-            // The running tournament is left to the countdown popup in Update.
-            if (us.Contains(NetworkManager.Instance.CurrentlyRunningTournament.LeaderboardID))
+            // The running tournament is left to the countdown popup in Update; entries whose
+            // result could not be had in this pass are skipped.
+            if (us.Contains(NetworkManager.Instance.CurrentlyRunningTournament.LeaderboardID) || index++ < skip)
             {
                 continue;
             }
@@ -280,8 +281,8 @@ delegate
             // Copied into a local so each callback removes its own entry.
             string tourID = us.Replace("TOURNAMENT_UNCLAIMED_", string.Empty);
 
-            // A rank or score of -1 means no result, so the entry is kept and the next one is
-            // tried.
+            // One result at a time. A rank or score of -1 means no result, so the entry is kept
+            // and the next one is tried.
             NetworkManager.Instance.GetMyTournamentRankAndScore(tourID, delegate(int r, int s)
                 {
                     if (r != -1 && s != -1)
@@ -297,9 +298,10 @@ delegate
                     }
                     else
                     {
-                        ShowEndedTournamentsPopups();
+                        ShowEndedTournamentsPopups(index);
                     }
                 });
+            break;
         }
     }
 

@@ -1510,7 +1510,6 @@ public class NetworkManager : MonoBehaviour
 			if (_sendUpdateTokensExpTimer >= _sendUpdateTokensExpMaxTimer)
 			{
 				ProfileManager.Instance.AddExp(0, delegate(bool result) {
-					_shouldUpdateRewards = false;
 					_sendUpdateTokensExpTimer = 0;
 				});
 

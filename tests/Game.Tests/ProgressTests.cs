@@ -209,7 +209,7 @@ namespace Game.Tests
 
         /// <summary>
         /// The main menu's English button, then its French one, each followed by the options
-        /// screen (a self-localising title and a label the screen sets) and back. Answers the
+        /// screen (a self-localising title and a label the screen sets) and back with Escape. Answers the
         /// language and what the screen showed after each.
         /// </summary>
         public static string Languages(int port, string dataPath)
@@ -222,7 +222,8 @@ namespace Game.Tests
                 menu.SendMessage(button);
                 var options = Open<OptionsMenuScreen>(menu, "Settings", "MenuOptions");
                 shown.Add(Localization.instance.currentLanguage + ":" + Texts(options, "Title") + "," + Texts(options.buttonFacebook.transform, "Label"));
-                Open<MainMenuScreen>(options, "Back", "MenuMain");
+                Input.PressKey(KeyCode.Escape);
+                QuickPlayTests.Load("MenuMain");
             }
             Assert.Empty(Engine.Exceptions);
             return string.Join("|", shown);

@@ -181,8 +181,8 @@ namespace Game.Tests
         /// <summary>
         /// At rank 1 only Classic Easy is open: Picture and Intruder, then Picture's Normal and Hard,
         /// are unlocked for tokens until none are left; then a game and the Empty unlock are refused
-        /// for want of tokens. Each unlock comes as the one before is being sent to the server. Answers
-        /// "e-mail|tokens not yet sent".
+        /// for want of tokens. Each unlock comes as the one before is being sent to the server; a second
+        /// later nothing is left unsent. Answers "e-mail|tokens not yet sent".
         /// </summary>
         public static string Unlocks(int port, string dataPath)
         {
@@ -220,6 +220,7 @@ namespace Game.Tests
             PopupManager.Instance.GetPopup<UnlockContentPopup>().Yes();
             ShortOfTokens();
             Assert.False(Enabled(types.buttonEmpty));
+            Engine.RunFrames(60);
             Assert.Empty(Engine.Exceptions);
             return PlayerPrefs.GetString("emailAddress") + "|" + PlayerPrefs.GetInt("offline_tokens" + ProfileManager.Instance.GetAccountID);
         }
@@ -229,7 +230,8 @@ namespace Game.Tests
         {
             string[] result = ((string)Isolated.Run(GetType(), nameof(Unlocks), _server.Port, Launch.TempFolder())).Split('|');
             string email = result[0];
-            Assert.Equal(0, _server.State.GetAccountByEmail(email).Tokens + int.Parse(result[1]));
+            Assert.Equal("0", result[1]);
+            Assert.Equal(0, _server.State.GetAccountByEmail(email).Tokens);
             var flags = _server.State.FindAccountByEmail(email).Sections["local.harry_profile"];
             Assert.All(new[] { "easy_intruder", "easy_picture", "normal_picture", "hard_picture" }, k => Assert.Equal("True", flags["unlockRank_" + k]));
             Assert.False(flags.ContainsKey("unlockRank_easy_empty") && flags["unlockRank_easy_empty"] == "True");

@@ -17,7 +17,7 @@ namespace Game.Tests
 
         /// <summary>
         /// The out-of-coins popup for a cost 100 above the balance offers pack 2 (132 tokens), whose purchase goes
-        /// unpaid; the store, opened from the token widget, shows packs 1-6; pack 3 goes unpaid, then is paid.
+        /// unpaid; the store, opened from the token widget, shows packs 1-6; pack 3 goes unpaid, then is paid; Escape leaves the store.
         /// </summary>
         public static void BuyPacks(int port, string dataPath, Func<string, int> serverTokens)
         {
@@ -46,6 +46,8 @@ namespace Game.Tests
             Engine.RunFrames(60);
             Assert.Equal(637, TokenManager.Instance.GetTokens);
             Assert.Equal(637, serverTokens(ProfileManager.Instance.GetAccountID));
+            Input.PressKey(KeyCode.Escape);
+            Assert.True(Engine.RunUntil(() => Application.loadedLevelName != "Store", 10f));
             Assert.Empty(Engine.Exceptions);
         }
 

@@ -257,7 +257,7 @@ namespace Game.Tests
         /// <summary>
         /// A later launch: the end popup of a past tournament, if one shows within 10 s, closed;
         /// answers "rank,points,tokens won|whether it showed again within 5 s|whether the ended
-        /// board's unclaimed entry is still kept", or "none".
+        /// board's unclaimed entry is still kept", or "none," and whether the ad showed instead.
         /// </summary>
         public static string Later(int port, string dataPath, string device, string ended)
         {
@@ -266,7 +266,7 @@ namespace Game.Tests
             Assert.True(Launch.Start());
             int before = TokenManager.Instance.GetTokens;
             if (!Engine.RunUntil(() => PopupManager.Instance.IsPopupVisible<EndTournamentPopup>(), 10f))
-                return "none";
+                return "none," + PopupManager.Instance.IsPopupVisible<AdvertisingPopup>();
             var end = PopupManager.Instance.GetPopup<EndTournamentPopup>();
             string shown = end.Rank_label.text + "," + end.Points_label.text;
             CloseAll();
@@ -332,7 +332,7 @@ namespace Game.Tests
             Assert.Equal(final + "," + scores.Sum() + ",150", seen[9]);
 
             _server.State.StartNextTournament();
-            Assert.Equal("none", Isolated.Run(GetType(), nameof(Later), _server.Port, data, "device-a", board));
+            Assert.Equal("none,True", Isolated.Run(GetType(), nameof(Later), _server.Port, data, "device-a", board));
         }
 
         /// <summary>
@@ -411,6 +411,56 @@ namespace Game.Tests
             // Alone on its tournament's board: rank 1, the first prize.
             _server.State.StartNextTournament();
             Assert.Equal("1," + round.Score + ",250|False|False", Isolated.Run(GetType(), nameof(Later), _server.Port, data, "device-q", board));
+        }
+
+        /// <summary>A first launch whose account has the given ended boards' results unclaimed, as finished rounds leave them. Answers the account.</summary>
+        public static string Unclaimed(int port, string dataPath, string[] boards)
+        {
+            Menu(port, dataPath, "device-u");
+            string account = ProfileManager.Instance.GetAccountID;
+            ES.Save("TOURNAMENT_UNCLAIMED_INDEX_" + account, string.Join(";", boards.Select(b => "TOURNAMENT_UNCLAIMED_" + b)));
+            foreach (string board in boards)
+                ES.Save("TOURNAMENT_UNCLAIMED_" + board, "01/12/2026");
+            return account;
+        }
+
+        /// <summary>
+        /// The next launch, its first popups closed: each end popup that shows, closed. Answers its "rank,points,reward" (- when
+        /// hidden), one after another | the tokens won | what is left unclaimed.
+        /// </summary>
+        public static string Claim(int port, string dataPath)
+        {
+            Menu(port, dataPath, "device-u");
+            int before = TokenManager.Instance.GetTokens;
+            var shown = new List<string>();
+            while (Engine.RunUntil(() => PopupManager.Instance.IsPopupVisible<EndTournamentPopup>(), 10f))
+            {
+                var end = PopupManager.Instance.GetPopup<EndTournamentPopup>();
+                shown.Add(end.Rank_label.text + "," + end.Points_label.text + "," + (end.TokensGained_label.transform.parent.gameObject.activeSelf ? end.TokensGained_label.text : "-"));
+                CloseAll();
+            }
+            Assert.Empty(Engine.Exceptions);
+            return string.Join(";", shown) + "|" + (TokenManager.Instance.GetTokens - before) + "|" + ES.Load<string>("TOURNAMENT_UNCLAIMED_INDEX_" + ProfileManager.Instance.GetAccountID, string.Empty);
+        }
+
+        /// <summary>A past board: the player's points in 20 s, below the given number of rivals.</summary>
+        private void Board(string id, string account, int points, int above)
+        {
+            var board = Enumerable.Range(0, above).ToDictionary(i => "rival-" + i, i => new GameServer.LeaderboardEntry { AccountId = "rival-" + i, Value = Value(points + 1, 0) });
+            board[account] = new GameServer.LeaderboardEntry { AccountId = account, Value = Value(points, 20000) };
+            _server.State.Leaderboards[id] = board;
+        }
+
+        /// <summary>Two ended tournaments' results show one after another, each with its own rank, points and reward.</summary>
+        [Fact]
+        public void EndedTournamentsShowTheirResultsInTurnEachWithItsReward()
+        {
+            string data = Launch.TempFolder();
+            string account = (string)Isolated.Run(GetType(), nameof(Unclaimed), _server.Port, data, new[] { "past-a", "past-b" });
+            Board("past-a", account, 42, 3);
+            Board("past-b", account, 30, 110);
+            // Rank 4 wins the second prize; rank 111 none.
+            Assert.Equal("4,42,200;111,30,-|200|", Isolated.Run(GetType(), nameof(Claim), _server.Port, data));
         }
 
         /// <summary>

@@ -173,8 +173,8 @@ namespace Game.Tests
         /// <summary>
         /// A TV show on Hard where the player, answering wrong, loses each round and pays the way
         /// back: round 1 restarted from the losing popup, left through its exit (counted once) and
-        /// replayed from the result screen, then continued from the popup (an opponent goes out
-        /// instead); round 2 left and continued from the result screen; the semi-final lost at the
+        /// replayed from the result screen, then continued from the popup after its offer of tokens
+        /// (an opponent goes out instead); round 2 left and continued from the result screen; the semi-final lost at the
         /// buzzer (wrong words, the opponent answering after) and continued. In the final every
         /// word runs out of time (the words fall to Normal, then Easy); the final's popup offers
         /// more time, billing leaves it unpaid, a paid purchase gives it and the last word climbs
@@ -199,6 +199,13 @@ namespace Game.Tests
             QuickPlayTests.Load("GamePlay");
             Assert.Equal(4, Players().Count);
             Round(false);
+            // Short of tokens the popup offers more; with them back, Continue works again.
+            int tokens = TokenManager.Instance.GetTokens;
+            TokenManager.Instance.AddTokens(-tokens);
+            Lost().SendMessage("GAMEOVER_ContinueGame");
+            Assert.True(PopupManager.Instance.IsPopupVisible<OutOfCoinsPopup>());
+            PopupManager.Instance.HideCurrentPopup();
+            TokenManager.Instance.AddTokens(tokens);
             Lost().SendMessage("GAMEOVER_ContinueGame");
             List<string> players = Next(Result(out ranking));
             Assert.Equal(3, players.Count);

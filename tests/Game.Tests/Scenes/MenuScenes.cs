@@ -24,7 +24,12 @@ namespace Game.Tests
             Kit.TopHud();
             Scenes.Popups(TutorialPopup,
                 a => Kit.Popup<EvmeRiaPopup>(a),
-                a => Scenes.Child(Kit.Popup<EndTournamentPopup>(a).transform, "ButtonFB"),
+                a =>
+                {
+                    EndTournamentPopup end = Kit.Popup<EndTournamentPopup>(a);
+                    Scenes.Child(end.transform, "ButtonFB");
+                    end.TokensGained_label.transform.parent = Scenes.Child(end.transform, "TokensGained").transform;
+                },
                 a => Kit.Popup<AdvertisingPopup>(a),
                 a => Kit.Popup<OutOfCoinsPopup>(a),
                 a => Kit.Popup<HelpPopup>(a));

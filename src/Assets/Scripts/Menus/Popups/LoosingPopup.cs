@@ -150,8 +150,8 @@ public class LoosingPopup : BasePopup
     }
 
     /// <summary>
-    /// The flag blocks double taps while the token deduction completes; it is reset only in the
-    /// success callback, so after the out-of-coins path the button stays inert.
+    /// The flag blocks double taps while the token deduction completes; it is reset in the success
+    /// callback and on the out-of-coins path.
     /// </summary>
     public void GAMEOVER_ContinueGame()
     {
@@ -188,6 +188,7 @@ public class LoosingPopup : BasePopup
         }
         else
         {
+            alreadyClicked = false;
             PopupManager.Instance.GetPopup<OutOfCoinsPopup>().FillPopup(continueCostValue);
             PopupManager.Instance.ShowPopup<OutOfCoinsPopup>();
         }
