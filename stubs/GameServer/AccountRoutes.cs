@@ -129,8 +129,15 @@ namespace GameServer
             return ApiResult.Empty();
         }
 
+        /// <summary>
+        /// {old_password, new_password} -> {}; a wrong old password gets the login's refusal and changes nothing.
+        /// </summary>
         private static ApiResult ChangePassword(ApiRequest r)
         {
+            if (r.Account.Password != r.Param("old_password"))
+            {
+                return ApiResult.Error(401, "Wrong email address or password.");
+            }
             r.Account.Password = r.Param("new_password");
             r.Account.UpdateTime = r.Now;
             return ApiResult.Empty();

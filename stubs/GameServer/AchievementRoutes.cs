@@ -37,15 +37,16 @@ namespace GameServer
         }
 
         /// <summary>
-        /// -> {"data":[...]} with the caller's unlocked flags.
+        /// ?account_id= -> {"data":[...]} with that account's unlocked flags.
         /// </summary>
         private static ApiResult ListAchievements(ApiRequest r)
         {
+            Account account = r.State.GetAccount(r.Param("account_id"));
             JsonArray data = new JsonArray();
             foreach (JsonObject definition in r.State.Achievements)
             {
                 JsonObject listed = definition.DeepClone().AsObject();
-                listed["achievement_has_been_unlocked_by_user"] = r.Account.UnlockedAchievements.Contains(definition["achievement_code"].ToString());
+                listed["achievement_has_been_unlocked_by_user"] = account != null && account.UnlockedAchievements.Contains(definition["achievement_code"].ToString());
                 data.Add(listed);
             }
             return ApiResult.Ok(new JsonObject { ["data"] = data });

@@ -137,7 +137,8 @@ namespace GameServer
         }
 
         /// <summary>
-        /// {requests:[...]} -> {}; a new request from the caller replaces an older one to the same account.
+        /// {message?, requests:[...]} -> {}; a request without its own message takes the call's. A new request from
+        /// the caller replaces an older one to the same account.
         /// </summary>
         private static ApiResult CreateFriendRequests(ApiRequest r)
         {
@@ -149,7 +150,7 @@ namespace GameServer
                 {
                     RequesterId = r.Account.Id,
                     RecipientId = target,
-                    Message = Field(entry, "message"),
+                    Message = Field(entry, "message") ?? r.Param("message"),
                     Nickname = Field(entry, "nickname"),
                     PrivacyLevel = Field(entry, "privacy_level"),
                     ListId = Field(entry, "list_id"),

@@ -67,7 +67,7 @@ namespace Game.Tests
 
         /// <summary>
         /// A quick game answered fast enough to pass two levels. Answers the result's levels |
-        /// the popup's reward | tokens won | what it shows unlocked | the menu's profile widget
+        /// the popup's title | its reward | tokens won | what it shows unlocked | the menu's profile widget
         /// (level, experience, bar) | the experience the game gave | the e-mail.
         /// </summary>
         public static string LevelUp(int port, string dataPath)
@@ -86,7 +86,7 @@ namespace Game.Tests
             Assert.True(PopupManager.Instance.IsPopupVisible<LvlUpPopup>());
             var popup = PopupManager.Instance.GetPopup<LvlUpPopup>();
             var main = Object.FindObjectOfType<ResultScreen>();
-            string r = string.Join("|", Texts(main, "Level-Actual") + "-" + Texts(main, "Level-Next"), popup.tokenCountTop.text, TokenManager.Instance.GetTokens - tokens,
+            string r = string.Join("|", Texts(main, "Level-Actual") + "-" + Texts(main, "Level-Next"), popup.title.text, popup.tokenCountTop.text, TokenManager.Instance.GetTokens - tokens,
                 popup.UnlockScreen.activeSelf + ":" + Texts(popup.UnlockScreen.transform, "Unlockstuff_desc") + ":" + Texts(popup.UnlockScreen.transform, "Unlockstuff"));
             PopupManager.Instance.HideCurrentPopup();
             ProfileWidget widget = Open<TopHUD>(quick.transform.FindChild("Buttons/Button-END").GetComponent<UIButtonMessage>(), "OnClick", "MenuMain").profileWidget;
@@ -102,12 +102,12 @@ namespace Game.Tests
             string email = (string)Isolated.Run(typeof(QuickPlayTests), nameof(QuickPlayTests.Registered), _server.Port, data);
             _server.State.FindAccountByEmail(email).Experience = 240;
             string[] r = ((string)Isolated.Run(GetType(), nameof(LevelUp), _server.Port, data)).Split('|');
-            int xp = 240 + int.Parse(r[5]);
+            int xp = 240 + int.Parse(r[6]);
             Assert.InRange(xp, 450, 699);
             // Level 2 to 4: the popup pays level 4's reward (less the game's 25) and shows the
             // first content of rank 4.
-            Assert.Equal(new[] { "4-5", "40", "15", "True:Niveau atteint, tu debloques ::IDS_TXT_GAMPELAY_TYPE_CLASSIC IDS_TXT_DIFFICULTY_HARD" }, r.Take(4));
-            Assert.Equal("4 " + xp + "/700 " + (xp - 450) / 250f, r[4]);
+            Assert.Equal(new[] { "4-5", "Niveau 4 !", "40", "15", "True:Niveau atteint, tu debloques ::IDS_TXT_GAMPELAY_TYPE_CLASSIC IDS_TXT_DIFFICULTY_HARD" }, r.Take(5));
+            Assert.Equal("4 " + xp + "/700 " + (xp - 450) / 250f, r[5]);
             Assert.Equal(xp, _server.State.FindAccountByEmail(email).Experience);
         }
 

@@ -164,11 +164,14 @@ namespace Game.Tests
             return button.GetComponent<UIButton>().isEnabled;
         }
 
-        private static void Unlock(GameObject button)
+        /// <summary>The button's unlock, confirmed; answers what the popup asked.</summary>
+        private static string Unlock(GameObject button)
         {
             Click(button.transform.Find("Unlock").gameObject);
+            string asked = PopupManager.Instance.GetPopup<UnlockContentPopup>().Description.text;
             PopupManager.Instance.GetPopup<UnlockContentPopup>().Yes();
             Engine.RunFrames(30);
+            return asked;
         }
 
         private static void ShortOfTokens()
@@ -181,7 +184,7 @@ namespace Game.Tests
         /// <summary>
         /// At rank 1 only Classic Easy is open: Picture and Intruder, then Picture's Normal and Hard,
         /// are unlocked for tokens until none are left; then a game and the Empty unlock are refused
-        /// for want of tokens. Each unlock comes as the one before is being sent to the server; a second
+        /// for want of tokens. The popup asks the rank and the cost. Each unlock comes as the one before is being sent to the server; a second
         /// later nothing is left unsent. Answers "e-mail|tokens not yet sent".
         /// </summary>
         public static string Unlocks(int port, string dataPath)
@@ -195,7 +198,7 @@ namespace Game.Tests
             Assert.DoesNotContain(locked, Enabled);
             Assert.Equal("2 3 4", string.Join(" ", locked.Select(b => Label(b.transform, "LabelValue"))));
             Click(types.buttonImage);
-            Unlock(types.buttonIntrus);
+            Assert.Equal("Le niveau 2 ouvre IDS_TXT_RESULTS_TRAINING_SUBTITLE_M3 IDS_TXT_DIFFICULTY_EASY. Le debloquer pour ~5~0 jetons ?", Unlock(types.buttonIntrus));
             Unlock(types.buttonImage);
             Assert.Equal(250, TokenManager.Instance.GetTokens);
             Assert.True(Enabled(types.buttonIntrus) && Enabled(types.buttonImage) && !Enabled(types.buttonEmpty));

@@ -57,7 +57,7 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// B asks A, withdraws and asks again; C asks A; A declines B, accepts C, then deletes C.
+        /// B asks A, withdraws and asks again; C asks A with the call's message; A declines B, accepts C, then deletes C.
         /// Answers A's incoming requests | B's outgoing after the withdrawal | A's friends | after the deletion, each "account:message".
         /// </summary>
         public static string Friends(int port, string dataPath)
@@ -66,15 +66,15 @@ namespace Game.Tests
             string a = Me(), email = PlayerPrefs.GetString("emailAddress"), password = PlayerPrefs.GetString("password");
             Func<string, IncomingFriendRequest[]> requests = origin => Call<GetFriendRequestEventArgs>((ok, err) => FriendServices.GetFriendRequests((s, e) => ok(e), err, origin)).Requests;
             Func<string> friends = () => string.Join(",", Call<GetFriendEventArgs>((ok, err) => FriendServices.GetFriends((s, e) => ok(e), err)).Friends.Select(f => f.Account_id));
-            Action<string> ask = message => Assert.True(Done((ok, err) => FriendServices.CreateFriendRequest(ok, err, new[] { new OutgoingFriendRequest { Account_id = a, Message = message } })));
+            Action<string, string> ask = (message, callMessage) => Assert.True(Done((ok, err) => FriendServices.CreateFriendRequest(ok, err, new[] { new OutgoingFriendRequest { Account_id = a, Message = message } }, callMessage)));
 
             string b = SignUp("b" + a + "@joueur.example");
-            ask("salut");
+            ask("salut", null);
             Assert.True(Done((ok, err) => FriendServices.CancelFriendRequest(ok, err, new[] { a })));
             string withdrawn = requests("OUTGOING").Length.ToString();
-            ask("on joue ?");
+            ask("on joue ?", "ignore");
             string c = SignUp("c" + a + "@joueur.example");
-            ask("bonjour");
+            ask(null, "bonjour");
             LogIn(email, password);
             string incoming = string.Join(",", requests("INCOMING").Select(q => q.Requester_id + ":" + q.Message));
             Assert.True(Done((ok, err) => FriendServices.DeclineFriendRequest(ok, err, new[] { b })));
@@ -113,7 +113,7 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// Account info; password change; logout; reset of the forgotten password while logged out; Facebook register and connect.
+        /// Account info; password change (refused with a wrong old password); logout; reset of the forgotten password while logged out; Facebook register and connect.
         /// Answers the e-mail and connected flag read back | the e-mail | logins with the old and new passwords after the change,
         /// then after the reset | the session logged out | the Facebook session's account.
         /// </summary>
@@ -130,6 +130,10 @@ namespace Game.Tests
                 return (session != null && session.IsSucceed) + ",";
             };
             var info = Call<AccountEventArgs>((ok, err) => AccountServices.GetAccountInfo((s, e) => ok(e), err, Me()));
+            string refused = null;
+            AccountServices.ChangePassword((s, e) => refused = "accepted", (s, e) => refused = "refused", "faux", "autre");
+            Assert.True(Engine.RunUntil(() => refused != null, 5f));
+            Assert.Equal("refused", refused);
             Assert.True(Done((ok, err) => AccountServices.ChangePassword(ok, err, password, "nouveau")));
             string logins = logIn(password) + logIn("nouveau"), ended = ServiceManager.Instance.CurrentSession.SessionID;
             Assert.True(Done((ok, err) => AccountServices.Logout(ok, err)));
