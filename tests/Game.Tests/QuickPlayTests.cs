@@ -168,8 +168,9 @@ namespace Game.Tests
         private static string Unlock(GameObject button)
         {
             Click(button.transform.Find("Unlock").gameObject);
-            string asked = PopupManager.Instance.GetPopup<UnlockContentPopup>().Description.text;
-            PopupManager.Instance.GetPopup<UnlockContentPopup>().Yes();
+            UnlockContentPopup popup = PopupManager.Instance.GetPopup<UnlockContentPopup>();
+            string asked = popup.Description.text;
+            popup.Yes();
             Engine.RunFrames(30);
             return asked;
         }
@@ -184,8 +185,9 @@ namespace Game.Tests
         /// <summary>
         /// At rank 1 only Classic Easy is open: Picture and Intruder, then Picture's Normal and Hard,
         /// are unlocked for tokens until none are left; then a game and the Empty unlock are refused
-        /// for want of tokens. The popup asks the rank and the cost. Each unlock comes as the one before is being sent to the server; a second
-        /// later nothing is left unsent. Answers "e-mail|tokens not yet sent".
+        /// for want of tokens. The popup asks the rank and the cost. Each unlock comes as the one before
+        /// is being sent to the server; a second later nothing is left unsent. Answers "e-mail|tokens
+        /// not yet sent".
         /// </summary>
         public static string Unlocks(int port, string dataPath)
         {
