@@ -98,8 +98,7 @@ public class GameInitialiser : MonoBehaviour
                 }
 
                 HandleEnterGameOnRequestFailed();
-                // Breaking here still runs the rest of the coroutine, so an online login is
-                // attempted even after the offline entry was started.
+                // The local setup below still runs for the offline game; the login does not.
                 break;
             }
             yield return null;
@@ -112,6 +111,10 @@ public class GameInitialiser : MonoBehaviour
 
         GameGlobals.LoadInitialPicturesList();
         ProfileManager.Instance.LoadProfileConfigFromLocal();
+        if (timeout < 0)
+        {
+            yield break;
+        }
         _isEnteringGame = false;
         // Set to 1 up front so the update is not seen as finished before the pack check recomputes
         // the real count.

@@ -267,7 +267,7 @@ public class NetworkManager : MonoBehaviour
 		//SecretKey for PlayLive action
 		ServiceManager.Instance.SecretKey = "YOUR_SECRET_KEY";
 		//Set Http address for request
-		ServiceManager.Instance.HttpHost = "http://quiz-backend.example";
+		ServiceManager.Instance.HttpHost = "https://quiz-backend.example";
 
 		_sendUpdateTokensExpTimer = 0;
 		_sendUpdateTokensExpMaxTimer = 1.0f;

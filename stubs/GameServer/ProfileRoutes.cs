@@ -39,8 +39,7 @@ namespace GameServer
                 ["Points"] = rounds.Sum(round => round.Score),
                 ["TotalAnswersCorrect"] = 0,
                 ["TotalAnswersWrong"] = 0,
-                // Whole seconds: the client parses this text with its current culture.
-                ["TotalTimeAnsweringQuestionsSeconds"] = (rounds.Sum(round => (long)round.TimeMs) / 1000).ToString(CultureInfo.InvariantCulture),
+                ["TotalTimeAnsweringQuestionsSeconds"] = (rounds.Sum(round => (long)round.TimeMs) / 1000.0).ToString(CultureInfo.InvariantCulture),
                 ["LastCoinIncrementDateTime"] = ServerState.Time(account.LastCoinIncrement)
             };
         }

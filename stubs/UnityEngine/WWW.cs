@@ -77,7 +77,7 @@ namespace UnityEngine
         {
         }
 
-        /// <summary>Rewrites a URL onto the mapped local address; null when the host is not mapped.</summary>
+        /// <summary>Rewrites a URL (http or https) onto the mapped local address, over plain HTTP; null when the host is not mapped.</summary>
         internal static string MapUrl(string url)
         {
             Uri uri;

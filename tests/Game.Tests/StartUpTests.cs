@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using Assets.Scripts.GamePlay;
@@ -22,6 +23,7 @@ namespace Game.Tests
             Game.Tests.Launch.Start();
             int downloads = Engine.LogLines.Count(l => l.StartsWith("Pack ") && l.EndsWith(" updated"));
             Assert.Empty(Engine.Exceptions);
+            Assert.DoesNotContain(Engine.LogLines, l => l.Contains("URL: http://"));
             return string.Join("|", Application.loadedLevelName, PlayerPrefs.GetString("emailAddress"),
                 TokenManager.Instance.GetTokens, PlayerPrefs.GetString("Classic_EasyMD5"), downloads);
         }
@@ -48,6 +50,33 @@ namespace Game.Tests
             Assert.Equal("MenuMain", second[0]);
             Assert.Equal(first[1], second[1]);
             Assert.Equal(1, _server.State.GetAccounts().Count(a => a.Email == first[1]));
+        }
+
+        /// <summary>A launch on a device that writes decimals with a comma; answers the loaded profile's account.</summary>
+        public static string LaunchWithCommaDecimals(int port, string dataPath)
+        {
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = CultureInfo.GetCultureInfo("fr-FR");
+            try
+            {
+                Launch(port, dataPath);
+                return GameGlobals.playerProfile.AccountID;
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
+        }
+
+        [Fact]
+        public void TheProfileLoadsOnADeviceThatWritesDecimalsWithAComma()
+        {
+            string data = Game.Tests.Launch.TempFolder();
+            string account = (string)Isolated.Run(GetType(), nameof(LaunchWithCommaDecimals), _server.Port, data);
+            var match = new GameServer.Match { Id = 9001, AccountId = account };
+            match.Rounds[1] = new GameServer.RoundStat { Score = 3, TimeMs = 1500 };
+            _server.State.Matches[match.Id] = match;
+            Assert.Equal(account, Isolated.Run(GetType(), nameof(LaunchWithCommaDecimals), _server.Port, data));
         }
 
         [Fact]
@@ -91,6 +120,22 @@ namespace Game.Tests
             Assert.Equal("MenuMain", result[1]);
             Assert.Equal(string.Empty, result[2]);
             Assert.NotNull(_server.State.GetAccountByEmail(result[3]));
+        }
+
+        /// <summary>A launch whose ping goes unanswered while the server answers; answers how often the game was entered.</summary>
+        public static int LaunchWithoutPing(int port, string dataPath)
+        {
+            Game.Tests.Launch.Prepare(port, dataPath);
+            EngineSettings.HostMap.Remove("8.8.8.8");
+            Assert.True(Game.Tests.Launch.Start());
+            Engine.RunFrames(300);
+            return Engine.LogLines.Count(l => l == "GAME IS STARTING");
+        }
+
+        [Fact]
+        public void AnUnansweredPingEntersTheGameOfflineOnce()
+        {
+            Assert.Equal(1, Isolated.Run(GetType(), nameof(LaunchWithoutPing), _server.Port, Game.Tests.Launch.TempFolder()));
         }
 
         [Fact]

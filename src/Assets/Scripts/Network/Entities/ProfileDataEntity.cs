@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Globalization;
 
 using Assets.Scripts.Common;
 using Assets.Scripts.Tools;
@@ -54,9 +55,8 @@ namespace Assets.Scripts.Network.Entities
                 ret.Points = ServiceManager.Instance.DecodeInteger(data, "Points");
 				ret.TotalAnswersCorrect = ServiceManager.Instance.DecodeInteger(data, "TotalAnswersCorrect");
 				ret.TotalAnswersWrong = ServiceManager.Instance.DecodeInteger(data, "TotalAnswersWrong");
-				// float.Parse uses the current culture, so a decimal point may fail to parse on
-				// some locales.
-				ret.TotalTimeAnsweringQuestionsSeconds = float.Parse(ServiceManager.Instance.DecodeString(data, "TotalTimeAnsweringQuestionsSeconds"));
+				// The server writes a decimal point, whatever the device's locale.
+				ret.TotalTimeAnsweringQuestionsSeconds = float.Parse(ServiceManager.Instance.DecodeString(data, "TotalTimeAnsweringQuestionsSeconds"), CultureInfo.InvariantCulture);
 				ret.LastCoinIncremental = ServiceManager.Instance.DecodeString(data,"LastCoinIncrementDateTime");
 
                 // The current session's account ID takes precedence over one in the data.
