@@ -252,7 +252,7 @@ public class FriendServices  {
 		
 		if(requestOrigin != null)
 		{
-			fields.Add("account_id", requestOrigin);
+			fields.Add("request_origin", requestOrigin);
 		}
 		if(limit > 0)
 		{

@@ -99,12 +99,12 @@ namespace GameServer
         }
 
         /// <summary>
-        /// {account_id:"INCOMING"|"OUTGOING"} -> [{requester_id, recipient_id, fullname (the other party's),
+        /// {request_origin:"INCOMING"|"OUTGOING"} -> [{requester_id, recipient_id, fullname (the other party's),
         /// nickname, privacy_level, message, list_id, creation_time}].
         /// </summary>
         private static ApiResult GetFriendRequests(ApiRequest r)
         {
-            bool outgoing = r.Param("account_id") == "OUTGOING";
+            bool outgoing = r.Param("request_origin") == "OUTGOING";
             JsonArray list = new JsonArray();
             foreach (FriendRequestRecord request in r.State.FriendRequests.Where(q => (outgoing ? q.RequesterId : q.RecipientId) == r.Account.Id))
             {

@@ -58,7 +58,7 @@ namespace Game.Tests
 
         /// <summary>
         /// B asks A, withdraws and asks again; C asks A with the call's message; A declines B, accepts C, then deletes C.
-        /// Answers A's incoming requests | B's outgoing after the withdrawal | A's friends | after the deletion, each "account:message".
+        /// Answers A's incoming requests, each "account:message" | B's outgoing after the withdrawal:after asking again | A's friends | after the deletion.
         /// </summary>
         public static string Friends(int port, string dataPath)
         {
@@ -73,6 +73,7 @@ namespace Game.Tests
             Assert.True(Done((ok, err) => FriendServices.CancelFriendRequest(ok, err, new[] { a })));
             string withdrawn = requests("OUTGOING").Length.ToString();
             ask("on joue ?", "ignore");
+            withdrawn += ":" + string.Join(",", requests("OUTGOING").Select(q => q.Recipient_id));
             string c = SignUp("c" + a + "@joueur.example");
             ask(null, "bonjour");
             LogIn(email, password);
@@ -81,7 +82,7 @@ namespace Game.Tests
             Assert.True(Done((ok, err) => FriendServices.AcceptFriendRequest(ok, err, new[] { new AcceptedFriendRequest { Account_id = c } })));
             string accepted = friends() + ":" + requests("INCOMING").Length;
             Assert.True(Done((ok, err) => FriendServices.DeleteFriend(ok, err, c)));
-            return string.Join("|", incoming.Replace(b, "B").Replace(c, "C"), withdrawn, accepted.Replace(c, "C"), friends());
+            return string.Join("|", incoming.Replace(b, "B").Replace(c, "C"), withdrawn.Replace(a, "A"), accepted.Replace(c, "C"), friends());
         }
 
         [Fact]
@@ -89,7 +90,7 @@ namespace Game.Tests
         {
             string[] r = ((string)Isolated.Run(GetType(), nameof(Friends), _server.Port, Launch.TempFolder())).Split('|');
             Assert.Equal("B:on joue ?,C:bonjour", r[0]);
-            Assert.Equal("0", r[1]);
+            Assert.Equal("0:A", r[1]);
             Assert.Equal("C:0", r[2]);
             Assert.Equal("", r[3]);
         }
