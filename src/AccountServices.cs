@@ -185,9 +185,10 @@ public class AccountServices
 			(s,e) =>
 		    {
 			   // onSuccess runs first, so handlers see the session before the timestamps exist. If
-			   // CreateSessionEventArgs failed, CurrentSession is still the previous one (or
-			   // null), and the keys below use that account id.
+			   // CreateSessionEventArgs failed, CurrentSession is still the previous one, and the
+			   // keys below use that account id; with none, nothing is written.
 			   if (onSuccess != null) onSuccess(s, AccountServices.CreateSessionEventArgs(e.ToString(), true, true));
+			   if (ServiceManager.Instance.CurrentSession == null) return;
 			   // "#" is the missing-key default, marking a key that has never been written.
 			   if(PlayerPrefs.GetString("lastTimeOfOfflineRefillToken" + ServiceManager.Instance.CurrentSession.AccountID,"#")=="#")
 			   {

@@ -1278,6 +1278,7 @@ public class NetworkManager : MonoBehaviour
         }
 
         _whileRetrievingAD = true;
+        _timeoutAD = 0;
 
         GetCymeroMobileAds(delegate(CymeroMobileAdEntity ad) {
             if (ad == null)

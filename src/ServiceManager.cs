@@ -233,7 +233,11 @@ public class ServiceManager
     /// <returns></returns>
     public bool DecodeBool(Hashtable data, string key)
     {
-        return this.DecodeBool(data[key].ToString());
+        if (data[key] != null)
+        {
+            return this.DecodeBool(data[key].ToString());
+        }
+        return false;
     }
 
     /// <summary>
@@ -448,6 +452,7 @@ public class ServiceManager
             if (callback != null)
                 callback(true);
         }
+        call.Dispose();
     }
 
     #region Ping

@@ -129,8 +129,6 @@ public class SocialFramework : MonoBehaviour {
             // Friends are requested only after the profile request succeeds.
             Facebook.instance.graphRequest("me?fields=id,name", HTTPVerb.GET, delegate(string error, object obj){
                 
-                var a = obj.ToString();
-                
                 if(error != null)
                 {
                     if(listOfCallbacks["loginCallback"] != null)
@@ -142,6 +140,8 @@ public class SocialFramework : MonoBehaviour {
                     Debug.LogError(error);
                     return;
                 }
+                
+                var a = obj.ToString();
                 
                 var data = obj as IDictionary;
                 
@@ -238,7 +238,7 @@ public class SocialFramework : MonoBehaviour {
     private void Update()
     {
         // Each frame adds timeOfOneFrame to every pending slot. A login still pending after 30
-        // accumulated seconds gets false and its slot is freed.
+        // accumulated seconds gets false and its slot is freed; a free slot starts again from 0.
         for (int i = 0; i < listOfCallbacks.Count; i ++){
             string key = listOfNameCallbacks[i];
             if (listOfCallbacks[key] != null) {
@@ -252,6 +252,8 @@ public class SocialFramework : MonoBehaviour {
                     listOfCallbacks[key](false);
                     listOfCallbacks[key] = null;
                 }
+            }else{
+                delayOfCallbacks[i] = 0;
             }
         }
     }
@@ -412,6 +414,7 @@ public class SocialPerson
         
         // onEndLoad runs whether or not the request reported an error.
         avatar = www.texture;
+        www.Dispose();
 
         if(onEndLoad != null)
             onEndLoad();

@@ -46,13 +46,17 @@ public class SocialClass : ISocialPlatform
     }
 
     /// <summary>
-    /// With an empty array nothing is reported and finishedCallback never runs. The counters are
+    /// With an empty array nothing is reported and finishedCallback runs at once. The counters are
     /// static and reset on each call, so overlapping calls share one count.
     /// </summary>
     public void CopyBelviniaAchievementsToGameCenter(IAchievement[] achievements , Action finishedCallback)
     {
         _numberOfUpdatedAchievements = 0;
         _numberOfAchievementsToUpdate =  achievements.Length;
+        if (_numberOfAchievementsToUpdate == 0)
+        {
+            finishedCallback.Invoke();
+        }
         for(int i= 0 ; i < achievements.Length ; i++)
         {
             ReportProgressGameCenter(

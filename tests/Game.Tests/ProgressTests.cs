@@ -45,6 +45,9 @@ namespace Game.Tests
             bool flag = TopHUD.Instance.newAchievementNotification.activeSelf;
             var screen = Open<AchievementsController>(TopHUD.Instance, "AchievementClick", "MenuAchievements");
             var rows = screen.draggablePanel.GetComponentsInChildren<AchievementsRow>().Where(r => r.tokenFace.gameObject.activeSelf);
+            bool copied = false;
+            SocialClass.Instance.CopyBelviniaAchievementsToGameCenter(new UnityEngine.SocialPlatforms.IAchievement[0], () => copied = true);
+            Assert.True(copied);
             Assert.Empty(Engine.Exceptions);
             return string.Join("|", listed, flag, screen.achievementsCountLabel.text,
                 string.Join(";", rows.Select(r => r.title.text + "," + r.description1.text + "," + r.newUnviewed.gameObject.activeSelf)),
