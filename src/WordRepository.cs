@@ -286,7 +286,7 @@ public class WordRepository {
                 id = split[0],
                 round = int.Parse(split[1]),
                 segments = WordCutter.Cut(split[2], gameplayType),
-                averageTime = float.Parse(split[3].Trim()),
+                averageTime = float.Parse(split[3].Trim(), System.Globalization.CultureInfo.InvariantCulture),
                 category = split[4],
                 hint = split[5],
                 expectedResult = ExtractAndClearSegment(split[2], gameplayType),

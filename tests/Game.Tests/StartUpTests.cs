@@ -69,14 +69,24 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void TheProfileLoadsOnADeviceThatWritesDecimalsWithAComma()
+        public void TheProfileAndAPackWithDecimalsLoadOnADeviceThatWritesAComma()
         {
             string data = Game.Tests.Launch.TempFolder();
             string account = (string)Isolated.Run(GetType(), nameof(LaunchWithCommaDecimals), _server.Port, data);
             var match = new GameServer.Match { Id = 9001, AccountId = account };
             match.Rounds[1] = new GameServer.RoundStat { Score = 3, TimeMs = 1500 };
             _server.State.Matches[match.Id] = match;
-            Assert.Equal(account, Isolated.Run(GetType(), nameof(LaunchWithCommaDecimals), _server.Port, data));
+            string pack = Path.Combine(_server.Resources, "Question/Normal/Intruder_Easy.qes");
+            string shipped = File.ReadAllText(pack);
+            File.AppendAllText(pack, "\nzz01;1;CHA|?ZO|PEAU#;10.5;Habit;Se porte sur la tete");
+            try
+            {
+                Assert.Equal(account, Isolated.Run(GetType(), nameof(LaunchWithCommaDecimals), _server.Port, data));
+            }
+            finally
+            {
+                File.WriteAllText(pack, shipped);
+            }
         }
 
         [Fact]
