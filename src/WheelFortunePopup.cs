@@ -20,10 +20,11 @@ public class WheelFortunePopup : BasePopup {
     }
 
     /// <summary>
-    /// Any press, down or up, closes the popup and runs the callback, so FillUp must run before the
-    /// popup is shown.
+    /// A press closes the popup and runs the callback once; its release does nothing. FillUp must
+    /// run before the popup is shown.
     /// </summary>
     void OnPress(bool isDown) {
+        if (!isDown) return;
         base.No();
         callback();
     }

@@ -15,7 +15,7 @@ namespace Game.Tests
             _server = server;
         }
 
-        /// <summary>Spins the wheel, closes the reward popup (its title shows the win) and waits for the tokens; answers the landed piece's tokens.</summary>
+        /// <summary>Spins the wheel, taps the reward popup (its title shows the win) and waits for the tokens; answers the landed piece's tokens.</summary>
         private static int Spin(WheelOfFortuneManager manager)
         {
             manager.wheelController.SendMessage("Spin");
@@ -23,6 +23,7 @@ namespace Game.Tests
             int landed = manager.wheelController.GetComponentsInChildren<PieceWheel>().Single(p => p.body.spriteName == "wof_partofwhellSelected").tokenValue;
             Assert.Equal("Tu gagnes " + landed + " jetons !", PopupManager.Instance.GetPopup<WheelFortunePopup>().Title.text);
             PopupManager.Instance.GetPopup<WheelFortunePopup>().SendMessage("OnPress", true);
+            PopupManager.Instance.GetPopup<WheelFortunePopup>().SendMessage("OnPress", false);
             Assert.True(Engine.RunUntil(() => manager.ButtonsContinueReplay.activeSelf, 10f));
             return landed;
         }
