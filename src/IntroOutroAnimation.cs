@@ -54,8 +54,8 @@ public class IntroOutroAnimation : MonoBehaviour
         }
         this.beingPlayed = true;
         // Total length is the latest delay + duration over all steps, e.g. steps (0, 0.5) and
-        // (0.3, 0.4) give 0.7, plus globalOutroDelay.
-        timeIntroPredictedTime = Mathf.Max(steps.Select(x => x.delay + x.duration).ToArray())+globalOutroDelay;
+        // (0.3, 0.4) give 0.7, plus globalIntroDelay.
+        timeIntroPredictedTime = Mathf.Max(steps.Select(x => x.delay + x.duration).ToArray())+globalIntroDelay;
         timeIntroStart = DateTime.Now;
         StartCoroutine(PlayIntroAnimation());
         return timeIntroPredictedTime;
@@ -63,12 +63,12 @@ public class IntroOutroAnimation : MonoBehaviour
 
     public float PlayOutro()
     {
-        this.beingPlayed = true;
         FindAllAdequate();
         if (steps.Count == 0)
         {
             return 0.0f;
         }
+        this.beingPlayed = true;
         // If the outro starts before the intro's predicted end, the outro waits for the remainder,
         // so the two do not overlap, and that wait is added to the reported time.
         var timeTook = DateTime.Now - timeIntroStart;
@@ -122,9 +122,9 @@ public class IntroOutroAnimation : MonoBehaviour
             yield return new WaitForSeconds(delayOffsets[i]);
             IntroStep(steps[i]);
         }
-        // The list is not empty here, because PlayIntro returns before starting this coroutine
-        // when there are no steps.
-        yield return new WaitForSeconds(delayOffsets.Last());
+        // Waits until the latest tween ends. The list is not empty here, because PlayIntro returns
+        // before starting this coroutine when there are no steps.
+        yield return new WaitForSeconds(Mathf.Max(steps.Select(x => x.delay + x.duration).ToArray()) - steps.Last().delay);
         this.beingPlayed = false;
         if (introCallback != null)
         {

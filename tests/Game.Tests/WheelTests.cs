@@ -29,7 +29,7 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// One launch; on the wheel: closes the first-time help, spins, tries to buy a spin (unpaid), buys one
+        /// One launch; on the wheel: still animating 0.2 s into its 0.5 s slide-in, closes the first-time help, spins, tries to buy a spin (unpaid), buys one
         /// (paid by the test), spins again and continues to the menu. Answers the level the launch entered.
         /// </summary>
         public static string LaunchAndSpin(int port, string dataPath, Func<string, int> serverTokens)
@@ -40,6 +40,8 @@ namespace Game.Tests
             if (level == "WheelFortune")
             {
                 Engine.RunFrames(2);
+                Engine.RunUntil(() => false, 0.2f);
+                Assert.True(IntroOutroAnimation.AnimationBeingPlayed);
                 var manager = UnityEngine.Object.FindObjectOfType<WheelOfFortuneManager>();
                 Assert.True(Engine.RunUntil(() => PopupManager.Instance.IsPopupVisible<HelpPopup>(), 10f));
                 PopupManager.Instance.GetPopup<HelpPopup>().Ok();
