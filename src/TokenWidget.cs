@@ -153,6 +153,9 @@ public class TokenWidget : MonoBehaviour
 	private IEnumerator PullSlidingPanelDown(int countToken, int countDiff, Action callback)
 	{
 		var tween = GetComponent<TweenPosition>();
+		// The slide up of an earlier gain left its delay and finish handler on the tween.
+		tween.delay = 0;
+		tween.onFinished = null;
 		tween.Reset();
 		tween.Play(true);
 		// Waits 1.5 times the tween duration so the panel is fully down before counting starts.

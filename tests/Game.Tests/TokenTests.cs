@@ -19,7 +19,7 @@ namespace Game.Tests
             get { return ProfileManager.Instance.GetAccountID; }
         }
 
-        /// <summary>Spends 25, earns 40, then spends more than is left; the server gets each change at the next sync.</summary>
+        /// <summary>Spends 25, earns 40, then spends more than is left; the server gets each change at the next sync. Then two animated gains.</summary>
         public static void SpendAndEarn(int port, string dataPath, Func<string, int> serverTokens)
         {
             Launch.Prepare(port, dataPath);
@@ -34,6 +34,21 @@ namespace Game.Tests
                 Assert.Equal(balances[i], serverTokens(Account));
                 Assert.Equal(balances[i] + "/150", TopHUD.Instance.tokenWidget.CountToken.text);
             }
+            // A widget that slides down to count (from y 100 to 0): a second gain slides it down
+            // as the first did, and each caller hears once.
+            TokenWidget widget = TopHUD.Instance.tokenWidget;
+            widget.isSlidingDown = true;
+            TweenPosition slide = widget.gameObject.AddComponent<TweenPosition>();
+            slide.from = new Vector3(0f, 100f, 0f);
+            slide.duration = 0.3f;
+            string heard = "";
+            TokenManager.Instance.AddTokens(5, null, () => heard += "first ");
+            Assert.True(Engine.RunUntil(() => heard != "", 20f));
+            TokenManager.Instance.AddTokens(5, null, () => heard += "second");
+            Engine.RunUntil(() => false, 0.5f);
+            Assert.Equal(Vector3.zero, widget.transform.localPosition);
+            Engine.RunUntil(() => false, 20f);
+            Assert.Equal("first second", heard);
             Assert.Empty(Engine.Exceptions);
         }
 
