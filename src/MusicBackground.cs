@@ -12,8 +12,9 @@ public class MusicBackground : MonoBehaviour
     void Start()
     {
         if (isMusicBackground) {
-            // At once, or this frame's Update would run with no audio source.
-            DestroyImmediate(this);
+            // At once, or this frame's Update would run with no audio source; the whole object, so
+            // its audio source does not stay beside the kept one.
+            DestroyImmediate(gameObject);
             return;
         }
 

@@ -29,7 +29,7 @@ public class MusicResultScreen : MonoBehaviour
     void Start()
     {
         if (isMusicResultScreen) {
-            DestroyObject(this);
+            DestroyObject(gameObject);
             return;
         }
 

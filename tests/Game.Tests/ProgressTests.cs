@@ -210,7 +210,7 @@ namespace Game.Tests
         /// <summary>
         /// The main menu's English button, then its French one, each followed by the options
         /// screen (a self-localising title and a label the screen sets) and back with Escape. Answers the
-        /// language and what the screen showed after each.
+        /// language, what the screen showed after each and its number of music sources.
         /// </summary>
         public static string Languages(int port, string dataPath)
         {
@@ -221,7 +221,8 @@ namespace Game.Tests
                 var menu = Object.FindObjectOfType<MainMenuScreen>();
                 menu.SendMessage(button);
                 var options = Open<OptionsMenuScreen>(menu, "Settings", "MenuOptions");
-                shown.Add(Localization.instance.currentLanguage + ":" + Texts(options, "Title") + "," + Texts(options.buttonFacebook.transform, "Label"));
+                shown.Add(Localization.instance.currentLanguage + ":" + Texts(options, "Title") + "," + Texts(options.buttonFacebook.transform, "Label")
+                    + "," + Object.FindObjectsOfType<AudioSource>().Length);
                 Input.PressKey(KeyCode.Escape);
                 QuickPlayTests.Load("MenuMain");
             }
@@ -232,7 +233,7 @@ namespace Game.Tests
         [Fact]
         public void TheMenuSwitchesTheLanguage()
         {
-            Assert.Equal("English:Settings,Facebook login|French:Reglages,Connexion Facebook",
+            Assert.Equal("English:Settings,Facebook login,1|French:Reglages,Connexion Facebook,1",
                 Isolated.Run(GetType(), nameof(Languages), _server.Port, Launch.TempFolder()));
         }
     }
