@@ -11,8 +11,9 @@ public class ScreenFlowManager : MonoBehaviour
 	public static ScreenFlowManager Instance = null;
     static bool notSureWhyINeedThis;
     static bool transitionStarted;
-    // Use this for initialization
-    void Start () 
+    // Use this for initialization; in Awake, so Instance is set before any scene script's Start
+    // asks for a scene change.
+    void Awake () 
     {
         if(notSureWhyINeedThis)
         {
