@@ -10,8 +10,8 @@ public class AnchorClipping : MonoBehaviour
 
         Bounds bounds = NGUIMath.CalculateAbsoluteWidgetBounds(matcher.transform);
         // The clip centre sits one matcher width right of the matcher's centre, with the same
-        // width. This runs only once, at Start.
-        thispanelref.clipRange = new Vector4(bounds.center.x + bounds.size.x, bounds.center.y, bounds.size.x, thispanelref.clipRange.y);
+        // width; the height is kept. This runs only once, at Start.
+        thispanelref.clipRange = new Vector4(bounds.center.x + bounds.size.x, bounds.center.y, bounds.size.x, thispanelref.clipRange.w);
     }
 
 }

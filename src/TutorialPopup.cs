@@ -37,7 +37,8 @@ public class TutorialPopup : BasePopup {
             return x.name.CompareTo(y.name);
         });
 
-        // actualPage is never reset here, so refilling a used popup resumes at the old page index.
+        // A refilled popup starts again at its first page.
+        actualPage = 0;
         pages[actualPage].ShowPage();
         pageCounter.text = "1 / " + pages.Count;
 

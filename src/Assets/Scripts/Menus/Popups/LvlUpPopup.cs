@@ -245,12 +245,14 @@ namespace Assets.Scripts.Menus.Popups
         }
 
         /// <summary>
-        /// Both screens are reset on hide so a later Init starts from neither one active.
+        /// Both screens are reset on hide so a later Init starts from neither one active, and the
+        /// share button a post hid is shown again for the next level.
         /// </summary>
         protected override void OnHide()
         {
             UnlockScreen.SetActive(false);
             ToUnlockScreen.SetActive(false);
+            transform.FindChild("ButtonFB").gameObject.SetActive(true);
         }
 
         /// <summary>
