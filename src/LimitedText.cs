@@ -27,19 +27,18 @@ public class LimitedText : MonoBehaviour
         var realWidth = label.font.CalculatePrintedSize(label.text, false, UIFont.SymbolStyle.None).x;
         var dotsWidth = label.font.CalculatePrintedSize("..", false, UIFont.SymbolStyle.None).x;
         var performedManipulation = false;
-        // Room for the dots is reserved before measuring. Width is measured before a character is
-        // removed, so the result can end one character shorter than needed.
+        // Room for the dots is reserved; the width is measured again after each removed character.
         while (label.text.Length > 0 && realWidth+dotsWidth > maxWidth)
         {
             performedManipulation = true;
-            realWidth = label.font.CalculatePrintedSize(label.text, false, UIFont.SymbolStyle.None).x;
             label.text = label.text.Substring(0, label.text.Length - 1);
+            realWidth = label.font.CalculatePrintedSize(label.text, false, UIFont.SymbolStyle.None).x;
         }
         if (performedManipulation)
         {
-            // lastText still holds the untrimmed text, so Update runs Cut again once on the
-            // shortened text.
+            // lastText takes the trimmed text, so Update does not cut it again.
             label.text += "..";
+            lastText = label.text;
         }
     }
 }

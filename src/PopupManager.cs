@@ -78,7 +78,7 @@ public class PopupManager : MonoBehaviour {
         if (showPopups.Count > 0) {
             actualPopup = showPopups.Pop();
             actualPopup.gameObject.SetActive(true);
-            DarkMask.gameObject.SetActive(actualPopup.name != "ExitGamePopup");
+            DarkMask.gameObject.SetActive(actualPopup.name != "ExitGamePopup" && actualPopup.name != "LoadingPopup");
         }
         else {
             actualPopup = null;

@@ -123,8 +123,8 @@ public class WheelFortuneEdit : MonoBehaviour {
 
         // Create SelectedPiece
         piece = GameObject.Instantiate(prefabPieceWheel, transform.position, Quaternion.identity) as GameObject;
-        // The selection marker is parented to the wheel root, not to "Wheel", so Clean does not
-        // destroy it and each rebuild adds another.
+        // The selection marker is parented to the wheel root, not to "Wheel"; Clean removes the
+        // earlier one.
         piece.transform.parent = transform;
 
         piece.transform.FindChild("Body").localScale = new Vector3(240, 125, 1);
@@ -175,6 +175,10 @@ public class WheelFortuneEdit : MonoBehaviour {
         while (wheelPart.GetChildCount() > 0)
         {
             GameObject.DestroyImmediate(wheelPart.GetChild(0).gameObject);
+        }
+        while (transform.FindChild("SelectedPiece") != null)
+        {
+            GameObject.DestroyImmediate(transform.FindChild("SelectedPiece").gameObject);
         }
     }
 }
