@@ -15,7 +15,7 @@ namespace Game.Tests
             _server = server;
         }
 
-        /// <summary>Spins the wheel, closes the reward popup (its title shows the win) and waits for the tokens; answers the landed piece's tokens.</summary>
+        /// <summary>Spins the wheel, taps the reward popup (its title shows the win) and waits for the tokens; answers the landed piece's tokens.</summary>
         private static int Spin(WheelOfFortuneManager manager)
         {
             manager.wheelController.SendMessage("Spin");
@@ -23,12 +23,13 @@ namespace Game.Tests
             int landed = manager.wheelController.GetComponentsInChildren<PieceWheel>().Single(p => p.body.spriteName == "wof_partofwhellSelected").tokenValue;
             Assert.Equal("Tu gagnes " + landed + " jetons !", PopupManager.Instance.GetPopup<WheelFortunePopup>().Title.text);
             PopupManager.Instance.GetPopup<WheelFortunePopup>().SendMessage("OnPress", true);
+            PopupManager.Instance.GetPopup<WheelFortunePopup>().SendMessage("OnPress", false);
             Assert.True(Engine.RunUntil(() => manager.ButtonsContinueReplay.activeSelf, 10f));
             return landed;
         }
 
         /// <summary>
-        /// One launch; on the wheel: closes the first-time help, spins, tries to buy a spin (unpaid), buys one
+        /// One launch; on the wheel: still animating 0.2 s into its 0.5 s slide-in, closes the first-time help, spins, tries to buy a spin (unpaid), buys one
         /// (paid by the test), spins again and continues to the menu. Answers the level the launch entered.
         /// </summary>
         public static string LaunchAndSpin(int port, string dataPath, Func<string, int> serverTokens)
@@ -39,6 +40,8 @@ namespace Game.Tests
             if (level == "WheelFortune")
             {
                 Engine.RunFrames(2);
+                Engine.RunUntil(() => false, 0.2f);
+                Assert.True(IntroOutroAnimation.AnimationBeingPlayed);
                 var manager = UnityEngine.Object.FindObjectOfType<WheelOfFortuneManager>();
                 Assert.True(Engine.RunUntil(() => PopupManager.Instance.IsPopupVisible<HelpPopup>(), 10f));
                 PopupManager.Instance.GetPopup<HelpPopup>().Ok();
