@@ -119,17 +119,20 @@ public class TournamentLeaderboardsController : MonoBehaviour
 		PopupManager.Instance.ShowPopup<LoadingPopup>();
 		NetworkManager.Instance.GetTournamentLeaderboardScores(delegate(List<Score> _listOfScores)
 		{
-			if (currentIsFriend && _listOfScores.Count > 1)
+			if (currentIsFriend && _listOfScores != null && _listOfScores.Count > 1)
 			{
 				AchievementsProgressManager.Instance.IncrementProgress("HARRY_ACHI_31");
 			}
-			foreverAlone.gameObject.SetActive(currentIsFriend && _listOfScores.Count((Score x) => x.AccountID != ServiceManager.Instance.CurrentSession.AccountID) == 0);
+			// A failed request gives no list; IDs are compared without their hyphens, as
+			// PopulateLeaderboard does.
+			foreverAlone.gameObject.SetActive(currentIsFriend && _listOfScores != null && _listOfScores.Count((Score x) => x.AccountID.Replace("-", string.Empty) != ServiceManager.Instance.CurrentSession.AccountID) == 0);
 			if (_listOfScores == null || _listOfScores.Count == 0)
 			{
 				PopupManager.Instance.GetPopup<LoadingPopup>().Hide();
 				duringReloading = false;
-				// With nothing loaded on the global board, the view falls back to the top window.
-				if (!currentIsFriend && entriesRoot.transform.GetChildCount() == 0)
+				// With nothing loaded on the global board, the view falls back to the top window,
+				// unless that was the window asked.
+				if (!currentIsFriend && start > 0 && entriesRoot.transform.GetChildCount() == 0)
 				{
 					ScrollTop();
 				}
@@ -409,8 +412,8 @@ public class TournamentLeaderboardsController : MonoBehaviour
 		if (!duringReloading)
 		{
 			reloadFocusIsTop = true;
-			// A centre of 26 gives offset 1 and requests ranks 1 to 50.
-			Reload(BATCH_SIZE / 2 + 1);
+			// A centre of 25 gives offset 0 and requests ranks 1 to 50.
+			Reload(BATCH_SIZE / 2);
 		}
 	}
 

@@ -173,7 +173,7 @@ namespace Game.Tests
         /// The broadcaster login from the menu, then the tournament: the rounds menu, the four rounds
         /// (the mini leaderboard of each, its result screen; the bonus bought after the third), the
         /// wheel, the end-of-rounds popup, the rounds menu again, the leaderboard's pages (around the
-        /// player, the bottom, the Facebook friends), back to the main menu; then the hours pass
+        /// player, the bottom then the top, the Facebook friends), back to the main menu; then the hours pass
         /// until the tournament is over and its end popup shows. Answers, one per line: each round's
         /// "board|rank|score|correct"; the end-of-rounds popup "score,rank"; the rounds menu
         /// "buttons|rank|score|time"; the three pages; the end popup "rank,points,tokens won".
@@ -232,6 +232,8 @@ namespace Game.Tests
             seen.Add(Rows(board));
             board.ScrollBottom();
             seen.Add(Rows(board));
+            board.ScrollTop();
+            seen[seen.Count - 1] += "|" + Rows(board);
             FacebookAndroid.SetTestUser("fb-me", "Moi", new List<KeyValuePair<string, string>> { new KeyValuePair<string, string>("fb-0", "Rival 0"), new KeyValuePair<string, string>("fb-1", "Rival 1") });
             board.LogIntoFacebook();
             seen.Add(Rows(board));
@@ -326,7 +328,7 @@ namespace Game.Tests
             Assert.Equal(scores.Sum() + "," + final, seen[4]);
             Assert.Equal(string.Join("|", string.Join(" ", scores), final, scores.Sum(), Utils.StringToHarryTime(times.Sum())), seen[5]);
             Assert.Equal("50:" + (final - 24) + "-" + (final + 25) + ":" + final, seen[6]);
-            Assert.Equal("50:51-100:" + final, seen[7]);
+            Assert.Equal("50:51-100:" + final + "|50:1-50:", seen[7]);
             Assert.Equal("3:1-3:3", seen[8]);
             // Ranks 11 to 100 win the third prize.
             Assert.Equal(final + "," + scores.Sum() + ",150", seen[9]);
@@ -461,6 +463,35 @@ namespace Game.Tests
             Board("past-b", account, 30, 110);
             // Rank 4 wins the second prize; rank 111 none.
             Assert.Equal("4,42,200;111,30,-|200|", Isolated.Run(GetType(), nameof(Claim), _server.Port, data));
+        }
+
+        /// <summary>
+        /// The leaderboard of a tournament nobody has played yet, then the friends' board, asked again
+        /// with the connection lost. Answers the pages asked, the rows shown and whether the loading popup
+        /// stays.
+        /// </summary>
+        public static string EmptyBoard(int port, string dataPath)
+        {
+            Menu(port, dataPath, "device-e");
+            SignIn("viewer-e");
+            Tournament().SendMessage("ButtonLeaderboards");
+            Load("MenuLeaderboardsTournament");
+            var board = Find<TournamentLeaderboardsController>();
+            FacebookAndroid.SetTestUser("fb-e", "Moi", new List<KeyValuePair<string, string>>());
+            board.LogIntoFacebook();
+            Engine.RunFrames(30);
+            EngineSettings.HostMap.Clear();
+            board.LoadFriends();
+            Engine.RunFrames(30);
+            Assert.Empty(Engine.Exceptions);
+            return Engine.LogLines.Count(l => l.StartsWith("STARTING RELOAD")) + "," + board.GetComponentsInChildren<LeaderboardEntry>().Length + "," + PopupManager.Instance.IsPopupVisible<LoadingPopup>();
+        }
+
+        [Fact]
+        public void AnEmptyLeaderboardIsAskedOnceAndALostConnectionEndsItsLoading()
+        {
+            _server.State.StartNextTournament();
+            Assert.Equal("3,0,False", Isolated.Run(GetType(), nameof(EmptyBoard), _server.Port, Launch.TempFolder()));
         }
 
         /// <summary>
