@@ -114,21 +114,22 @@ delegate
                 GameGlobals.ShowAd();
             }
         }
-        // Runs until no unclaimed entry other than the running tournament is left, retrying every
-        // 1.5 seconds while other popups are open.
+        // Waits, 1.5 seconds at a time, until no other popup is open or no unclaimed entry other
+        // than the running tournament is left; then the results go on from each close.
         StartCoroutine(KeepTryingResultPopup());
 	}
 
     IEnumerator KeepTryingResultPopup()
     {
         // HasNewUnclaimed reads storage on each pass, so the loop ends once the popups have
-        // removed their entries.
+        // removed their entries. It asks once: entries with no result yet wait for the next visit.
         while (HasNewUnclaimed())
         {
             yield return new WaitForSeconds(1.5f);
             if (!PopupManager.Instance.HasActivePopups())
             {
                 ShowEndedTournamentsPopups();
+                yield break;
             }
         }
         yield break;
@@ -156,6 +157,7 @@ delegate
         {
             if (!_blockTimer)
             {
+                clock.SetActive(true);
                 timeLeftToTournament_label.gameObject.SetActive(true);
                 clockText.gameObject.SetActive(true);
 

@@ -428,7 +428,7 @@ namespace Game.Tests
 
         /// <summary>
         /// The next launch, its first popups closed: each end popup that shows, closed. Answers its "rank,points,reward" (- when
-        /// hidden), one after another | the tokens won | what is left unclaimed.
+        /// hidden), one after another | the tokens won | what is left unclaimed | how often the past boards' results were asked.
         /// </summary>
         public static string Claim(int port, string dataPath)
         {
@@ -442,7 +442,8 @@ namespace Game.Tests
                 CloseAll();
             }
             Assert.Empty(Engine.Exceptions);
-            return string.Join(";", shown) + "|" + (TokenManager.Instance.GetTokens - before) + "|" + ES.Load<string>("TOURNAMENT_UNCLAIMED_INDEX_" + ProfileManager.Instance.GetAccountID, string.Empty);
+            return string.Join(";", shown) + "|" + (TokenManager.Instance.GetTokens - before) + "|" + ES.Load<string>("TOURNAMENT_UNCLAIMED_INDEX_" + ProfileManager.Instance.GetAccountID, string.Empty)
+                + "|" + Engine.LogLines.Count(l => l.Contains("leaderboard_id=past-") && l.Contains("filter=me"));
         }
 
         /// <summary>A past board: the player's points in 20 s, below the given number of rivals.</summary>
@@ -453,16 +454,19 @@ namespace Game.Tests
             _server.State.Leaderboards[id] = board;
         }
 
-        /// <summary>Two ended tournaments' results show one after another, each with its own rank, points and reward.</summary>
+        /// <summary>
+        /// Two ended tournaments' results show one after another, each with its own rank, points and
+        /// reward; a third with no result of the player's is kept, and asked again only after each close.
+        /// </summary>
         [Fact]
         public void EndedTournamentsShowTheirResultsInTurnEachWithItsReward()
         {
             string data = Launch.TempFolder();
-            string account = (string)Isolated.Run(GetType(), nameof(Unclaimed), _server.Port, data, new[] { "past-a", "past-b" });
+            string account = (string)Isolated.Run(GetType(), nameof(Unclaimed), _server.Port, data, new[] { "past-a", "past-c", "past-b" });
             Board("past-a", account, 42, 3);
             Board("past-b", account, 30, 110);
             // Rank 4 wins the second prize; rank 111 none.
-            Assert.Equal("4,42,200;111,30,-|200|", Isolated.Run(GetType(), nameof(Claim), _server.Port, data));
+            Assert.Equal("4,42,200;111,30,-|200|TOURNAMENT_UNCLAIMED_past-c|4", Isolated.Run(GetType(), nameof(Claim), _server.Port, data));
         }
 
         /// <summary>
