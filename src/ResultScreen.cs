@@ -377,13 +377,13 @@ public class ResultScreen : MonoBehaviour
         while ((Player_Exp + Player_ExpGained) / (ReqLevelExpUp) >= 1)
         {
             ProgressBarLvl.sliderValue = MaxValueFloat;
-            resultXPBar.HandleDoubleColorMask((int)ReqLevelExpUp, (int)ReqLevelExpUp, ReqLevelExpUp);
+            resultXPBar.HandleDoubleColorMask((int)ReqLevelExpUp, (int)ReqLevelExpUp, MaxValueFloat);
 
             LocalRank++;
             Level_Actual.text = LocalRank + (string.Empty);
 
-            // Reaching LevelMax ends the coroutine right away. The callback fires here, so the
-            // sound stop, final bar set and level-up popup at the end of this method are skipped.
+            // Reaching LevelMax leaves the loop with the bar full, on to the sound stop, final bar
+            // set, level-up popup and callback at the end of this method.
             if (LocalRank != ParametersManager.Instance.getInt("LevelMax", 0))
             {
                 Level_Next.text = (LocalRank+1) + (string.Empty);
@@ -391,9 +391,7 @@ public class ResultScreen : MonoBehaviour
             else
             {
                 Level_Next.text = (string.Empty);
-                if (onEndAnimationScreen != null)
-                onEndAnimationScreen();
-                yield break;
+                break;
             }
 
             // The thresholds move up to the new level and the bar restarts from 0. MaxValueFloat

@@ -116,6 +116,7 @@ public class ResultScreenManager : MonoBehaviour {
                 Transform table = achievementList.transform.Find("Grid");
                 achievementList.SetActive(true);
                 achievementSeparator.SetActive(true);
+                int shown = 0;
                 for(int i=0; i<unlockedF2.Count; i++) {
                     Achievement ach = unlockedF2[i];
 
@@ -130,10 +131,9 @@ public class ResultScreenManager : MonoBehaviour {
                     GameObject go = Instantiate(AchievementItem, Vector3.zero, Quaternion.identity) as GameObject;
                     go.transform.parent = table;
                     go.transform.localScale = Vector3.one;
-                    // Rows are spaced 40 units apart by their index in unlockedF2, so skipped
-                    // entries leave gaps; for example, the entries at index 0 and 2 land at y 0
-                    // and -80.
-                    go.transform.localPosition = new Vector3(0, -40 * i, 0);
+                    // Rows are spaced 40 units apart in the order shown, so skipped entries leave
+                    // no gaps; for example, the entries at index 0 and 2 land at y 0 and -40.
+                    go.transform.localPosition = new Vector3(0, -40 * shown++, 0);
                     go.GetComponentInChildren<UILabel>().text = ach.Title;
                 }
                 // With the list visible the XP bar moves left to make room; the block below moves

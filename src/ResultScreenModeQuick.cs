@@ -39,7 +39,7 @@ public class ResultScreenModeQuick : MonoBehaviour {
         Correct.text = correct_val + "/" + GameGlobals.WordsInRound;
         Time.text = time_val;
 
-        TimeMerge.text = "IDS_TXT_RESULTS_TRAINING_COMMUNITYTIME".LocalizePattern() + ": " + scoreMerge_val;
+        TimeMerge.text = "IDS_TXT_RESULTS_TRAINING_COMMUNITYTIME".LocalizePattern() + ": " + GameGlobals.TimeToString(StatsManager.Instance.SumTotalAverages(RoundsManager.Instance.CurrentRound - 1));
 
         // With no correct answers the comment is filled with 1 in place of the "better than
         // opponents" percentage.

@@ -25,11 +25,11 @@ public class ResultScreenModeTV : MonoBehaviour {
 
     void Awake() {
 
+        PrepareAvatars();
+
         // After sorting, the last player is the one knocked out, so the player wins unless they
         // are last.
         ResultScreenManager.isWin = OpponentManager.Instance.players[OpponentManager.Instance.players.Count - 1].Name != GameGlobals.playerProfile.PlayerInfo.Name;
-
-        PrepareAvatars();
 
         // The buzz-based achievement needs a win and a BuzzManager that shows the player was never
         // beaten to the buzzer.
