@@ -128,11 +128,10 @@ public class AchievementsController : MonoBehaviour
 
 	private static void OnAutenticate(bool forceReload, List<Achievement> newAchievements, Action<List<Achievement>> callback)
 	{
-        // A cached, non-empty list means the fetch is skipped; note that the callback gets the
-        // still-empty new list here, not the cache.
+        // A cached, non-empty list means the fetch is skipped and the callback gets the cache.
         if (!forceReload && loadedAchives != null && loadedAchives.Count > 0)
 		{
-			callback(newAchievements);
+			callback(loadedAchives);
 			return;
 		}	
 		SocialClass.Instance.LoadAchievements(delegate(IAchievement[] ach)
@@ -336,11 +335,8 @@ public class AchievementsController : MonoBehaviour
 				panel.target = new Vector3(0f, target, 0f);
 				panel.enabled = true;
 			}
+			StartCoroutine(DelayedAlign(panel));
 		}
-
-		// Starts even when no SpringPanel exists, in which case DelayedAlign fails on the null
-		// reference.
-		StartCoroutine(DelayedAlign(panel));
 	}
 
 	/// <summary>
