@@ -158,7 +158,8 @@ public class EndTournamentPopup : BasePopup
 	}
 
     /// <summary>
-    /// Tokens are granted here, so any way of closing the popup pays the reward.
+    /// Tokens are granted here, so any way of closing the popup pays the reward; the share button a
+    /// post hid is shown again for the next result.
     /// </summary>
     protected override void OnHide()
     {
@@ -166,6 +167,7 @@ public class EndTournamentPopup : BasePopup
 		{
 			TokenManager.Instance.AddTokens(tokenReward, null, delegate { });
 		}
+        transform.FindChild("ButtonFB").gameObject.SetActive(true);
         base.OnHide();
 	}
 

@@ -427,18 +427,21 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// The next launch, its first popups closed: each end popup that shows, closed. Answers its "rank,points,reward" (- when
-        /// hidden), one after another | the tokens won | what is left unclaimed | how often the past boards' results were asked.
+        /// The next launch, its first popups closed: each end popup that shows, shared on Facebook and closed. Answers its
+        /// "rank,points,reward (- when hidden),share button shown", one after another | the tokens won | what is left unclaimed | how often the past boards' results were asked.
         /// </summary>
         public static string Claim(int port, string dataPath)
         {
             Menu(port, dataPath, "device-u");
+            FacebookAndroid.SetTestUser("fb-u", "Moi", new List<KeyValuePair<string, string>>());
             int before = TokenManager.Instance.GetTokens;
             var shown = new List<string>();
             while (Engine.RunUntil(() => PopupManager.Instance.IsPopupVisible<EndTournamentPopup>(), 10f))
             {
                 var end = PopupManager.Instance.GetPopup<EndTournamentPopup>();
-                shown.Add(end.Rank_label.text + "," + end.Points_label.text + "," + (end.TokensGained_label.transform.parent.gameObject.activeSelf ? end.TokensGained_label.text : "-"));
+                shown.Add(end.Rank_label.text + "," + end.Points_label.text + "," + (end.TokensGained_label.transform.parent.gameObject.activeSelf ? end.TokensGained_label.text : "-")
+                    + "," + end.transform.FindChild("ButtonFB").gameObject.activeSelf);
+                end.Yes();
                 CloseAll();
             }
             Assert.Empty(Engine.Exceptions);
@@ -466,7 +469,7 @@ namespace Game.Tests
             Board("past-a", account, 42, 3);
             Board("past-b", account, 30, 110);
             // Rank 4 wins the second prize; rank 111 none.
-            Assert.Equal("4,42,200;111,30,-|200|TOURNAMENT_UNCLAIMED_past-c|4", Isolated.Run(GetType(), nameof(Claim), _server.Port, data));
+            Assert.Equal("4,42,200,True;111,30,-,True|200|TOURNAMENT_UNCLAIMED_past-c|4", Isolated.Run(GetType(), nameof(Claim), _server.Port, data));
         }
 
         /// <summary>
