@@ -406,7 +406,7 @@ public class GameManager : MonoBehaviour {
                                     Debug.Log("ADDED!");
 
                                 },
-                                () => { Debug.Log("THERE WAS -NO- FOR POPUP"); });
+                                () => { Debug.Log("THERE WAS -NO- FOR POPUP"); AnimateAndExit(); });
                         }
                         else
                         {

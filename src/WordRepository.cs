@@ -151,14 +151,16 @@ public class WordRepository {
         List<Question> l = new List<Question>();
 
         List<Question> candidates = GetCandidates(type, round);
+        int unremembered = candidates.Select(x => x.expectedResult).Distinct().Count(x => !rememberedWords.Contains(x));
 
         while(l.Count < count) {
             int i = Random.Range(0, candidates.Count);
 
-            // Repeats are refused only while fewer puzzles are picked than there are candidates;
-            // past that point duplicates and remembered answers are allowed, so a small pack can
-            // still fill the count.
-            if(l.Count < candidates.Count && (l.Contains(candidates[i]) || rememberedWords.Contains(candidates[i].expectedResult))) {
+            // Repeats are refused only while fewer puzzles are picked than there are candidates,
+            // and answers remembered from earlier calls only while fewer are picked than there were
+            // unremembered answers; past those points they are allowed, so a small pack can still
+            // fill the count.
+            if((l.Count < candidates.Count && l.Contains(candidates[i])) || (l.Count < unremembered && rememberedWords.Contains(candidates[i].expectedResult))) {
                 continue;
             }
 

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading.Tasks;
 using Assets.Scripts.GamePlay;
 using Assets.Scripts.GamePlay.Avatars;
 using Assets.Scripts.GamePlay.IngameManagement;
@@ -256,6 +257,57 @@ namespace Game.Tests
         {
             string[] result = ((string)Isolated.Run(GetType(), nameof(Losses), _server.Port, TopPlayer())).Split('|');
             Assert.Equal(int.Parse(result[1]), _server.State.GetAccountByEmail(result[0]).Tokens);
+        }
+
+        /// <summary>
+        /// A final lost with tokens enough to buy more time: the popup's offer declined, the show
+        /// ends on its final result.
+        /// </summary>
+        public static void FinalDeclined(int port, string dataPath)
+        {
+            QuickPlayTests.Menu(port, dataPath);
+            RoundsManager.Instance.CheatStartRound(3);
+            QuickPlayTests.Load("GamePlay");
+            Lost().SendMessage("No");
+            QuickPlayTests.Load("MenuResult");
+            Assert.NotNull(UnityEngine.Object.FindObjectOfType<ResultScreenModeTVFinal>());
+            Assert.Empty(Engine.Exceptions);
+        }
+
+        [Fact]
+        public void ALostFinalWhoseOfferIsDeclinedEndsTheShow()
+        {
+            Isolated.Run(GetType(), nameof(FinalDeclined), _server.Port, Launch.TempFolder());
+        }
+
+        /// <summary>
+        /// The final's difficulty swings draw its words again with no fresh start: eight draws of
+        /// five from the 32 Easy words of the final, each taking words no draw before it gave while
+        /// there are enough. Answers the words drawn.
+        /// </summary>
+        public static string[] Draws(int port, string dataPath)
+        {
+            Launch.Prepare(port, dataPath);
+            Assert.True(Launch.Start());
+            GameGlobals.currentGameMode = GameplayMode.TV;
+            GameGlobals.currentGameType = GameplayType.Finale;
+            GameGlobals.currentDifficulty = Difficulty.Easy;
+            var words = new List<string>();
+            Assert.True(Task.Run(() =>
+            {
+                for (int k = 0; k < 8; k++)
+                    words.AddRange(WordRepository.Instance.GetPack(3, k == 0).Select(q => q.expectedResult));
+            }).Wait(20000), "the draws never end");
+            return words.ToArray();
+        }
+
+        [Fact]
+        public void RedrawnFinalWordsAreNewWhileThePackHasEnough()
+        {
+            string[] words = (string[])Isolated.Run(GetType(), nameof(Draws), 0, Launch.TempFolder());
+            Assert.Equal(40, words.Length);
+            Assert.Equal(32, words.Take(32).Distinct().Count());
+            Assert.All(words.Chunk(5), draw => Assert.Equal(5, draw.Distinct().Count()));
         }
 
         /// <summary>
