@@ -44,6 +44,33 @@ namespace Game.Tests
         }
 
         /// <summary>
+        /// With one-second frames a reward request is answered a second after it is sent: experience
+        /// banked meanwhile is sent on its own, so each amount reaches the server once and nothing
+        /// stays banked.
+        /// </summary>
+        public static void BankedWhileSending(int port, string dataPath, Func<string, int> serverExperience)
+        {
+            Launch.Prepare(port, dataPath);
+            Assert.True(Launch.Start());
+            Engine.RunFrames(60);
+            int before = serverExperience(Account);
+            Engine.DeltaTime = 1f;
+            ProfileManager.Instance.AddExp(10);
+            Engine.Frame();
+            ProfileManager.Instance.AddExp(5);
+            Engine.RunFrames(5);
+            Assert.Equal(before + 15, serverExperience(Account));
+            Assert.Equal(0, PlayerPrefs.GetInt("offline_experience" + Account));
+            Assert.Empty(Engine.Exceptions);
+        }
+
+        [Fact]
+        public void ExperienceBankedWhileARewardIsSentReachesTheServerOnce()
+        {
+            Isolated.Run(GetType(), nameof(BankedWhileSending), _server.Port, Launch.TempFolder(), (Func<string, int>)(id => _server.State.GetAccount(id).Experience));
+        }
+
+        /// <summary>
         /// A refill interval at 350 (above the cap of 150) adds nothing, one at 100 adds a token. Then the
         /// game is paused for 33 minutes (real time, which the game adds to the server time it was given)
         /// while the device clock moves an hour: 5 tokens come back, not 10.

@@ -130,6 +130,11 @@ namespace Assets.Scripts.GamePlay.Globals
 
 
 
+        /// <summary>
+        /// Banked experience and tokens sent and not answered yet, so a send meanwhile leaves them out.
+        /// </summary>
+        private int _expSending, _tokensSending;
+
         public void AddExp(int XP, Action<bool> callback = null)
         {
             // Experience is banked in PlayerPrefs under a key per account before any send, so it
@@ -141,11 +146,15 @@ namespace Assets.Scripts.GamePlay.Globals
             if (NetworkManager.Instance.IsReadyToSendRewardRequest)
             {
                 // The whole banked amount is sent, plus banked tokens, not just the XP from this
-                // call.
-                int sentExp = PlayerPrefs.GetInt("offline_experience" + Instance.GetAccountID, 0);
-                int sentTokens = PlayerPrefs.GetInt("offline_tokens" + Instance.GetAccountID, 0);
+                // call; less what a request still unanswered carries.
+                int sentExp = PlayerPrefs.GetInt("offline_experience" + Instance.GetAccountID, 0) - _expSending;
+                int sentTokens = PlayerPrefs.GetInt("offline_tokens" + Instance.GetAccountID, 0) - _tokensSending;
+                _expSending += sentExp;
+                _tokensSending += sentTokens;
                 NetworkManager.Instance.AddRewardToProfile(sentExp, sentTokens, profileData =>
                 {
+                    _expSending -= sentExp;
+                    _tokensSending -= sentTokens;
                     // The sent amounts leave the bank only after the server accepts them; on failure
                     // both stay banked for the next send, and what was banked meanwhile stays too.
                     PlayerPrefs.SetInt("offline_experience" + Instance.GetAccountID, PlayerPrefs.GetInt("offline_experience" + Instance.GetAccountID, 0) - sentExp);
@@ -160,6 +169,8 @@ namespace Assets.Scripts.GamePlay.Globals
                     }
                 }, () =>
                 {
+                    _expSending -= sentExp;
+                    _tokensSending -= sentTokens;
                     if (callback != null)
                     {
                         callback(false);
