@@ -882,8 +882,10 @@ public class GameManager : MonoBehaviour {
             OnApplicationPrePause("true");
             OnApplicationPauseHard(DateTime.Now.Ticks.ToString());
         }
-        else
+        else if (hardInterruptStart != 0)
         {
+            // Only after a recorded pause: a resume with none before it (the engine sends one as
+            // the object starts) has nothing to resume.
             OnApplicationResumeHard(DateTime.Now.Ticks.ToString());
             // Time.timeScale is reset on resume, since the pre-pause set it to 0.
             Time.timeScale = 1;
@@ -906,6 +908,7 @@ public class GameManager : MonoBehaviour {
         // the timers once on the next frame, then resets it to zero. Example: a 12-second
         // background gives timeInterup 12, and both countdowns drop by 12 plus that frame's delta.
         timeInterup = (float)TimeSpan.FromTicks(Int64.Parse(pauseStatusString) - hardInterruptStart).TotalSeconds;
+        hardInterruptStart = 0;
 
         /// "Loosing Popup Fix"
         if (PopupManager.Instance.IsPopupVisible<LoosingPopup>())

@@ -37,6 +37,11 @@ namespace Game.Tests
             QuickPlayTests.StartQuickGame(m => m.buttonClassic, m => m.buttonEasy);
             Assert.True(Engine.RunUntil(() => GameManager.Instance != null && GameManager.Instance.IsGameReady, 30f));
             Engine.RunUntil(() => false, 2f);
+            // A resume with no pause before it, as the engine sends when an object starts, takes no time.
+            Engine.ApplicationPause(false);
+            Engine.Frame();
+            Assert.Equal(0, GameManager.Instance.actualQuestion);
+            Assert.InRange(ScoreManager.Instance.RoundTime, 2f, 3f);
             float time = ScoreManager.Instance.RoundTime;
             Engine.ApplicationPause(true);
             Assert.True(Paused);
