@@ -209,9 +209,9 @@ public class MiniLeaderboardsManager : MonoBehaviour
                 Rows[i].SetData(aboveOpponents[i]);
             }
 
-            // With five entries below, this fills exactly the remaining rows: for example, 3 above
-            // (player included) leave Rows[3] to Rows[5] for 3 of them.
-            for (int i = 0; i < underOpponents.Length - aboveOpponents.Length + 1; i++)
+            // The rows left after those above are filled with as many entries below as there are:
+            // for example, 3 above (player included) leave Rows[3] to Rows[5] for up to 3 of them.
+            for (int i = 0; i < underOpponents.Length && aboveOpponents.Length + i < Rows.Count; i++)
             {
                 Rows[aboveOpponents.Length + i].SetData(underOpponents[i]);
             }

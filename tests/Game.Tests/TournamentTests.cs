@@ -336,6 +336,44 @@ namespace Game.Tests
         }
 
         /// <summary>
+        /// The first two rounds, every answer right, with one rival far ahead and one behind: the
+        /// second starts with the player second. Answers its mini leaderboard's shown rows.
+        /// </summary>
+        public static string SecondPlace(int port, string dataPath, string device)
+        {
+            Menu(port, dataPath, device);
+            SignIn("viewer-" + device);
+            Click(Tournament().M1.gameObject);
+            Engine.RunFrames(2);
+            CloseAll();
+            Play();
+            Load("MenuResult");
+            GameObject next = Find<ResultScreenModeTournament>().transform.Find("ButtonRound_1_2").gameObject;
+            Assert.True(Engine.RunUntil(() => next.activeSelf, 30f));
+            CloseAll();
+            Click(next);
+            Engine.RunFrames(2);
+            CloseAll();
+            Play();
+            Assert.Empty(Engine.Exceptions);
+            return _board;
+        }
+
+        [Fact]
+        public void NearTheTopTheMiniLeaderboardAlsoShowsTheRivalsBehind()
+        {
+            _server.State.StartNextTournament();
+            string data = Launch.TempFolder();
+            var account = _server.State.FindAccountByEmail((string)Isolated.Run(GetType(), nameof(Rivals), _server.Port, data, "device-s", new[] { 1000, 5 }));
+            account.Experience = 10450;
+            string board = (string)Isolated.Run(GetType(), nameof(SecondPlace), _server.Port, data, "device-s");
+            Assert.Equal(new[] { "1:Rival 0:1000", "2", "3:Rival 1:5" }, board.Split(';').Select(r => r.EndsWith("*") ? r.Split(':')[0] : r));
+            // Its rivals' Facebook ids are dropped, so that no other test takes them for its friends.
+            foreach (string id in _server.State.Leaderboards[_server.State.Tournaments.Last().LeaderboardId].Keys)
+                _server.State.GetAccount(id).Providers.Remove("facebook");
+        }
+
+        /// <summary>
         /// The first tournament entry asks for the broadcaster login; a round whose connection is
         /// lost before its end is kept, and sent when the tournament is entered again once
         /// connected. Answers the e-mail and the kept record "score|ms|value|key".
@@ -369,6 +407,8 @@ namespace Game.Tests
             CloseAll();
             TournamentScreenManager screen = Tournament();
             Assert.False(ES.Exists(TournamentManager.GetActualESTournamentName()));
+            // A second send finds nothing to resend.
+            TournamentManager.Instance.SendQueuedFinishedRound();
             Assert.Equal(kept.Split('|')[0] + " play - -", Buttons(screen));
             Assert.Empty(Engine.Exceptions);
             return PlayerPrefs.GetString("emailAddress") + "|" + kept;

@@ -181,7 +181,12 @@ namespace Assets.Scripts.GamePlay.IngameManagement
 		public void SendQueuedFinishedRound()
 		{
 			UnityEngine.Debug.Log("Send to playlive stored progress with last interupted tournament round | end time :" + NetworkManager.Instance.CurrentlyRunningTournament.EndTime.ToShortDateString() + " " + NetworkManager.Instance.CurrentlyRunningTournament.EndTime.ToShortTimeString());
-			string[] values = ES.Load<string>(GetActualESTournamentName(), null).Split('|');
+			string record = ES.Load<string>(GetActualESTournamentName(), null);
+			if (record == null)
+			{
+				return;
+			}
+			string[] values = record.Split('|');
 			// The record is removed before the send starts, so a second call finds nothing to
 			// resend.
 			ES.Delete(GetActualESTournamentName());
