@@ -358,7 +358,7 @@ namespace Game.Tests
 
         /// <summary>
         /// The shipped level table, and the result figures of a round of two right answers, one timed
-        /// out and one wrong.
+        /// out and one wrong, and of rounds with no spread to compare with.
         /// </summary>
         public static void LevelsAndFigures(int port, string dataPath)
         {
@@ -383,6 +383,10 @@ namespace Game.Tests
             // 1 + 1 + 1 + 3 (the last word counts double); 3 points against 6 is better than 14 %.
             Assert.Equal(6f, stats.CommunityAverageScore(0));
             Assert.Equal(14, stats.BetterThanOpponentsPercentage(0));
+            // No answers, then an answer whose community average rounds to 0 (2 x 2 x 1 / 20).
+            Assert.Equal(50, stats.BetterThanOpponentsPercentage(1));
+            stats.PlayerAnswered(1, 19f, 2f, true, 2);
+            Assert.Equal(98, stats.BetterThanOpponentsPercentage(1));
         }
 
         [Fact]

@@ -413,8 +413,8 @@ namespace Assets.Scripts.GamePlay.Scoring
             float avg = CommunityAverageScore(round);
             float total = SumTotalPoints(round);
 
-            // Deviation equals the average, so rangeMin is always 0; with avg 0 the divisions
-            // below divide by zero.
+            // Deviation equals the average, so rangeMin is always 0; with avg 0 there is no spread
+            // to divide by, and a total above it beats all while one at it is in the middle.
             float deviation = avg;
 
             float rangeMin = avg - deviation;
@@ -447,7 +447,7 @@ namespace Assets.Scripts.GamePlay.Scoring
             }
 
             // Area fraction 0..1 is then mapped to 2..98, e.g. 0.5 gives 50.
-            float finalPercentResult = resultScore / distToPeakMin;
+            float finalPercentResult = distToPeakMin != 0 ? resultScore / distToPeakMin : (total > avg ? 1f : 0.5f);
 
             var percentage = Lerp(finalPercentResult, 2, 98);
 
