@@ -423,8 +423,8 @@ public class ScoreManager
         if (isCorrect.HasValue)
             pendingScores.Push(score);
 
-        // If Tournament mode, add the reward points
-        if (GameGlobals.currentGameMode == GameplayMode.Tournament)
+        // If Tournament mode, add the player's reward points
+        if (isUser && GameGlobals.currentGameMode == GameplayMode.Tournament)
              GameGlobals.playerProfile.PlayerInfo.Points += score.score;
 
         // Also ensure that it will be added to the replay stats

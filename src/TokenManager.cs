@@ -179,7 +179,8 @@ public class TokenManager : MonoBehaviour
         }
 
         _tokenRefillTimer -= Time.deltaTime;
-        if (_tokenRefillTimer <= 0)
+        // An interval of 0 means it is not known yet: nothing is refilled until it is.
+        if (_tokenRefillTimer <= 0 && GetTokensInterval != 0)
         {
             // Reset before the token is granted so that a slow grant cannot trigger a second one
             // on the next frame.
