@@ -90,7 +90,8 @@ public class BuzzManager : MonoBehaviour
 
     private void OnDestroy()
     {
-        Instance = null;
+        if (Instance == this)
+            Instance = null;
     }
     
     void Update()

@@ -160,9 +160,9 @@ public class Circle : MonoBehaviour, IComparable<Circle>
                 yield return loader;
                 if (loader.error == null)
                 {
-                    GameGlobals.GetSetCachedPicture(NetworkManager.Instance.CurrentlyRunningTournament.PicturesLinks[textureName], loader.texture);
-                    Picture.mainTexture = loader.texture;
+                    Picture.mainTexture = GameGlobals.GetSetCachedPicture(NetworkManager.Instance.CurrentlyRunningTournament.PicturesLinks[textureName], loader.texture);
                 }
+                loader.Dispose();
             }
         }
         else
@@ -177,6 +177,7 @@ public class Circle : MonoBehaviour, IComparable<Circle>
                 Picture.mainTexture = loader.texture;
             }
             else Picture.mainTexture = Resources.Load("Question/Images/" + textureName) as Texture;
+            loader.Dispose();
 
         }
         Picture.gameObject.SetActive(true);

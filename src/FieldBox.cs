@@ -93,10 +93,11 @@ public class FieldBox : MonoBehaviour
                 // On download failure the picture stays unset but is still activated below.
                 if (loader.error == null)
                 {
-                    // Two-argument call stores the downloaded texture so later boxes reuse it.
-                    GameGlobals.GetSetCachedPicture(NetworkManager.Instance.CurrentlyRunningTournament.PicturesLinks[textureName], loader.texture);
-                    picture.mainTexture = loader.texture;
+                    // Two-argument call stores the downloaded texture so later boxes reuse it, and
+                    // answers the one cached.
+                    picture.mainTexture = GameGlobals.GetSetCachedPicture(NetworkManager.Instance.CurrentlyRunningTournament.PicturesLinks[textureName], loader.texture);
                 }
+                loader.Dispose();
             }
 
         }
@@ -113,6 +114,7 @@ public class FieldBox : MonoBehaviour
             {
                 picture.mainTexture = Resources.Load("Question/Images/" + textureName) as Texture;
             }
+            loader.Dispose();
         }
 
         picture.gameObject.SetActive(true);

@@ -49,6 +49,7 @@ public class GameManager : MonoBehaviour {
 
     private bool previousTimerStopped = false;
     private bool previousCanShowNextCircle = false;
+    private bool previousSelectBlock = false;
 
     private float roundTimeLeft = -1;
     private float finalTimeLeft;
@@ -682,12 +683,16 @@ public class GameManager : MonoBehaviour {
 
         foreach (char character in ch)
         {
-            // Maps accented capitals to plain letters after upper-casing, so answers compare
-            // without accents. Characters not listed are kept unchanged. The comments on these
-            // branches name only one of the matched characters.
-            if (character == 192 || character == 194 || character == 198) //Æ
+            // Maps accented capitals to plain letters (ligatures to their two) after upper-casing,
+            // so answers compare without accents. Characters not listed are kept unchanged. The
+            // comments on these branches name only one of the matched characters.
+            if (character == 192 || character == 194) //À
             {
                 newToken += 'A';
+            }
+            else if (character == 198) //Æ
+            {
+                newToken += "AE";
             }
             else if (character == 199) //Ç
             {
@@ -697,9 +702,13 @@ public class GameManager : MonoBehaviour {
             {
                 newToken += 'I';
             }
-            else if (character == 212 || character == 338) //Ô
+            else if (character == 212) //Ô
             {
                 newToken += 'O';
+            }
+            else if (character == 338) //Œ
+            {
+                newToken += "OE";
             }
             else if (character == 217 || character == 219 || character == 220) //Ù 
             {
@@ -840,10 +849,11 @@ public class GameManager : MonoBehaviour {
         GameObject.Find("UI Root (2D)").transform.FindChild("Camera").gameObject.SetActive(false);
         if (SoundsManager.Instance.isMusicOn)
             this.backgroundSound.Pause();
-        // The previous circle and timer flags are saved so Resume restores them exactly instead of
-        // forcing the timer back on. Calling Pause twice without Resume would overwrite these with
-        // the paused values.
+        // The previous circle, selection and timer flags are saved so Resume restores them exactly
+        // instead of forcing the timer back on. Calling Pause twice without Resume would overwrite
+        // these with the paused values.
         previousCanShowNextCircle = CircleManager.Instance.CanShowNextCircle;
+        previousSelectBlock = CircleManager.Instance.IsSelectBlock;
         previousTimerStopped = ScoreManager.Instance.TimerStopped;
         // Chained assignment: the timer, ring selection and ring rotation are all blocked by the
         // single value true.
@@ -863,7 +873,8 @@ public class GameManager : MonoBehaviour {
         _pause = false;
         if (SoundsManager.Instance.isMusicOn)
             this.backgroundSound.Play();
-        CircleManager.Instance.IsSelectBlock = CircleManager.Instance.IsCircleRotateBlock = false;
+        CircleManager.Instance.IsCircleRotateBlock = false;
+        CircleManager.Instance.IsSelectBlock = previousSelectBlock;
         CircleManager.Instance.CanShowNextCircle = previousCanShowNextCircle;
         ScoreManager.Instance.TimerStopped = previousTimerStopped;
     }

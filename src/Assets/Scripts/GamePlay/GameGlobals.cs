@@ -241,8 +241,7 @@ namespace Assets.Scripts.GamePlay
                 else if (currentGameMode == GameplayMode.Tournament)
                 {
                     if (TournamentManager.Instance.CurrentRound == 0) return ParametersManager.Instance.getFloat("gameStructure_tournament_round1_word_time", 20f);
-                    // Tournament rounds 0 and 1 read the same round-1 parameter.
-                    if (TournamentManager.Instance.CurrentRound == 1) return ParametersManager.Instance.getFloat("gameStructure_tournament_round1_word_time", 20f);
+                    if (TournamentManager.Instance.CurrentRound == 1) return ParametersManager.Instance.getFloat("gameStructure_tournament_round2_word_time", 20f);
                     if (TournamentManager.Instance.CurrentRound == 2) return ParametersManager.Instance.getFloat("gameStructure_tournament_round3_word_time", 20f);
                     return ParametersManager.Instance.getFloat("gameStructure_tournament_round4_word_time", 20f);
                 }
@@ -522,11 +521,13 @@ namespace Assets.Scripts.GamePlay
 					AndroidJavaObject resources = jo_activity.Call<AndroidJavaObject>("getResources");
 					mWindowManager = jo_activity.Call<AndroidJavaObject>("getSystemService", "window");
 					mConfig = resources.Call<AndroidJavaObject>("getConfiguration");
+					resources.Dispose();
 				}
 			}
 
 			AndroidJavaObject defaultDisplay = mWindowManager.Call<AndroidJavaObject>("getDefaultDisplay");
 			int rotation = defaultDisplay.Call<int>("getRotation");
+			defaultDisplay.Dispose();
 			int orientation = mConfig.Get<int>("orientation");
 			// The natural orientation is taken as landscape when the rotation and the reported
 			// orientation disagree. For example, rotation 0 with a landscape orientation counts as
