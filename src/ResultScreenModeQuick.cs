@@ -16,7 +16,6 @@ public class ResultScreenModeQuick : MonoBehaviour {
 
     int points_val = 0, correct_val = 0, correctMerge_val;
     string time_val;
-    string scoreMerge_val;
 
     UILabel Points, Correct, Time, TimeMerge, ProgressMerge;
 
@@ -26,9 +25,8 @@ public class ResultScreenModeQuick : MonoBehaviour {
 
         PrepareContent();
 
-        // Gets the community values before the player's own stats; both come from StatsManager for
+        // Gets the community value before the player's own stats; both come from StatsManager for
         // the finished game.
-        scoreMerge_val = StatsManager.Instance.CommunityAverageScore(RoundsManager.Instance.CurrentRound - 1).ToString();
         correctMerge_val = StatsManager.Instance.BetterThanOpponentsPercentage(RoundsManager.Instance.CurrentRound - 1);
 
         points_val = StatsManager.Instance.SumTotalPoints(RoundsManager.Instance.CurrentRound - 1);
