@@ -8,3 +8,14 @@ public delegate void NotificationEventHandler(object sender, NotificationEventAr
 public delegate void ProfileEventHandler(object sender, ProfileEventArgs e);
 public delegate void RegisterApplicationEventHandler(object sender, RegisterApplicationEventArgs e);
 public delegate void PushNotificationRegistrationEventHandler(object sender, PushNotificationRegistrationEventArgs e);
+/// <summary>
+/// Callbacks of the account, achievement, friend and leaderboard services.
+/// </summary>
+public delegate void BooleanEventHandler(object sender, BooleanEventArgs e);
+public delegate void AccountEventArgsEventHandler(object sender, AccountEventArgs e);
+public delegate void CreateAchievementEventHandler(object sender, CreateAchievementEventArgs e);
+public delegate void GetAchievementsEventHandler(object sender, GetAchievementsEventArgs e);
+public delegate void GetFriendEventHandler(object sender, GetFriendEventArgs e);
+public delegate void GetFriendRequestEventHandler(object sender, GetFriendRequestEventArgs e);
+public delegate void GetScoresEventHandler(object sender, GetScoresEventArgs e);
+public delegate void GetLeaderboardsScoreCountEventHandler(object sender, GetLeaderboardsScoreCountEventArgs e);
