@@ -18,20 +18,20 @@ public class ImmortalManager : MonoBehaviour
     public Shader shaderForAvatars;
     public static ImmortalManager Instance { get; private set; }
     public static float timeOfOneFrame { get; private set; }
-    private float timeOfWatchman = 15;
+    private float storeInitRetryInterval = 15;
 
-    static bool isImmoratalManagerRise = false;
+    static bool isImmortalManagerStarted = false;
     void Start()
     {
         // A second copy arriving with a reloaded scene destroys only this component, so the static
         // Instance keeps pointing at the first one.
-        if (isImmoratalManagerRise)
+        if (isImmortalManagerStarted)
         {
             Destroy(this);
             return;
         }
         Instance = this;
-        isImmoratalManagerRise = true;
+        isImmortalManagerStarted = true;
         Application.targetFrameRate = 30;
         DontDestroyOnLoad(this);
 
@@ -40,20 +40,20 @@ public class ImmortalManager : MonoBehaviour
 
         if (!GameGlobals.blockShop)
         {
-            SetArmyOfWatchmans();
+            StartStoreInitRetries();
         }
     }
 
-    private void SetArmyOfWatchmans()
+    private void StartStoreInitRetries()
     {
-        StartCoroutine(WatchmanOfPurchaseManager());
+        StartCoroutine(RetryStoreInit());
     }
 
     /// <summary>
     /// Waits every frame until the device is online, then calls InitStore again every
-    /// timeOfWatchman seconds (15) until the store reports ready.
+    /// storeInitRetryInterval seconds (15) until the store reports ready.
     /// </summary>
-    IEnumerator WatchmanOfPurchaseManager()
+    IEnumerator RetryStoreInit()
     {
         while (!NetworkManager.Instance.IsOnline)
         {
@@ -61,9 +61,9 @@ public class ImmortalManager : MonoBehaviour
         }
         while (!PurchaseManager.Instance.isManagerReady)
         {
-            Debug.Log("WatchmanOfPurchaseManager start");
+            Debug.Log("RetryStoreInit start");
             PurchaseManager.Instance.InitStore();
-            yield return new WaitForSeconds(timeOfWatchman);
+            yield return new WaitForSeconds(storeInitRetryInterval);
         } 
     }
 
