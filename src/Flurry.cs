@@ -74,7 +74,7 @@ public class Flurry : MonoBehaviour
 	/// Buckets the friend count so events carry one of four fixed labels instead of a raw number,
 	/// e.g. 7 friends gives "FB_Friends_10".
 	/// </summary>
-	public static string DiscreeteFrindsCount()
+	public static string DiscreteFriendsCount()
 	{
 		
 		bool isFacebookConnect = false;
@@ -182,7 +182,7 @@ public class Flurry : MonoBehaviour
 			
 			gameMode = "Classic";
 		}
-		//GameplayMode.Training
+		//GameplayMode.Quick
 		if (GameGlobals.currentGameMode == GameplayMode.Quick)
 		{
 			gameMode = "Training";

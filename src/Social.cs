@@ -141,8 +141,6 @@ public class SocialFramework : MonoBehaviour {
                     return;
                 }
                 
-                var a = obj.ToString();
-                
                 var data = obj as IDictionary;
                 
                 me = new SocialPerson() { 
@@ -316,19 +314,19 @@ public class SocialFramework : MonoBehaviour {
     /// <summary>
     /// True only if every requested permission is in the granted list; with no arguments, true.
     /// </summary>
-    private bool checkPremissionSession(params string[] premissionToCheck)
+    private bool checkPermissionSession(params string[] permissionToCheck)
     {
-        List<string> gratedPremissions = new List<string>();
+        List<string> grantedPermissions = new List<string>();
         FacebookAndroid.getSessionPermissions().ForEach(delegate(object obj) {
-            gratedPremissions.Add(obj.ToString());
+            grantedPermissions.Add(obj.ToString());
         });
         if(DebugMode)
-            foreach (var x in gratedPremissions) {
+            foreach (var x in grantedPermissions) {
                 Debug.Log("SocialFramework : Granted premission : " + x);
             }
 
-        foreach (string premissionCheck in premissionToCheck) {
-            if (!gratedPremissions.Exists(x => x == premissionCheck))
+        foreach (string permissionCheck in permissionToCheck) {
+            if (!grantedPermissions.Exists(x => x == permissionCheck))
                 return false;
         }
         
@@ -356,8 +354,8 @@ public class SocialFramework : MonoBehaviour {
 
         // Posting needs publish_actions. If it is missing, the post is made only after
         // reauthorization succeeds, and the 60-second time-out covers that wait too.
-        string[] premissionToCheck = {"publish_actions"};
-        if(checkPremissionSession(premissionToCheck)){
+        string[] permissionToCheck = {"publish_actions"};
+        if(checkPermissionSession(permissionToCheck)){
             _Post(title, description);
         }else{
             // Only one reauthorization callback is held; a newer one replaces it.
@@ -370,7 +368,7 @@ public class SocialFramework : MonoBehaviour {
                     listOfCallbacks["postCallback"] = null;
                 }
             };
-            FacebookAndroid.reauthorizeWithPublishPermissions(premissionToCheck, FacebookSessionDefaultAudience.Everyone);
+            FacebookAndroid.reauthorizeWithPublishPermissions(permissionToCheck, FacebookSessionDefaultAudience.Everyone);
         }
 	} 
 	

@@ -236,7 +236,7 @@ namespace Assets.Scripts.GamePlay.IngameManagement
 			{	
 				var eName = GameModePrefix + "Start";
 				var parameters = new Dictionary<string, string>();
-				parameters.Add("FB_FriendsCount", Flurry.DiscreeteFrindsCount());
+				parameters.Add("FB_FriendsCount", Flurry.DiscreteFriendsCount());
 				Flurry.LogEvent(eName, parameters);
 			}
 
