@@ -291,11 +291,11 @@ public class NetworkManager : MonoBehaviour
 		ServiceManager.Instance.ProcessRequest(delegate(object sender, PlayLiveEventArgs e) {
 			Utils.Log("GET PICTURES FILES INFOS = " + e.Message);
 			Hashtable _response = MiniJSON.JsonDecode(e.Message) as Hashtable;
-			ArrayList _rewards = _response["response"] as ArrayList;
+			ArrayList _fileInfos = _response["response"] as ArrayList;
 			List<PackInfoEntity> _packsInfos = new List<PackInfoEntity>();
-			for (int i = 0; i < _rewards.Count; i++)
+			for (int i = 0; i < _fileInfos.Count; i++)
 			{
-				PackInfoEntity _packInfo = PackInfoEntity.CreatePackInfoEntity(_rewards[i] as Hashtable);
+				PackInfoEntity _packInfo = PackInfoEntity.CreatePackInfoEntity(_fileInfos[i] as Hashtable);
 				_packsInfos.Add(_packInfo);
 			}
 
@@ -314,11 +314,11 @@ public class NetworkManager : MonoBehaviour
 		ServiceManager.Instance.ProcessRequest(delegate(object sender, PlayLiveEventArgs e) {
 			Utils.Log("GET FILE INFOS = " + e.Message);
 			Hashtable _response = MiniJSON.JsonDecode(e.Message) as Hashtable;
-			ArrayList _rewards = _response["response"] as ArrayList;
+			ArrayList _fileInfos = _response["response"] as ArrayList;
 			Dictionary<PackType, PackInfoEntity> _packsInfos = new Dictionary<PackType, PackInfoEntity>();
-			for (int i = 0; i < _rewards.Count; i++)
+			for (int i = 0; i < _fileInfos.Count; i++)
 			{
-				PackInfoEntity _packInfo = PackInfoEntity.CreatePackInfoEntity(_rewards[i] as Hashtable);
+				PackInfoEntity _packInfo = PackInfoEntity.CreatePackInfoEntity(_fileInfos[i] as Hashtable);
                 Debug.Log(_packInfo.Name);
 				PackType _packType = StringToPackType(_packInfo.Name);
 				if (_packType != PackType.Unknown)
@@ -544,15 +544,15 @@ public class NetworkManager : MonoBehaviour
 
 	private void AddStuffToSaveResponse(Hashtable _response, bool overridePictureAndName = true) {
 		if(ProfileManager.Instance.ProfileHashtable.Count > 0) {
-			for (int i = 0; i <= 3; i++)
+			for (int i = (int)GameplayType.Classic; i <= (int)GameplayType.Intruder; i++)
 			{
-				for (int j = 0; j <= 2; j++)
+				for (int j = (int)Difficulty.Easy; j <= (int)Difficulty.Hard; j++)
 				{
 					string _key = "unlockRank_" + ((Difficulty) j).ToString().ToLower() + "_" + ((GameplayType) i).ToString().ToLower();
 					_response.Add(_key, ProfileManager.Instance.ProfileHashtable[_key].ToString());
 				}
 			}
-			for(int j = 0; j <= 2; j++) {
+			for(int j = (int)Difficulty.Easy; j <= (int)Difficulty.Hard; j++) {
 				string _key = "unlockRank_TV_" + ((Difficulty) j).ToString().ToLower();
 				_response.Add(_key, ProfileManager.Instance.ProfileHashtable[_key].ToString());
 			}
@@ -757,8 +757,8 @@ public class NetworkManager : MonoBehaviour
 			Utils.Log("GET TOURNAMENT = " + e.Message);
 			
 			Hashtable _response = MiniJSON.JsonDecode(e.Message) as Hashtable;
-			Hashtable _response2 = _response ["response"] as Hashtable;
-			ArrayList _tournaments = _response2 ["Tournaments"] as ArrayList;
+			Hashtable _responseData = _response ["response"] as Hashtable;
+			ArrayList _tournaments = _responseData ["Tournaments"] as ArrayList;
 
             foreach (string key in (_response["response"] as Hashtable).Keys)
             {
@@ -780,7 +780,7 @@ public class NetworkManager : MonoBehaviour
                 TournamentEntity _currentTournament = TournamentEntity.CreateTournamentEntity(_tournaments[0] as Hashtable);
                 Debug.Log("_currentTournament : " + (_currentTournament == null ? "null" : "not null"));
                 Debug.Log("ServiceManager.Instance : " + (ServiceManager.Instance == null ? "null" : "not null"));
-                _currentTournament.ServerTime = DateTime.Parse(ServiceManager.Instance.DecodeString(_response2, "ServerTime"));
+                _currentTournament.ServerTime = DateTime.Parse(ServiceManager.Instance.DecodeString(_responseData, "ServerTime"));
 				if (callback != null)
 					callback(_currentTournament);
 			}
@@ -799,7 +799,7 @@ public class NetworkManager : MonoBehaviour
 
 	}
 
-	public void StartTournament(int tournament, Action<TournamentProgressEntity> callback = null, Action callbackOnTournamentAlreadyPlayer = null)
+	public void StartTournament(int tournament, Action<TournamentProgressEntity> callback = null, Action callbackOnTournamentAlreadyPlayed = null)
 	{
 		PlayLiveEventHandler _successHandler = delegate(object sender, PlayLiveEventArgs e) {
 			
@@ -807,10 +807,10 @@ public class NetworkManager : MonoBehaviour
 			
 			Hashtable _response = MiniJSON.JsonDecode(e.Message) as Hashtable;
 
-			Hashtable _response2 = _response["response"] as Hashtable;
+			Hashtable _responseData = _response["response"] as Hashtable;
 
-			if(_response2 != null) {
-				TournamentProgressEntity _tournamentProgress = TournamentProgressEntity.CreateTournamentProgressEntity(_response2);
+			if(_responseData != null) {
+				TournamentProgressEntity _tournamentProgress = TournamentProgressEntity.CreateTournamentProgressEntity(_responseData);
 				Instance.CurrentlyRunningTournamentProgress = _tournamentProgress;
 
 				if (callback != null) {
@@ -827,13 +827,13 @@ public class NetworkManager : MonoBehaviour
 			if (callback != null)
 				callback(null);
 
-			if (callbackOnTournamentAlreadyPlayer != null) {
+			if (callbackOnTournamentAlreadyPlayed != null) {
 				Hashtable _result = MiniJSON.JsonDecode(e.Message) as Hashtable;
 				int _code = ServiceManager.Instance.DecodeInteger(_result,"code");
 				Hashtable _response = _result ["response"] as Hashtable;
 
 				if (_code == 403 && ServiceManager.Instance.DecodeString(_response, "message").Equals("Tournament already played on this device.")) {
-					callbackOnTournamentAlreadyPlayer();
+					callbackOnTournamentAlreadyPlayed();
 				}
             }
 		};
@@ -889,12 +889,12 @@ public class NetworkManager : MonoBehaviour
 
             Hashtable _response = MiniJSON.JsonDecode(e.Message) as Hashtable;
 
-            Hashtable _response2 = _response["response"] as Hashtable;
+            Hashtable _responseData = _response["response"] as Hashtable;
 			
-			if (_response2 != null)
+			if (_responseData != null)
 			{
 
-				TournamentProgressEntity _tournamentProgress = TournamentProgressEntity.CreateTournamentProgressEntity(_response2);
+				TournamentProgressEntity _tournamentProgress = TournamentProgressEntity.CreateTournamentProgressEntity(_responseData);
 				Instance.CurrentlyRunningTournamentProgress = _tournamentProgress;
 				if (callback != null)
 					callback(_tournamentProgress);
@@ -924,11 +924,11 @@ public class NetworkManager : MonoBehaviour
 			ES.Save("SendEndTurnEvent" + ServiceManager.Instance.CurrentSession.AccountID, 0);
 			Hashtable _response = MiniJSON.JsonDecode(e.Message) as Hashtable;
 
-			Hashtable _response2 = _response["response"] as Hashtable;
+			Hashtable _responseData = _response["response"] as Hashtable;
 
-			if (_response2 != null)
+			if (_responseData != null)
 			{
-				TournamentProgressEntity _tournamentProgress = TournamentProgressEntity.CreateTournamentProgressEntity(_response2);
+				TournamentProgressEntity _tournamentProgress = TournamentProgressEntity.CreateTournamentProgressEntity(_responseData);
 				Instance.CurrentlyRunningTournamentProgress = _tournamentProgress;
 				if (callback != null)
 					callback(_tournamentProgress);
@@ -957,12 +957,12 @@ public class NetworkManager : MonoBehaviour
 
 			Hashtable _response = MiniJSON.JsonDecode(e.Message) as Hashtable;
 
-			Hashtable _response2 = _response["response"] as Hashtable;
+			Hashtable _responseData = _response["response"] as Hashtable;
 			
-			if (_response2 != null)
+			if (_responseData != null)
 			{
 				
-				TournamentProgressEntity _tournamentProgress = TournamentProgressEntity.CreateTournamentProgressEntity(_response2);
+				TournamentProgressEntity _tournamentProgress = TournamentProgressEntity.CreateTournamentProgressEntity(_responseData);
 				Instance.CurrentlyRunningTournamentProgress = _tournamentProgress;
 				if (callback != null)
 					callback(_tournamentProgress);
@@ -1172,14 +1172,14 @@ public class NetworkManager : MonoBehaviour
 		GetAchievementsEventHandler _successHandler = delegate(object sender, GetAchievementsEventArgs e) {
 			if (e.IsSucceed)
 			{
-				IAchievement[] _scores = new IAchievement[e.Achievements.Length];
+				IAchievement[] _achievements = new IAchievement[e.Achievements.Length];
 				for (int i = 0; i < e.Achievements.Length; i++)
 				{
 					Achievement _achievementPlaylive = e.Achievements[i];
-					_scores[i] = SocialAchievement.PlayliveAchievementToIAchievement(_achievementPlaylive);
+					_achievements[i] = SocialAchievement.PlayliveAchievementToIAchievement(_achievementPlaylive);
 				}
 				if (callback != null)
-					callback(_scores);
+					callback(_achievements);
 			}
 			else
 			{
@@ -1557,7 +1557,7 @@ public class NetworkManager : MonoBehaviour
 			ConnectionState = NetworkManagerState.Connected;
 			HandleReconnectToGame();
 		}
-		else if (IsConnectedToPlaylive && !ServiceManager.Instance.IsPingReachable && ServiceManager.Instance.PingLostFor >= 5)
+		else if (IsConnectedToPlaylive && !ServiceManager.Instance.IsPingReachable && ServiceManager.Instance.PingLostFor >= GameGlobals.PingLostTimeToDisconnect)
 		{
 			Utils.LogError("GO TO OFFLINE MODE");
 			ConnectionState = NetworkManagerState.NotConnected;
@@ -1592,8 +1592,8 @@ public class NetworkManager : MonoBehaviour
 			{
 				_email = Utils.GenerateLogin();
 				_pass = Utils.GeneratePass();
-				string _dicplayName = Localization.instance.Get("IDS_BTN_MENU_MAIN_GUESTACCOUNTNAME");
-				Instance.RegisterGuest(_dicplayName, _email, _pass, "male", false, delegate(object sender, BooleanEventArgs e) {
+				string _displayName = Localization.instance.Get("IDS_BTN_MENU_MAIN_GUESTACCOUNTNAME");
+				Instance.RegisterGuest(_displayName, _email, _pass, "male", false, delegate(object sender, BooleanEventArgs e) {
 					PlayerPrefs.SetString("emailAddress", _email);
 					PlayerPrefs.SetString("password", _pass);
 					LoginGuestToGame(_email, _pass, delegate {
@@ -1619,15 +1619,15 @@ public class NetworkManager : MonoBehaviour
 			Instance.GetHarryProfile(delegate(Hashtable additionalSection) {
 				
 				var keyValues = new List<KeyValue>();
-				for (int i = 0; i <= 3; i++)
+				for (int i = (int)GameplayType.Classic; i <= (int)GameplayType.Intruder; i++)
 				{
-					for (int j = 0; j <= 2; j++)
+					for (int j = (int)Difficulty.Easy; j <= (int)Difficulty.Hard; j++)
 					{
 						string _key = "unlockRank_" + ((Difficulty)j).ToString().ToLower() + "_" + ((GameplayType)i).ToString().ToLower();
 						CheckForUpdate(additionalSection, keyValues, _key);
 					}
 				}
-				for(int j = 0; j <= 2; j++) {
+				for(int j = (int)Difficulty.Easy; j <= (int)Difficulty.Hard; j++) {
 					string _key = "unlockRank_TV_" + ((Difficulty)j).ToString().ToLower();
 					CheckForUpdate(additionalSection, keyValues, _key);
 				}
