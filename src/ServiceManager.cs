@@ -148,8 +148,7 @@ public class ServiceManager
     public byte[] StringToBytesArray(string content)
     {
         var encoding = new ASCIIEncoding();
-        var dataByte = encoding.GetBytes(content);
-        return dataByte;
+        return encoding.GetBytes(content);
     }
 
     /// <summary>
@@ -301,11 +300,11 @@ public class ServiceManager
             members = new Member[dataMembers.Count];
             for (int i = 0; i < dataMembers.Count; i++)
             {
-                var arrayOfItems = dataMembers[i] as Hashtable;
-                var updateTime = this.DecodeString(arrayOfItems, "update_time");
-                var creationTime = this.DecodeString(arrayOfItems, "creation_time");
-                var accountID = this.DecodeString(arrayOfItems, "account_id");
-                var memberRole = this.DecodeString(arrayOfItems, "member_role");
+                var memberData = dataMembers[i] as Hashtable;
+                var updateTime = this.DecodeString(memberData, "update_time");
+                var creationTime = this.DecodeString(memberData, "creation_time");
+                var accountID = this.DecodeString(memberData, "account_id");
+                var memberRole = this.DecodeString(memberData, "member_role");
                 members[i] = new Member(updateTime, creationTime, accountID, memberRole);
             }
         }
@@ -331,15 +330,15 @@ public class ServiceManager
 
     public ArrayList CreateKeyValueArrayList(KeyValue[] fields, string keyName, string valueName)
     {
-        var users = new ArrayList();
+        var fieldList = new ArrayList();
         for (int i = 0; i < fields.Length; i++)
         {
             var field = new Hashtable();
             field.Add(keyName, fields[i].Key);
             field.Add(valueName, fields[i].Value);
-            users.Add(field);
+            fieldList.Add(field);
         }
-        return users;
+        return fieldList;
     }
 
     // script contenant les appels

@@ -34,11 +34,11 @@ public class WWWRequest : MonoBehaviour
 	/// <summary>
 	/// Represents a service request.
 	/// </summary>
-	/// <param name="onSucess">On sucess.</param>
+	/// <param name="onSuccess">On success.</param>
 	/// <param name="onError">On error.</param>
 	/// <param name="_apiString">API string.</param>
 	/// <param name="fields">Fields.</param>
-	public void ProcessRequest(PlayLiveEventHandler onSucess, PlayLiveEventHandler onError, string _apiString, ICollection fields, bool requireAuthentication = false, string requestMethod = "POST", string httpHost = null)
+	public void ProcessRequest(PlayLiveEventHandler onSuccess, PlayLiveEventHandler onError, string _apiString, ICollection fields, bool requireAuthentication = false, string requestMethod = "POST", string httpHost = null)
     {
 		string httpParams = string.Empty;
         if (httpHost == null)
@@ -87,17 +87,17 @@ public class WWWRequest : MonoBehaviour
 		Debug.LogError("PLAYLIVE SERVICE TO: URL: " + url + "\n" + debugHeaders + "\nJSON: " + json + "\n");
 		Debug.Log(StackTraceUtility.ExtractStackTrace());
 		#endif
-		StartCoroutine(FinishRequest(onSucess, onError, url, jsonEncoded, headers));
+		StartCoroutine(FinishRequest(onSuccess, onError, url, jsonEncoded, headers));
     }
 	
-	System.Collections.IEnumerator  FinishRequest (PlayLiveEventHandler onSucess, PlayLiveEventHandler onError, string url, byte[] rawData, Hashtable headers) 
+	System.Collections.IEnumerator  FinishRequest (PlayLiveEventHandler onSuccess, PlayLiveEventHandler onError, string url, byte[] rawData, Hashtable headers) 
 	{
         WWW www = new WWW(url, rawData, headers);
 		yield return www;
         Debug.LogError("!!!!! WWW REQUEST: " + www.text);
         if (www.error == null) 
 		{
-			if(onSucess != null)
+			if(onSuccess != null)
 			{
 				Hashtable responseHashtable = MiniJSON.JsonDecode(www.text) as Hashtable;
 				bool isResponseCodeAvailable = responseHashtable["code"] != null ? true : false;
@@ -135,7 +135,7 @@ public class WWWRequest : MonoBehaviour
 				} 
 				else 
 				{
-					onSucess (this, new PlayLiveEventArgs(www.text, new Exception(www.error)));
+					onSuccess (this, new PlayLiveEventArgs(www.text, new Exception(www.error)));
 				}
 			}
         }

@@ -160,8 +160,7 @@ namespace Assets.Scripts.Common
                 return defaultValue;
             }
             // The default covers only a missing key; a stored value that does not parse throws.
-            float result = float.Parse(parameters[name].ToString());
-            return result;
+            return float.Parse(parameters[name].ToString());
         }
 
         public int getInt(string name, int defaultValue)
@@ -170,8 +169,7 @@ namespace Assets.Scripts.Common
             {
                 return defaultValue;
             }
-            int result = int.Parse(parameters[name].ToString());
-            return result;
+            return int.Parse(parameters[name].ToString());
         }
 
         public string getString(string name, string defaultValue)
@@ -180,8 +178,7 @@ namespace Assets.Scripts.Common
             {
                 return defaultValue;
             }
-            string result = parameters[name].ToString();
-            return result;
+            return parameters[name].ToString();
         }
 
         public int getExperienceRequiredOnLevel(int level)
