@@ -3,7 +3,7 @@ using System.Collections;
 using Assets.Scripts.Tools;
 using UnityEngine;
 
-#region AcceptedFrienRequest
+#region AcceptedFriendRequest
 /// <summary>
 /// This data structure is needed to send an accepted friend request
 /// </summary>
@@ -293,28 +293,28 @@ public class FriendServices  {
 		ArrayList requestList = new ArrayList();
 		for(int i = 0; i < requests.Length; i++)
 		{
-			Hashtable temp = new Hashtable();
+			Hashtable request = new Hashtable();
 			if(requests[i].Account_id != null)
 			{
-				temp.Add("account_id", requests[i].Account_id);
+				request.Add("account_id", requests[i].Account_id);
 			}
 			if(requests[i].Nickname != null)
 			{
-				temp.Add("nickname", requests[i].Nickname);
+				request.Add("nickname", requests[i].Nickname);
 			}
 			if(requests[i].Message != null)
 			{
-				temp.Add("message", requests[i].Message);
+				request.Add("message", requests[i].Message);
 			}
 			if(requests[i].Privacy_level != null)
 			{
-				temp.Add("privacy_level", requests[i].Privacy_level);
+				request.Add("privacy_level", requests[i].Privacy_level);
 			}
 			if(requests[i].List_id != null)
 			{
-				temp.Add("list_id", requests[i].List_id);
+				request.Add("list_id", requests[i].List_id);
 			}
-			requestList.Add(temp);
+			requestList.Add(request);
 		}
 		
 		Hashtable fields = new Hashtable();
@@ -361,24 +361,24 @@ public class FriendServices  {
 		ArrayList requestList = new ArrayList();
 		for(int i = 0; i < requests.Length; i++)
 		{
-			Hashtable temp = new Hashtable();
+			Hashtable request = new Hashtable();
 			if(requests[i].Account_id != null)
 			{
-				temp.Add("account_id", requests[i].Account_id);
+				request.Add("account_id", requests[i].Account_id);
 			}
 			if(requests[i].Nickname != null)
 			{
-				temp.Add("nickname", requests[i].Nickname);
+				request.Add("nickname", requests[i].Nickname);
 			}
 			if(requests[i].Privacy_level != null)
 			{
-				temp.Add("privacy_level", requests[i].Privacy_level);
+				request.Add("privacy_level", requests[i].Privacy_level);
 			}
 			if(requests[i].List_id != null)
 			{
-				temp.Add("list_id", requests[i].List_id);
+				request.Add("list_id", requests[i].List_id);
 			}
-			requestList.Add(temp);
+			requestList.Add(request);
 		}
 		
 		Hashtable fields = new Hashtable();
@@ -417,12 +417,12 @@ public class FriendServices  {
 		ArrayList requestList = new ArrayList();
 		for(int i = 0; i < accountIds.Length; i++)
 		{
-			Hashtable temp = new Hashtable();
+			Hashtable request = new Hashtable();
 			if(accountIds[i] != null)
 			{
-				temp.Add("account_id", accountIds[i]);
+				request.Add("account_id", accountIds[i]);
 			}
-			requestList.Add(temp);
+			requestList.Add(request);
 		}
 		
 		Hashtable fields = new Hashtable();
@@ -452,11 +452,11 @@ public class FriendServices  {
 		ArrayList requestList = new ArrayList();
 		for(int i = 0; i < accountIds.Length; i++)
 		{
-			Hashtable temp = new Hashtable();
+			Hashtable request = new Hashtable();
 			if(accountIds[i] != null)
 			{
-				temp.Add("account_id", accountIds[i]);
-				requestList.Add(temp);
+				request.Add("account_id", accountIds[i]);
+				requestList.Add(request);
 			}
 		}
 		
