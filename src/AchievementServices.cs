@@ -124,11 +124,11 @@ public class AchievementServices
 				// a non-empty array.
 				if (currentAchievement.DescriptionsAfter != null && currentAchievement.DescriptionsAfter.Length > 0)
 				{
-					for (int titleIndex=0;titleIndex < currentAchievement.DescriptionsAfter.Length; titleIndex ++)
+					for (int descriptionIndex=0;descriptionIndex < currentAchievement.DescriptionsAfter.Length; descriptionIndex ++)
 					{
-						if (currentAchievement.DescriptionsAfter[titleIndex].Key == language)
+						if (currentAchievement.DescriptionsAfter[descriptionIndex].Key == language)
 						{
-							currentAchievement.DescriptionAfter=  currentAchievement.DescriptionsAfter [titleIndex].Value;
+							currentAchievement.DescriptionAfter=  currentAchievement.DescriptionsAfter [descriptionIndex].Value;
 						}
 					}
 				}
@@ -141,11 +141,11 @@ public class AchievementServices
 				// a non-empty array.
 				if (currentAchievement.DescriptionsBefore != null && currentAchievement.DescriptionsBefore.Length > 0)
 				{
-					for (int titleIndex=0;titleIndex < currentAchievement.DescriptionsBefore.Length; titleIndex ++)
+					for (int descriptionIndex=0;descriptionIndex < currentAchievement.DescriptionsBefore.Length; descriptionIndex ++)
 					{
-						if (currentAchievement.DescriptionsBefore[titleIndex].Key == language)
+						if (currentAchievement.DescriptionsBefore[descriptionIndex].Key == language)
 						{
-							currentAchievement.DescriptionBefore=  currentAchievement.DescriptionsBefore [titleIndex].Value;
+							currentAchievement.DescriptionBefore=  currentAchievement.DescriptionsBefore [descriptionIndex].Value;
 						}
 					}
 				}

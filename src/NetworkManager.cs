@@ -527,7 +527,7 @@ public class NetworkManager : MonoBehaviour
 			
 			Hashtable _result = MiniJSON.JsonDecode(e.Message) as Hashtable;
 			Hashtable _response = _result ["response"] as Hashtable;
-			AddStuffToSaveResponse(_response, overridePictureAndName);
+			AddLocalValuesToResponse(_response, overridePictureAndName);
 
 			ProfileManager.Instance.SaveProfile(_response);
 			ProfileDataEntity _profileDataEntity = ProfileDataEntity.CreateProfileDataEntity(_response);
@@ -542,7 +542,7 @@ public class NetworkManager : MonoBehaviour
 		TurnBasedGameServices.GetProfileData(_successHandler, _failHandler);
 	}
 
-	private void AddStuffToSaveResponse(Hashtable _response, bool overridePictureAndName = true) {
+	private void AddLocalValuesToResponse(Hashtable _response, bool overridePictureAndName = true) {
 		if(ProfileManager.Instance.ProfileHashtable.Count > 0) {
 			for (int i = (int)GameplayType.Classic; i <= (int)GameplayType.Intruder; i++)
 			{
@@ -598,7 +598,7 @@ public class NetworkManager : MonoBehaviour
 
 			Hashtable _result = MiniJSON.JsonDecode(e.Message) as Hashtable;
 			Hashtable _response = _result["response"] as Hashtable;
-			AddStuffToSaveResponse(_response);
+			AddLocalValuesToResponse(_response);
 			ProfileManager.Instance.SaveProfile(_response);
 			ProfileDataEntity _profileDataEntity = ProfileDataEntity.CreateProfileDataEntity(_response);
 
