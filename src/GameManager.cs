@@ -570,11 +570,11 @@ public class GameManager : MonoBehaviour {
                 if (gType == GameplayType.Intruder)
                 {
                     // Intruder words get one text box fewer than their segment count.
-                    TextBoxManager.Instance.Preapare(question.segments.Length - 1, 100);
+                    TextBoxManager.Instance.Prepare(question.segments.Length - 1, 100);
                 }
                 else
                 {
-                    TextBoxManager.Instance.Preapare(question.segments.Length, 100);
+                    TextBoxManager.Instance.Prepare(question.segments.Length, 100);
                 }
                 OpponentManager.Instance.SetActive(!(GameplayType.Finale == gType));
                 AwardsPointsManager.Instance.SetActive(GameplayType.Finale == gType);

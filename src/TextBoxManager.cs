@@ -26,7 +26,7 @@ public class TextBoxManager : MonoBehaviour
     public BoxCollider      middleMark;
 
     List<FieldBox>          fieldBoxs   = new List<FieldBox >();
-    List<string>            substexts   = new List<string>();
+    List<string>            subtexts   = new List<string>();
 
     bool buttonsActive = false;
     bool isFreeMode = false;
@@ -51,8 +51,8 @@ public class TextBoxManager : MonoBehaviour
 
     [HideInInspector] public bool IsTextBoxFull {
         get {
-            // Full once the number of inserted pieces equals the slot count set by Preapare.
-            return this.substexts.Count == this.countSubText;
+            // Full once the number of inserted pieces equals the slot count set by Prepare.
+            return this.subtexts.Count == this.countSubText;
         }
     }
 
@@ -67,16 +67,16 @@ public class TextBoxManager : MonoBehaviour
         if (isFreeMode) 
             return;
 
-        substexts.Add(questionSegment.value);
+        subtexts.Add(questionSegment.value);
 
         // Pieces fill slots in order; inserting past countSubText throws on the slot index.
-        fieldBoxs[substexts.Count - 1].Insert(questionSegment);
+        fieldBoxs[subtexts.Count - 1].Insert(questionSegment);
         
-        if (substexts.Count > 0)
+        if (subtexts.Count > 0)
         {
             deleteMark.transform.GetChild(0).GetComponent<TextBoxButton>().Activate();
         }
-        if (substexts.Count == countSubText)
+        if (subtexts.Count == countSubText)
         {
             confirmMark.transform.GetChild(0).GetComponent<TextBoxButton>().Activate();
         }
@@ -87,7 +87,7 @@ public class TextBoxManager : MonoBehaviour
         if (!isFreeMode) 
             return;
 
-        // Free mode shows typed text only in the third slot, so Preapare must have made at least
+        // Free mode shows typed text only in the third slot, so Prepare must have made at least
         // three.
         fieldBoxs[2].subWord.text = value;
         fieldBoxs[2].subWord.gameObject.SetActive(true);
@@ -122,7 +122,7 @@ public class TextBoxManager : MonoBehaviour
         string writer = string.Empty;
 
         // Answer is the inserted pieces joined in insertion order without separators.
-        foreach (var item in substexts)
+        foreach (var item in subtexts)
         {
             writer +=  item;
         }
@@ -149,7 +149,7 @@ public class TextBoxManager : MonoBehaviour
             item.Clear();
         }
 
-        substexts.Clear();
+        subtexts.Clear();
 
         deleteMark.transform.GetChild(0).GetComponent<TextBoxButton>().Deactivate();
         confirmMark.transform.GetChild(0).GetComponent<TextBoxButton>().Deactivate();
@@ -165,14 +165,14 @@ public class TextBoxManager : MonoBehaviour
     }
 
     public void PrepareFree() {
-        // Free mode uses five narrower slots; isFreeMode is set after Preapare because Preapare
+        // Free mode uses five narrower slots; isFreeMode is set after Prepare because Prepare
         // resets it.
-        Preapare(5, 70);
+        Prepare(5, 70);
         isFreeMode = true;
         deleteMark.transform.GetChild(0).GetComponent<TextBoxButton>().Activate();
     }
 
-    public void Preapare(int countSubText, float width = 100)
+    public void Prepare(int countSubText, float width = 100)
     {
         isFreeMode = false;
 
@@ -222,7 +222,7 @@ public class TextBoxManager : MonoBehaviour
 
     public void ClearManager()
     {
-        substexts.Clear();
+        subtexts.Clear();
 
         foreach (var item in fieldBoxs)
         {
