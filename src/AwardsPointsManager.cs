@@ -71,7 +71,7 @@ public class AwardsPointsManager : MonoBehaviour
         gameObject.SetActive(active);
     }
 
-    public void NotifyCorrectAnwser()
+    public void NotifyCorrectAnswer()
     {
         HandleRepetition(true);
 
@@ -84,7 +84,7 @@ public class AwardsPointsManager : MonoBehaviour
         ScoreManager.Instance.FinalsLadderReached = Correct;
     }
 
-    public void NotifyWrongAnwser()
+    public void NotifyWrongAnswer()
     {
         HandleRepetition(false);
 

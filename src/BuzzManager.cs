@@ -22,7 +22,7 @@ public class BuzzManager : MonoBehaviour
     public UISprite button;
     private float helperTimer;
     private float helperDuration;
-    private float timeAnwserAI;
+    private float timeAnswerAI;
     private bool answerFeedbackActive;
     /// <summary>
     /// Flag indicating whether a player or AI has existengly answered the question. 
@@ -137,11 +137,11 @@ public class BuzzManager : MonoBehaviour
             }
 
         }
-        // The AI buzzes once when RoundTime passes timeAnwserAI, and never while it is already
+        // The AI buzzes once when RoundTime passes timeAnswerAI, and never while it is already
         // answering or after it has answered.
         if (!AIAnswered && !AIAnswering)
         {
-            if (ScoreManager.Instance.RoundTime > this.timeAnwserAI)
+            if (ScoreManager.Instance.RoundTime > this.timeAnswerAI)
             {
                 AIAnswer();
             }
@@ -305,7 +305,7 @@ public class BuzzManager : MonoBehaviour
 
             // A wrong answer brings the AI's buzz time closer: round time 10 and AI time 20 gives
             // (10+20)/2+2 = 17.
-            this.timeAnwserAI = (ScoreManager.Instance.RoundTime + timeAnwserAI) / 2 + 2; // give some more time
+            this.timeAnswerAI = (ScoreManager.Instance.RoundTime + timeAnswerAI) / 2 + 2; // give some more time
         }
         else if (CircleManager.Instance.visibleCircles <= 2)
         {
@@ -334,7 +334,7 @@ public class BuzzManager : MonoBehaviour
     /// </summary>
     public void PrepareAI()
     {
-        timeAnwserAI = ScoreManager.Instance.GetNextOpponentAnswerTime();
+        timeAnswerAI = ScoreManager.Instance.GetNextOpponentAnswerTime();
         AIAnswered = false;
         AIAnswering = false;
         roundEnded = false;
@@ -374,7 +374,7 @@ public class BuzzManager : MonoBehaviour
 
     void AIEndsAnswer()
     {
-        bool answered = ScoreManager.Instance.MakeOpponentAnswer(timeAnwserAI);
+        bool answered = ScoreManager.Instance.MakeOpponentAnswer(timeAnswerAI);
         
         this.GetComponent<UIButtonMessage>().enabled = true;
         OpponentAnswering.GetComponent<UILabel>().text = Helpers.LocalizePattern(answered ? "IDS_TXT_OPPONENT_ANSWERING_RIGHT" : "IDS_TXT_OPPONENT_ANSWERING_WRONG");

@@ -766,7 +766,7 @@ public class GameManager : MonoBehaviour {
 
             if (gType == GameplayType.Finale)
             {
-                AwardsPointsManager.Instance.NotifyCorrectAnwser();
+                AwardsPointsManager.Instance.NotifyCorrectAnswer();
             }
 
         }
@@ -796,7 +796,7 @@ public class GameManager : MonoBehaviour {
             }
             if (gType == GameplayType.Finale)
             {
-                AwardsPointsManager.Instance.NotifyWrongAnwser();
+                AwardsPointsManager.Instance.NotifyWrongAnswer();
             }
         }
 
