@@ -61,7 +61,7 @@ public class GameManager : MonoBehaviour {
     private bool isPlayersLastAnswerCorrect;
 
     private long hardInterruptStart;
-    private float timeInterup = 0;
+    private float timeInterrupted = 0;
 
     public void CHEAT_CORRECT()
     {
@@ -253,7 +253,7 @@ public class GameManager : MonoBehaviour {
             // Derives which word the player should be on from elapsed time, so a long frame or an
             // interruption can skip words. Example: with WordDisplayTime 20 and 65 seconds total,
             // fakeQuestion is 3, so actualQuestion jumps to 2 and the next switch moves to word 3.
-            int fakeQuestion = (int) ((ScoreManager.Instance.TotalTime + Time.deltaTime + timeInterup)/(GameGlobals.WordDisplayTime));
+            int fakeQuestion = (int) ((ScoreManager.Instance.TotalTime + Time.deltaTime + timeInterrupted)/(GameGlobals.WordDisplayTime));
             if (fakeQuestion > actualQuestion + 1)
             {
                 actualQuestion = fakeQuestion - 1;
@@ -261,10 +261,10 @@ public class GameManager : MonoBehaviour {
 
             if (!ScoreManager.Instance.TimerStopped)
             {
-                // The countdowns only advance while the score timer runs. timeInterup is still
+                // The countdowns only advance while the score timer runs. timeInterrupted is still
                 // handed to ScoreManager below even when stopped.
-                roundTimeLeft -= Time.deltaTime + timeInterup;
-                finalTimeLeft -= Time.deltaTime + timeInterup;
+                roundTimeLeft -= Time.deltaTime + timeInterrupted;
+                finalTimeLeft -= Time.deltaTime + timeInterrupted;
 
                 // finalTimeLeft is clamped at zero so the reverted timer label never shows a
                 // negative value. The Finale end check below relies on it reaching zero.
@@ -275,8 +275,8 @@ public class GameManager : MonoBehaviour {
 
             }
 
-            ScoreManager.Instance.UpdateTime(timeInterup);
-            timeInterup = 0;
+            ScoreManager.Instance.UpdateTime(timeInterrupted);
+            timeInterrupted = 0;
 
             if (gType == GameplayType.Finale)
             {
@@ -524,7 +524,7 @@ public class GameManager : MonoBehaviour {
 
                 // This indexes questionsSet by actualQuestion, so the pack must hold at least
                 // WordsInRound words.
-                GanerateNewRound(questionsSet[actualQuestion]);
+                GenerateNewRound(questionsSet[actualQuestion]);
             }
         }
 
@@ -612,7 +612,7 @@ public class GameManager : MonoBehaviour {
 
     }
 
-    void GanerateNewRound(Question newQuestion)
+    void GenerateNewRound(Question newQuestion)
     {
         IsGameReady = false;
 
@@ -917,8 +917,8 @@ public class GameManager : MonoBehaviour {
 
         // Converts the wall-clock gap between OS pause and resume into seconds. Update adds it to
         // the timers once on the next frame, then resets it to zero. Example: a 12-second
-        // background gives timeInterup 12, and both countdowns drop by 12 plus that frame's delta.
-        timeInterup = (float)TimeSpan.FromTicks(Int64.Parse(pauseStatusString) - hardInterruptStart).TotalSeconds;
+        // background gives timeInterrupted 12, and both countdowns drop by 12 plus that frame's delta.
+        timeInterrupted = (float)TimeSpan.FromTicks(Int64.Parse(pauseStatusString) - hardInterruptStart).TotalSeconds;
         hardInterruptStart = 0;
 
         /// "Loosing Popup Fix"
@@ -926,7 +926,7 @@ public class GameManager : MonoBehaviour {
         {
             // While the losing popup is up the timer is stopped anyway, so time spent in the
             // background is not charged against the player.
-            timeInterup = 0;
+            timeInterrupted = 0;
         }
 
         Time.timeScale = 1;
