@@ -18,7 +18,7 @@ public class Circle : MonoBehaviour, IComparable<Circle>
     [HideInInspector]
     public const string unselectedRing = "Ring";
     [HideInInspector]
-    public const string selecetedRing = "RingGlow";
+    public const string selectedRing = "RingGlow";
     public UISprite Body;
     public UITexture Picture;
     public UILabel Text;
@@ -206,7 +206,7 @@ public class Circle : MonoBehaviour, IComparable<Circle>
         }
         isUsed = true;
         CircleManager.Instance.Selected(this.circlesID);
-        this.Body.spriteName = selecetedRing;
+        this.Body.spriteName = selectedRing;
         GameManager.Instance.SelectedRing(this.segmentContent);
     }
 
@@ -214,7 +214,7 @@ public class Circle : MonoBehaviour, IComparable<Circle>
 
     public void UnSelect()
     {
-        Body.spriteName = "Ring";
+        Body.spriteName = unselectedRing;
         isUsed = false;
     }
     /// <summary>
@@ -229,10 +229,10 @@ public class Circle : MonoBehaviour, IComparable<Circle>
 
         // Rotation runs in FixedUpdate, so speed is per physics step, not per second.
         transform.Rotate(Vector3.forward, RotationAngle);
-        var roation = transform.rotation.eulerAngles;
+        var rotation = transform.rotation.eulerAngles;
         // The content is counter-rotated so text and pictures stay upright while the ring spins.
-        roation.z *= -1;
-        contentTransform.transform.localRotation = Quaternion.Euler(roation);
+        rotation.z *= -1;
+        contentTransform.transform.localRotation = Quaternion.Euler(rotation);
     }
 
     void OnCollisionStay(Collision collisionInfo)
@@ -265,8 +265,8 @@ public class Circle : MonoBehaviour, IComparable<Circle>
 
     void OnCollisionExit(Collision col)
     {
-        Circle collisonObj = col.gameObject.GetComponent<Circle>();
-        if (collisonObj != previous && collisonObj != next)
+        Circle collisionObj = col.gameObject.GetComponent<Circle>();
+        if (collisionObj != previous && collisionObj != next)
         {
             CircleManager.Instance.DelCollisionDetect();
         }

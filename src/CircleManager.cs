@@ -260,7 +260,7 @@ public class CircleManager : MonoBehaviour {
     }
     IEnumerator CallBackEndGameTournament(System.Action callback)
     {
-        ShuffleList.Each(circles, x => { x.Body.spriteName = "Ring"; });
+        ShuffleList.Each(circles, x => { x.Body.spriteName = Circle.unselectedRing; });
         callback();
         yield break;
     }
@@ -312,7 +312,7 @@ public class CircleManager : MonoBehaviour {
         Vector3[] _velocity = new Vector3[circles.Count];
 
         for (var i = 0; i < circles.Count; i++) {
-            circles[i].Body.spriteName = "Ring";
+            circles[i].Body.spriteName = Circle.unselectedRing;
             // Movement and growth toward scale 2.5 are split evenly over StepsInEndGameAnimation
             // frames. The loop that follows snaps each ring to its exact slot and scale to remove
             // float drift.
@@ -383,10 +383,10 @@ public class CircleManager : MonoBehaviour {
     bool MoveCirclesInstantly;
     public void MoveToTopAndShrink(bool shrinking)
     {
-        StartCoroutine(MoveToTopAndShrinkCorutine(shrinking));
+        StartCoroutine(MoveToTopAndShrinkCoroutine(shrinking));
     }
 
-    IEnumerator MoveToTopAndShrinkCorutine(bool shrinking)
+    IEnumerator MoveToTopAndShrinkCoroutine(bool shrinking)
     {
         // This waits out a running pop-in so it does not fight over the parent of the child rings.
         while (isAppearingNewCircle)
@@ -435,15 +435,15 @@ public class CircleManager : MonoBehaviour {
                 sizes[i] = Random.Range(CircleStatic.MinScaleRing, CircleStatic.MaxScaleRing);
         }
 
-        float totaleWidth = 0;
+        float totalWidth = 0;
         for(int i = 0; i < question.segments.Length; i++)
-            totaleWidth += width * sizes[i];
+            totalWidth += width * sizes[i];
 
         float maxConnectedMonitorWidth = CircleStatic.MaxConnectedDiameterOfRings;
         // Sizes are rescaled so the summed diameters equal MaxConnectedDiameterOfRings. For
         // example, width 100 and sizes 1.5, 2.2 and 1.5 give a total of 520, and every size is
         // multiplied by 1100 / 520 ≈ 2.12.
-        float coefScaleConnected = maxConnectedMonitorWidth / totaleWidth;
+        float coefScaleConnected = maxConnectedMonitorWidth / totalWidth;
 
         for (int i = 0; i < question.segments.Length; i++)
             sizes[i] *= coefScaleConnected;
@@ -526,25 +526,25 @@ public class CircleManager : MonoBehaviour {
         selectedSequence.Clear();
     }
 
-    Circle collsion = null;
+    Circle collision = null;
     Circle collisionRing = null;
     float timeOfConnectRings = 0;
 
     public void AddCollisionDetect(Circle c) {
         // Collisions are reported in pairs. The second report picks the ring with the larger id
         // and reverses the direction of the ring before it.
-        if (collsion != null) {
-            if (collsion.circlesID > c.circlesID) {
-                collsion.previous.RotationAngle *= -1;
-                collisionRing = collsion;
+        if (collision != null) {
+            if (collision.circlesID > c.circlesID) {
+                collision.previous.RotationAngle *= -1;
+                collisionRing = collision;
             }else {
                 c.previous.RotationAngle *= -1;
                 collisionRing = c;
             }
-            collsion = null;
+            collision = null;
             timeOfConnectRings = Time.time;
         } else {
-            collsion = c;
+            collision = c;
         }
     }
 
