@@ -346,7 +346,7 @@ public class WordRepository {
         }
 
         // E.g. Classic with Hard reads "Classic_Hard.qes"; a missing file makes ReadAllText throw.
-        string file = type.ToString() + "_" + difficulty + ".qes";
+        string file = type.ToString() + "_" + difficulty + GameGlobals.questionExtension;
 
         string path;
 

@@ -102,7 +102,7 @@ namespace Assets.Scripts.GamePlay.IngameManagement
         private void InitialiseTVShow(bool freeOfCharge = false)
         {
             GameGlobals.currentGameType = GameplayType.Classic;
-            SetupParameters(4, 4);
+            SetupParameters(GameGlobals.MaxPlayers, 4);
             PayAndPlay("cost_game_TVshow", freeOfCharge);
         }
 
@@ -148,7 +148,7 @@ namespace Assets.Scripts.GamePlay.IngameManagement
             RoundsCount = 4;
             CurrentRound = round;
             // Each finished TV round drops one player, so round 2 starts with 2 of the original 4.
-            PlayersCount = 4 - round;
+            PlayersCount = GameGlobals.MaxPlayers - round;
             AdjustNewRoundParameters();
             StartRound(true);
         }

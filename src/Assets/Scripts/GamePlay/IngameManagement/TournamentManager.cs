@@ -38,7 +38,7 @@ namespace Assets.Scripts.GamePlay.IngameManagement
 
 			// More than 5 seconds without pings ends the round as a network error. The result is
 			// stored locally and the player returns to the main menu.
-			if (ServiceManager.Instance.PingLostFor > 5.0f)
+			if (ServiceManager.Instance.PingLostFor > GameGlobals.PingLostTimeToDisconnect)
 			{
 				GameManager.Instance.IsGameReady = false;
 				ScoreManager.Instance.TimerStopped = CircleManager.Instance.IsSelectBlock = CircleManager.Instance.IsCircleRotateBlock = true;
@@ -110,15 +110,15 @@ namespace Assets.Scripts.GamePlay.IngameManagement
 			// Total time is brought to 10 ms units and capped at 99999 so it always fits the five
 			// low digits of the leaderboard value. For example, 65432 ms becomes 6543.
 			_timeForLB /= 10;
-			if (_timeForLB > 99999)
-				_timeForLB = 99999;
+			if (_timeForLB > GameGlobals.ScoreTimeMinus)
+				_timeForLB = GameGlobals.ScoreTimeMinus;
 			
 			// Leaderboard value is total score times 100000 plus 99999 minus the time units. A
 			// higher score always ranks first, and on equal scores the faster time ranks higher.
 			// For example, score 1234 with 6543 units gives 123493456. Total score must stay at or
 			// below 21474 for this to fit in an int.
-			_scoreForLB *= 100000;
-			_scoreForLB += 99999 - _timeForLB;
+			_scoreForLB *= GameGlobals.ScoreMultiplier;
+			_scoreForLB += GameGlobals.ScoreTimeMinus - _timeForLB;
 			
 			// On a network error nothing is sent. The result is kept under the end-time key until
 			// SendQueuedFinishedRound resends it.
