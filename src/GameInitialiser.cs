@@ -429,7 +429,7 @@ public class GameInitialiser : MonoBehaviour
                     CheckForUpdate(additionalSection, keyValues, key);
                 }
 
-                ProfileManager.Instance.SaveProileConfigWithAdditionalSections();
+                ProfileManager.Instance.SaveProfileConfigWithAdditionalSections();
 
                 if (keyValues.Count > 0)
                 {

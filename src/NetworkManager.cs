@@ -1636,7 +1636,7 @@ public class NetworkManager : MonoBehaviour
 					CheckForUpdate(additionalSection, keyValues, _key);
 				}
 				
-				ProfileManager.Instance.SaveProileConfigWithAdditionalSections();
+				ProfileManager.Instance.SaveProfileConfigWithAdditionalSections();
 				if (keyValues.Count > 0) {
 					ProfileManager.Instance.UpdateProfileKeyValues(keyValues.ToArray(), delegate(bool _result) {
 					});

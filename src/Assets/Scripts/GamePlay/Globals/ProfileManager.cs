@@ -75,7 +75,7 @@ namespace Assets.Scripts.GamePlay.Globals
         /// <summary>
         /// Saves the in-memory table, including keys added during the local load.
         /// </summary>
-        public void SaveProileConfigWithAdditionalSections()
+        public void SaveProfileConfigWithAdditionalSections()
         {
             SaveProfile(ProfileHashtable);
         }
@@ -139,9 +139,9 @@ namespace Assets.Scripts.GamePlay.Globals
         {
             // Experience is banked in PlayerPrefs under a key per account before any send, so it
             // survives a failed or skipped request.
-            int temp = PlayerPrefs.GetInt("offline_experience" + Instance.GetAccountID, 0);
-            temp += XP;
-            PlayerPrefs.SetInt("offline_experience" + Instance.GetAccountID, temp);
+            int bankedExp = PlayerPrefs.GetInt("offline_experience" + Instance.GetAccountID, 0);
+            bankedExp += XP;
+            PlayerPrefs.SetInt("offline_experience" + Instance.GetAccountID, bankedExp);
 
             if (NetworkManager.Instance.IsReadyToSendRewardRequest)
             {
@@ -219,7 +219,7 @@ namespace Assets.Scripts.GamePlay.Globals
                 ProfileManager.Instance.ProfileHashtable[val.Key] = val.Value;
             }
 
-            SaveProileConfigWithAdditionalSections();
+            SaveProfileConfigWithAdditionalSections();
 
             if (callback != null)
             {
@@ -234,7 +234,7 @@ namespace Assets.Scripts.GamePlay.Globals
         {
             ProfileManager.Instance.ProfileHashtable[keyValue.Key] = keyValue.Value;
 
-            SaveProileConfigWithAdditionalSections();
+            SaveProfileConfigWithAdditionalSections();
 
             if (callback != null)
             {
@@ -249,7 +249,7 @@ namespace Assets.Scripts.GamePlay.Globals
                 ProfileManager.Instance.ProfileHashtable[val.Key] = val.Value;
             }
 
-            SaveProileConfigWithAdditionalSections();
+            SaveProfileConfigWithAdditionalSections();
 
             if (callback != null)
             {
