@@ -150,17 +150,17 @@ public class TokenManager : MonoBehaviour
             DateTime savedTime = DateTime.Parse(ES.Load<string>("SavedTokenTime"));
             var diff = (DateTime.Now - savedTime);
             float secondsPassed = (float)diff.TotalSeconds;
-            int tokensToGive = 0;
+            int intervalsPassed = 0;
             // An interval of 0 means it is not known yet; the guard avoids a division by zero.
             if (Instance.GetTokensInterval != 0)
             {
                 // Whole intervals passed while paused. This count only sets the timer below; no
                 // tokens are added here.
-                tokensToGive = (int)secondsPassed / Instance.GetTokensInterval;
+                intervalsPassed = (int)secondsPassed / Instance.GetTokensInterval;
             }
             // The timer becomes the rest of the current interval. Example: interval 300 and 700 s
             // passed gives 2 intervals, and the timer is 300 - (700 - 600) = 200.
-            _tokenRefillTimer = Instance.GetTokensInterval - (secondsPassed - Instance.GetTokensInterval * tokensToGive);
+            _tokenRefillTimer = Instance.GetTokensInterval - (secondsPassed - Instance.GetTokensInterval * intervalsPassed);
         }
     }
 

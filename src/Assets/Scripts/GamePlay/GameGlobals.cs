@@ -152,7 +152,7 @@ namespace Assets.Scripts.GamePlay
             SaveLocalFile(path, filename, MiniJSON.JsonEncode(content));
         }
 
-        public static bool CheckFileExistance(string path)
+        public static bool CheckDirectoryExists(string path)
         {
             return Directory.Exists(path);
         }

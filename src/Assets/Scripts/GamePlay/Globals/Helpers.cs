@@ -16,11 +16,11 @@ namespace Assets.Scripts.GamePlay.Globals
 		public static string LocalizePattern(string key, params object[] args)
         {
             /// Backup conversion for previously crappy implemented, now up to date, variable referencing ... now should be no longer required :)
-            string testfix = TransformValue(Localization.Localize(key));
+            string pattern = TransformValue(Localization.Localize(key));
 
             // The placeholders are counted after renumbering, so args must cover each brace pair
             // in the localized text.
-            return string.Format(testfix, args);
+            return string.Format(pattern, args);
         }
 
         private static string TransformValue(string value)

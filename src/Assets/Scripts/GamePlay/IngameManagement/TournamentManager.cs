@@ -280,7 +280,7 @@ namespace Assets.Scripts.GamePlay.IngameManagement
                                  NetworkManager.Instance.CurrentlyRunningTournament.LeaderboardRank = me.First().Rank;
                              }
                          }
-                         var parsed = ParseAndFliterOpponentsData(leaderboards);
+                         var parsed = ParseAndFilterOpponentsData(leaderboards);
                          var ids = parsed.Select(x => x.AccountID).ToArray();
                          NetworkManager.Instance.GetLeaderboardsProfiles(ids, delegate (Dictionary<string, LeaderboardProfileEntity> profiles)
                          {
@@ -328,7 +328,7 @@ namespace Assets.Scripts.GamePlay.IngameManagement
 				GameGlobals.currentGameType = GameplayType.Classic;
 		}
 
-		private List<Score> ParseAndFliterOpponentsData(List<Score> leaderboards)
+		private List<Score> ParseAndFilterOpponentsData(List<Score> leaderboards)
 		{
 			List<Score> distinctScores = leaderboards.Distinct().ToList();
 			while (distinctScores.Count < 100 && distinctScores.Count < leaderboards.Count) {

@@ -88,14 +88,14 @@ namespace Assets.Scripts.GamePlay.Scoring
         /// Returns at least 0.1; NaN also maps to 0.1, since NaN &lt; 0.1f is false and needs its
         /// own test.
         /// </summary>
-        private float Normalise(float questionAverageTime)
+        private float Normalise(float time)
         {
-            if (questionAverageTime < 0.1f || float.IsNaN(questionAverageTime))
+            if (time < 0.1f || float.IsNaN(time))
             {
                 return 0.1f;
             }
 
-            return questionAverageTime;
+            return time;
         }
 
         public void Summarize()
