@@ -194,7 +194,7 @@ namespace Assets.Scripts.GamePlay
 
             // Each entry is "path|md5", and entries are separated by ';'. The "HarryPictures/"
             // prefix is stripped so the keys are bare file names.
-            string filesName = (string)(Resources.Load("Config/picturesmd5") as TextAsset).text;
+            string filesName = (Resources.Load("Config/picturesmd5") as TextAsset).text;
             string[] Splitted_filesName = filesName.Split(';');
 
             for (int i = 0; i < Splitted_filesName.Length; i++)
@@ -375,7 +375,7 @@ namespace Assets.Scripts.GamePlay
 			int intTime = (int)TotalTime;
 
 			// Any fraction is dropped before splitting, so 125.7 gives 2 minutes and 5 seconds.
-			int minutes = (int)(intTime /60);
+			int minutes = intTime /60;
 			int seconds = (int)(intTime %60.0f);
 			int milliseconds = (int)((TotalTime - seconds) * 100);
 

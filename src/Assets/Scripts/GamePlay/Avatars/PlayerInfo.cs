@@ -108,7 +108,7 @@ namespace Assets.Scripts.GamePlay.Avatars
             result.PlayerInfo = new PlayerInfo();
             result.PlayerInfo.textureName = _profile.Picture;
             result.PlayerInfo.Name = _profile.Name;
-            result.PlayerInfo.Points = (int)_profile.Points;            
+            result.PlayerInfo.Points = _profile.Points;            
             result.Tokens = _profile.Tokens;
             result.Exp = _profile.Experience;
             result.AccountID = _profile.AccountID;
