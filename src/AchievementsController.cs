@@ -28,7 +28,7 @@ public class AchievementsController : MonoBehaviour
 	/// <summary>
 	/// Static so the list outlives the scene and later calls without forceReload reuse it.
 	/// </summary>
-	private static List<Achievement> loadedAchives;
+	private static List<Achievement> loadedAchievements;
 
 	private static string[] cachedOfflineData = null;
 	/// <summary>
@@ -65,7 +65,7 @@ public class AchievementsController : MonoBehaviour
 		Debug.Log("Getting Achievemetns");
 		// The callback runs on every path: right away for cache or offline, later for the online
 		// fetch.
-		if (loadedAchives == null || forceReload)
+		if (loadedAchievements == null || forceReload)
 		{
 			List<Achievement> newAchievements = new List<Achievement>();
 			if (ServiceManager.Instance.IsPingReachable)
@@ -74,7 +74,7 @@ public class AchievementsController : MonoBehaviour
 				{
 					// A NullReferenceException raised during authentication falls through to the
 					// bundled list below.
-					SocialClass.Instance.Authenticate(Social.localUser, (x) => OnAutenticate(forceReload, newAchievements, callback));
+					SocialClass.Instance.Authenticate(Social.localUser, (x) => OnAuthenticate(forceReload, newAchievements, callback));
 				}
 				catch (NullReferenceException)
 				{
@@ -96,7 +96,7 @@ public class AchievementsController : MonoBehaviour
 							splitted[0], null, null, 0, splitted[4], false));
 					}
 
-					loadedAchives = newAchievements;
+					loadedAchievements = newAchievements;
 					callback(newAchievements);
 				}
             }
@@ -116,22 +116,22 @@ public class AchievementsController : MonoBehaviour
 						splitted[0], null, null, 0, splitted[4], false));
 				}
 
-				loadedAchives = newAchievements;
+				loadedAchievements = newAchievements;
 				callback(newAchievements);
 			}
 		}
 		else
 		{
-			callback(loadedAchives);
+			callback(loadedAchievements);
 		}		
 	}
 
-	private static void OnAutenticate(bool forceReload, List<Achievement> newAchievements, Action<List<Achievement>> callback)
+	private static void OnAuthenticate(bool forceReload, List<Achievement> newAchievements, Action<List<Achievement>> callback)
 	{
         // A cached, non-empty list means the fetch is skipped and the callback gets the cache.
-        if (!forceReload && loadedAchives != null && loadedAchives.Count > 0)
+        if (!forceReload && loadedAchievements != null && loadedAchievements.Count > 0)
 		{
-			callback(loadedAchives);
+			callback(loadedAchievements);
 			return;
 		}	
 		SocialClass.Instance.LoadAchievements(delegate(IAchievement[] ach)
@@ -142,27 +142,27 @@ public class AchievementsController : MonoBehaviour
 				// counts as locked with 0 percent.
 				foreach (IAchievementDescription iAchievementDescription in desc)
 				{
-					IAchievement matchingAchivement = null;
+					IAchievement matchingAchievement = null;
 					foreach (IAchievement iAchievement in ach)
 					{
 						if (iAchievement.id == iAchievementDescription.id)
 						{
-							matchingAchivement = iAchievement;
+							matchingAchievement = iAchievement;
 						}
 					}
 
-					if (matchingAchivement != null)
+					if (matchingAchievement != null)
 					{
 						newAchievements.Add(new Achievement(
 							iAchievementDescription.title,
 							iAchievementDescription.id,
 							iAchievementDescription.achievedDescription,
 							iAchievementDescription.points,
-							matchingAchivement.completed, null,
+							matchingAchievement.completed, null,
 							iAchievementDescription.id,
 							null,
 							null,
-							(int) matchingAchivement.percentCompleted,
+							(int) matchingAchievement.percentCompleted,
 							iAchievementDescription.unachievedDescription,
 							iAchievementDescription.hidden));
 					}
@@ -192,7 +192,7 @@ public class AchievementsController : MonoBehaviour
 				// Sorted by code so the row order is stable, whatever order the service returns.
 				newAchievements.Sort((z, v) => { return z.AchievementCode.CompareTo(v.AchievementCode); });
 
-				loadedAchives = newAchievements;
+				loadedAchievements = newAchievements;
 				callback(newAchievements);
 			});
 		});
@@ -293,7 +293,7 @@ public class AchievementsController : MonoBehaviour
 		// With more than 4 rows the view is clamped back inside its bounds every fifth frame.
 		if (achievementsCount > 4)
 		{
-			if (evilCounter++ % 5 == 0)
+			if (frameCounter++ % 5 == 0)
 			{
 				draggablePanel.GetComponent<UIDraggablePanel>().RestrictWithinBounds(false);
 			}
@@ -314,7 +314,7 @@ public class AchievementsController : MonoBehaviour
 	}
 	
 	int scrollCooldown = 0;
-	int evilCounter = 0;
+	int frameCounter = 0;
 
 	void Scroll(float target)
 	{

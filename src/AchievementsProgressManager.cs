@@ -48,8 +48,8 @@ public class AchievementsProgressManager
     }
 
     private double CalculateProgress(string key , int increase){
-        int tem = ES.Load<int> (prefix + "CHARGE_" + key , 0) + increase; 
-        ES.Save (prefix + "CHARGE_" + key , tem);
+        int charge = ES.Load<int> (prefix + "CHARGE_" + key , 0) + increase; 
+        ES.Save (prefix + "CHARGE_" + key , charge);
         double _max = 1.0;
         if (key == "HARRY_ACHI_01") {
             _max = 10.0;
@@ -74,11 +74,11 @@ public class AchievementsProgressManager
         }
         // Keys not listed keep a max of 1, so one increment reaches 100. Example: HARRY_ACHI_02
         // with a charge of 75 gives 100 * 75 / 150 = 50.
-        return 100 * tem / _max;
+        return 100 * charge / _max;
     }
 	
     public double GetProgress(string key){
-        int temp  = ES.Load<int> (prefix + "CHARGE_" + key, 0);
+        int charge  = ES.Load<int> (prefix + "CHARGE_" + key, 0);
         double _max = 1.0;
         switch (key) {
 		case "HARRY_ACHI_01":
@@ -106,7 +106,7 @@ public class AchievementsProgressManager
 			_max = 10000.0;
 			break;
 		}
-        return 100 * temp / _max;
+        return 100 * charge / _max;
     }
 
     public void IncrementProgress (string key , int increase = 1)

@@ -49,7 +49,7 @@ public class AchievementsRow : MonoBehaviour {
 
 
         points.text = achievement.Value.ToString();
-        title.text = achievement.Title.ToString();
+        title.text = achievement.Title;
         description1.text = finallyUnlocked ? achievement.DescriptionAfter : achievement.DescriptionBefore;
 
         newUnviewed.gameObject.SetActive(freshlyUnlocked);
