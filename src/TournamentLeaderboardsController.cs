@@ -45,9 +45,9 @@ public class TournamentLeaderboardsController : MonoBehaviour
 
 	public static string[] bronzeFixNames = new string[] { "Greg", "Ned", "Tom", "Malcolm", "Walt", "Antonia", "Marcel", "Jonah", "Edmund", "Mervin", "Martin", "Ike", "Raul", "Ricky", "Rueben", "Dorsey", "Oscar", "Elliot", "Jon", "Edwin", "Paul", "Rhett", "Kim", "Sanford", "Stanton" };
 
-	private int evilInitCounter = 10;
+	private int alignSkipCounter = 10;
 
-	private int evilCounter;
+	private int frameCounter;
 
 	private float scrollRefreshCooldown;
 
@@ -68,44 +68,44 @@ public class TournamentLeaderboardsController : MonoBehaviour
 	private void Reload(bool addingToTop)
 	{
 		scrollRefreshCooldown = 3f;
-		int num;
-		int num2;
+		int start;
+		int end;
 		if (addingToTop)
 		{
-			num = Mathf.Max(leaderboardsOffset - BATCH_SIZE, 0);
-			num2 = leaderboardsOffset;
+			start = Mathf.Max(leaderboardsOffset - BATCH_SIZE, 0);
+			end = leaderboardsOffset;
 		}
 		else
 		{
-			num = leaderboardsOffset + leaderboardEntries.Count;
-			num2 = leaderboardsOffset + leaderboardEntries.Count + BATCH_SIZE;
+			start = leaderboardsOffset + leaderboardEntries.Count;
+			end = leaderboardsOffset + leaderboardEntries.Count + BATCH_SIZE;
 		}
 		// The offset only moves when adding to the top; appending at the bottom keeps the first
 		// loaded index.
-		leaderboardsOffset = Mathf.Min(num, leaderboardsOffset);
-		if (duringReloading || num == num2)
+		leaderboardsOffset = Mathf.Min(start, leaderboardsOffset);
+		if (duringReloading || start == end)
 		{
 			return;
 		}
-		if (num2 < 0 || num >= totalScores)
+		if (end < 0 || start >= totalScores)
 		{
 			return;
 		}
 		// This rejects a top load when the offset did not move down, for example when the offset
 		// is already 0.
-		if (addingToTop && leaderboardsOffset < num)
+		if (addingToTop && leaderboardsOffset < start)
 		{
 			return;
 		}
 		// This rejects a bottom load when the loaded rows already reach past the requested end.
-		if (!addingToTop && leaderboardsOffset + leaderboardEntries.Count > num2)
+		if (!addingToTop && leaderboardsOffset + leaderboardEntries.Count > end)
 		{
 			return;
 		}
 		// Rows are trimmed from the opposite end first so the list stays near BATCH_SIZE entries
 		// while the new page loads.
 		UnloadPart(!addingToTop);
-		StartReload(num, num2, addingToTop);
+		StartReload(start, end, addingToTop);
 	}
 
 	private void StartReload(int start, int end, bool addToTop = false)
@@ -140,7 +140,7 @@ public class TournamentLeaderboardsController : MonoBehaviour
 			else
 			{
 				NetworkManager.Instance.CurrentlyRunningTournament.LeaderboardScores = _listOfScores;
-				string[] array = new string[_listOfScores.Count];
+				string[] accountIDs = new string[_listOfScores.Count];
 				for (int i = 0; i < _listOfScores.Count; i++)
 				{
 					if (_listOfScores[i].AccountName == null || _listOfScores[i].AccountName == string.Empty || _listOfScores[i].AccountName == "Invit�_Harry")
@@ -156,9 +156,9 @@ public class TournamentLeaderboardsController : MonoBehaviour
 							_listOfScores[i].AccountName = bronzeFixNames[global::UnityEngine.Random.Range(0, bronzeFixNames.Length - 2)];
 						}
 					}
-					array[i] = _listOfScores[i].AccountID;
+					accountIDs[i] = _listOfScores[i].AccountID;
 				}
-				NetworkManager.Instance.GetLeaderboardsProfiles(array, delegate(Dictionary<string, LeaderboardProfileEntity> _profiles)
+				NetworkManager.Instance.GetLeaderboardsProfiles(accountIDs, delegate(Dictionary<string, LeaderboardProfileEntity> _profiles)
 				{
 					for (int j = 0; j < _listOfScores.Count; j++)
 					{
@@ -177,21 +177,21 @@ public class TournamentLeaderboardsController : MonoBehaviour
 
 	private void Start()
 	{
-		int num = NetworkManager.Instance.CurrentlyRunningTournament.LeaderboardRank;
-		if (num == int.MaxValue)
+		int playerRank = NetworkManager.Instance.CurrentlyRunningTournament.LeaderboardRank;
+		if (playerRank == int.MaxValue)
 		{
-			num = 0;
+			playerRank = 0;
 		}
 		// This is a provisional total, used until the real count arrives, so paging below the
 		// player's rank is not blocked early.
-		totalScores = num + BATCH_SIZE;
+		totalScores = playerRank + BATCH_SIZE;
 		ATInternet.Instance.HitTag("jouer::competition::classement-competition");
 		LeaderboardServices.GetLeaderboardsScoresCount(delegate(object s, GetLeaderboardsScoreCountEventArgs e)
 		{
 			totalScores = ((e.ScoreCount <= MAX_ENTITY_LEADERBOARD) ? e.ScoreCount : MAX_ENTITY_LEADERBOARD);
 			// A rank beyond the MAX_ENTITY_LEADERBOARD rows that can be shown falls back to the
 			// top of the board.
-			Reload((num <= MAX_ENTITY_LEADERBOARD) ? num : 0);
+			Reload((playerRank <= MAX_ENTITY_LEADERBOARD) ? playerRank : 0);
 		}, null, NetworkManager.Instance.CurrentlyRunningTournament.LeaderboardID);
 	}
 
@@ -258,8 +258,8 @@ public class TournamentLeaderboardsController : MonoBehaviour
 	private void UnloadPart(bool removingFromTop)
 	{
 		// Nothing is removed while BATCH_SIZE or fewer rows are loaded.
-		int num = leaderboardEntries.Count - BATCH_SIZE;
-		for (int i = 0; i < num; i++)
+		int excessCount = leaderboardEntries.Count - BATCH_SIZE;
+		for (int i = 0; i < excessCount; i++)
 		{
 			if (!removingFromTop)
 			{
@@ -291,13 +291,13 @@ public class TournamentLeaderboardsController : MonoBehaviour
 		if (!(Application.loadedLevelName != "MenuLeaderboardsTournament"))
 		{
 			Debug.Log("POPULATING LEADERBOARDS: " + list.Count + " | ADDING TO " + (addToTop ? "TOP" : "BOTTOM"));
-			float? num = null;
+			float? playerRowY = null;
 			// A top load starts at the current offset, which Reload(bool) has already lowered. A
 			// bottom load starts right after the rows already shown.
-			int num2 = leaderboardsOffset + ((!addToTop) ? leaderboardEntries.Count : 0);
+			int firstIndex = leaderboardsOffset + ((!addToTop) ? leaderboardEntries.Count : 0);
 			for (int i = 0; i < list.Count; i++)
 			{
-				int num3 = i + num2;
+				int index = i + firstIndex;
 				Score score = list[i];
 				LeaderboardEntry leaderboardEntry = (LeaderboardEntry)global::UnityEngine.Object.Instantiate(entryPrefab, Vector3.zero, Quaternion.identity);
 				leaderboardEntry.transform.parent = entriesRoot.transform;
@@ -305,7 +305,7 @@ public class TournamentLeaderboardsController : MonoBehaviour
 				{
 					x.panel = entriesRoot;
 				});
-				leaderboardEntry.transform.localPosition = new Vector3(-490f, (num3 + startingOffsetCompensator) * -120, 0f);
+				leaderboardEntry.transform.localPosition = new Vector3(-490f, (index + startingOffsetCompensator) * -120, 0f);
 				leaderboardEntry.SetRank(score.Rank);
 				leaderboardEntry.SetName(score.AccountName);
 				leaderboardEntry.SetLevel(score.Level);
@@ -314,11 +314,11 @@ public class TournamentLeaderboardsController : MonoBehaviour
 				leaderboardEntry.SetAvatar(score.Picture);
 				// Hyphens are stripped so the ID can match the session account ID format.
 				score.AccountID = score.AccountID.Replace("-", string.Empty);
-				bool flag = score.AccountID == ServiceManager.Instance.CurrentSession.AccountID;
-				leaderboardEntry.SetUp(flag);
-				if (flag)
+				bool isMe = score.AccountID == ServiceManager.Instance.CurrentSession.AccountID;
+				leaderboardEntry.SetUp(isMe);
+				if (isMe)
 				{
-					num = leaderboardEntry.transform.localPosition.y;
+					playerRowY = leaderboardEntry.transform.localPosition.y;
 				}
 				if (addToTop)
 				{
@@ -348,11 +348,11 @@ public class TournamentLeaderboardsController : MonoBehaviour
 				}
 				reloadFocusIsTop = null;
 			}
-			else if (num.HasValue && firstConnection)
+			else if (playerRowY.HasValue && firstConnection)
 			{
 				// Row y values are negative. Scrolling to -y - 120 brings the player's row into
 				// view with one row of margin above it, and this only happens on the first load.
-				Scroll(0f - num.Value - 120f);
+				Scroll(0f - playerRowY.Value - 120f);
 			}
 			else
 			{
@@ -454,25 +454,25 @@ public class TournamentLeaderboardsController : MonoBehaviour
 			return;
 		}
 		// While the spring is moving, the trigger zones widen by 50 units.
-		int num = ((!entriesRoot.GetComponent<SpringPanel>().enabled) ? 0 : 50);
+		int margin = ((!entriesRoot.GetComponent<SpringPanel>().enabled) ? 0 : 50);
 		Bounds bounds = NGUIMath.CalculateAbsoluteWidgetBounds(entriesRoot.transform);
 		scrollRefreshCooldown -= Time.deltaTime;
 		Vector3 min = bounds.min;
 		// The content's bottom edge coming up into view loads the next page below.
 		// scrollRefreshCooldown then blocks another page for 3 seconds.
-		if (min.y > (float)(-600 - num) && scrollRefreshCooldown < 0f)
+		if (min.y > (-600 - margin) && scrollRefreshCooldown < 0f)
 		{
 			Reload(addingToTop: false);
 		}
 		Vector3 max = bounds.max;
 		// The content's top edge dropping into view loads the previous page above.
-		if (max.y < (float)(-70 + num) && scrollRefreshCooldown < 0f)
+		if (max.y < (-70 + margin) && scrollRefreshCooldown < 0f)
 		{
 			Reload(addingToTop: true);
 		}
-		// This checks every 25th frame. evilInitCounter drops only on those frames, so after the
+		// This checks every 25th frame. alignSkipCounter drops only on those frames, so after the
 		// first 11 of them the panel is pulled back within bounds every 25 frames.
-		if (evilCounter++ % 25 == 0 && evilInitCounter-- < 0)
+		if (frameCounter++ % 25 == 0 && alignSkipCounter-- < 0)
 		{
 			entriesRoot.GetComponent<UIDraggablePanel>().RestrictWithinBounds(instant: false);
 		}
