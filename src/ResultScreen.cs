@@ -32,10 +32,10 @@ public class ResultScreen : MonoBehaviour
         SaveExperience();
         HandleAchievements();
         HandleStats();
-        PreapreTitle();
-        PreapreAchievments();
-        PreapreProgressBar();
-        PreapreAnimation();
+        PrepareTitle();
+        PrepareAchievements();
+        PrepareProgressBar();
+        PrepareAnimation();
     }
 
     private void HandleStats()
@@ -165,7 +165,7 @@ public class ResultScreen : MonoBehaviour
         Player_Exp = ProfileManager.Instance.GetExp;
     }
 
-    private void PreapreTitle()
+    private void PrepareTitle()
     {
         var UILabels = GetComponentsInChildren<UILabel>(true);
         UILabel Title = UILabels.First(x => x.name == "Title");
@@ -265,11 +265,11 @@ public class ResultScreen : MonoBehaviour
         }
     }
 
-    private void PreapreAchievments()
+    private void PrepareAchievements()
     {
     }
 
-    private void PreapreProgressBar()
+    private void PrepareProgressBar()
     {
         resultXPBar = GetComponentInChildren<BicolorComponent>();
         ProgressBarLvl = GetComponentInChildren<UISlider>();
@@ -323,7 +323,7 @@ public class ResultScreen : MonoBehaviour
         }
     }
 
-    void PreapreAnimation()
+    void PrepareAnimation()
     {
         // The bar fill starts only after the gained-XP tween finishes. At LevelMax it skips
         // straight to the end callback.
@@ -345,7 +345,7 @@ public class ResultScreen : MonoBehaviour
         float ReqLevelExpdown = ProfileManager.Instance.GetExpRequiredOnLevel(LocalRank);
         float ReqLevelExpUp = ProfileManager.Instance.GetExpRequiredOnLevel(LocalRank + 1);
        
-        float tempFloat = (Player_Exp - ReqLevelExpdown) / (ReqLevelExpUp - ReqLevelExpdown);
+        float fillValue = (Player_Exp - ReqLevelExpdown) / (ReqLevelExpUp - ReqLevelExpdown);
         float stepFloat = 0.02f;
         // MaxValueFloat is where the bar must stop within the current level, capped at 1 so a
         // level-up first fills the bar completely. Example: level 100 to 200 XP, 150 held and 80
@@ -361,14 +361,14 @@ public class ResultScreen : MonoBehaviour
         }
         // The bar moves 0.02 per frame, so a full level takes about 50 frames. The last step can
         // overshoot MaxValueFloat by up to one step.
-        while (tempFloat < MaxValueFloat)
+        while (fillValue < MaxValueFloat)
         {
-            tempFloat += stepFloat;
-            ProgressBarLvl.sliderValue = tempFloat;
+            fillValue += stepFloat;
+            ProgressBarLvl.sliderValue = fillValue;
             // The number shown is the XP at the bar's current fraction, plus 1, drawn against the
             // current level's upper threshold.
             resultXPBar.HandleDoubleColorMask((int)((ReqLevelExpdown)
-                + tempFloat * (ReqLevelExpUp - ReqLevelExpdown)+ 1), (int)ReqLevelExpUp, tempFloat);
+                + fillValue * (ReqLevelExpUp - ReqLevelExpdown)+ 1), (int)ReqLevelExpUp, fillValue);
             yield return new WaitForEndOfFrame();
         }
 
@@ -398,24 +398,24 @@ public class ResultScreen : MonoBehaviour
             // is recomputed on the new range, so only the final level's value stays below 1.
             ReqLevelExpUp = ProfileManager.Instance.GetExpRequiredOnLevel(LocalRank + 1);
             ReqLevelExpdown = ProfileManager.Instance.GetExpRequiredOnLevel(LocalRank);
-            tempFloat = 0;
+            fillValue = 0;
             MaxValueFloat = (Player_Exp + Player_ExpGained - ReqLevelExpdown) / (ReqLevelExpUp - ReqLevelExpdown);
             MaxValueFloat = MaxValueFloat > 1 ? 1f : MaxValueFloat;
 
-            while (tempFloat < MaxValueFloat)
+            while (fillValue < MaxValueFloat)
             {
-                tempFloat += stepFloat;
-                ProgressBarLvl.sliderValue = tempFloat;
+                fillValue += stepFloat;
+                ProgressBarLvl.sliderValue = fillValue;
                 resultXPBar.HandleDoubleColorMask((int)((ReqLevelExpdown)
-                    + (tempFloat * (ReqLevelExpUp - ReqLevelExpdown)) + 1), (int)ReqLevelExpUp, tempFloat);
+                    + (fillValue * (ReqLevelExpUp - ReqLevelExpdown)) + 1), (int)ReqLevelExpUp, fillValue);
                 yield return new WaitForEndOfFrame();
             }
         }
         progressBarFill.Stop();
         UnityEngine.Debug.Log("Stop filling progressbar");
-        resultXPBar.HandleDoubleColorMask(Player_Exp + Player_ExpGained, (int)ReqLevelExpUp, tempFloat);
-        ProgressBarLvl.sliderValue = tempFloat;
-        UnityEngine.Debug.Log("tempFloat : "+tempFloat);
+        resultXPBar.HandleDoubleColorMask(Player_Exp + Player_ExpGained, (int)ReqLevelExpUp, fillValue);
+        ProgressBarLvl.sliderValue = fillValue;
+        UnityEngine.Debug.Log("fillValue : "+fillValue);
 
         // LocalRank is compared against the profile rank read when the coroutine started. A popup
         // is shown only if the animation counted at least one level, and it gets the final level
@@ -476,11 +476,11 @@ public class ResultScreen : MonoBehaviour
     /// <summary>
     /// This replaces any existing onFinished handler on the first tweener instead of adding to it.
     /// </summary>
-    public static void SetNextAnimation(UITweener tweender_frist, params UITweener[] tweender_secound)
+    public static void SetNextAnimation(UITweener tweener_first, params UITweener[] tweener_second)
     {
-        tweender_frist.onFinished = (tween) =>
+        tweener_first.onFinished = (tween) =>
         {
-            foreach (UITweener tw in tweender_secound)
+            foreach (UITweener tw in tweener_second)
             {
                 tw.Play(true);
             }
@@ -490,9 +490,9 @@ public class ResultScreen : MonoBehaviour
     /// <summary>
     /// This also replaces onFinished. A null action would throw when the tween finishes.
     /// </summary>
-    public static void SetNextAnimation(UITweener tweender_frist, Action action)
+    public static void SetNextAnimation(UITweener tweener_first, Action action)
     {
-        tweender_frist.onFinished = (tween) =>
+        tweener_first.onFinished = (tween) =>
         {
             action();
         };

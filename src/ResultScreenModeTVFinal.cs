@@ -28,12 +28,12 @@ public class ResultScreenModeTVFinal : MonoBehaviour
 		// absent.
 		replayGameCost = ParametersManager.Instance.getInt("cost_game_TVshow", 100);
 
-        // Preapre Result for game
+        // Prepare Result for game
         ResultScreenManager.isWin = ScoreManager.Instance.FinalsLadderReached == 10;
 
         // Content is prepared before AfterAchievements so the achievement increments made inside
-        // PreapreContent are counted before the manager is notified.
-        PreapreContent();
+        // PrepareContent are counted before the manager is notified.
+        PrepareContent();
 
         AchievementsProgressManager.Instance.IncrementProgress("HARRY_ACHI_23", 1);
         resultScreenManager.AfterAchievements();
@@ -41,7 +41,7 @@ public class ResultScreenModeTVFinal : MonoBehaviour
         ATInternet.Instance.HitTag("jouer::classique::manche4::resultats-classique", null, null, null, null);
     }
 
-    void PreapreContent()
+    void PrepareContent()
     {
         // First throws if a named child is missing, so the prefab must keep these exact object
         // names; inactive children are searched too.
