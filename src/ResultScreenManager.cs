@@ -100,7 +100,7 @@ public class ResultScreenManager : MonoBehaviour {
             bool AtLeastOneGotUnlocked = false;
 
             //loop through the total to remove unneccesary ones
-            List<Achievement> unlockedF2 = new List<Achievement>();
+            List<Achievement> newlyUnlocked = new List<Achievement>();
             for (int i = 0; i < unlockedFiltered.Count; i++) {
                 // Achievements the loaded list already marks as unlocked are skipped, so only ones
                 // new to this account remain.
@@ -108,17 +108,17 @@ public class ResultScreenManager : MonoBehaviour {
                 if (count > 0) {
                     continue;
                 } else {
-                    unlockedF2.Add(unlockedFiltered[i]);
+                    newlyUnlocked.Add(unlockedFiltered[i]);
                 }
             }
 
-            if (unlockedF2.Count > 0) {
+            if (newlyUnlocked.Count > 0) {
                 Transform table = achievementList.transform.Find("Grid");
                 achievementList.SetActive(true);
                 achievementSeparator.SetActive(true);
                 int shown = 0;
-                for(int i=0; i<unlockedF2.Count; i++) {
-                    Achievement ach = unlockedF2[i];
+                for(int i=0; i<newlyUnlocked.Count; i++) {
+                    Achievement ach = newlyUnlocked[i];
 
                     //check that it hasn't been awarded before
                     if (ES.Load<string>("ACHIV_" + ach.AchievementID, string.Empty) != string.Empty)

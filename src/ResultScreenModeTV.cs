@@ -63,7 +63,7 @@ public class ResultScreenModeTV : MonoBehaviour {
 
         // There are always four avatar slots; unused ones are hidden, so avatars must hold at
         // least four entries.
-        for (int i = 0; i < 4; i++) {
+        for (int i = 0; i < GameGlobals.MaxPlayers; i++) {
 
             avatars[i].Rank = i + 1;
 
@@ -205,30 +205,30 @@ public class ResultScreenModeTV : MonoBehaviour {
     }
 
     //Handle replay the game or continue the next round when player has lost
-    bool buttonInterack = false;
+    bool buttonInteracted = false;
     void GAMEOVER_ReplayGame() {
-        if (buttonInterack)
+        if (buttonInteracted)
             return;
 
         // Shared by both game-over buttons so only one purchase can be in progress; it is released
         // only when tokens are short.
-        buttonInterack = true;
+        buttonInteracted = true;
         if (TokenManager.Instance.GetTokens >= restartCost) {
 
             TokenManager.Instance.AddTokens(-restartCost, null, () => { RoundsManager.Instance.RestartRound(true); });
 
         } else {
-            buttonInterack = false;
+            buttonInteracted = false;
             OutOfCoinsPopup popup = PopupManager.Instance.GetPopup<OutOfCoinsPopup>();
             popup.FillPopup(restartCost);
             PopupManager.Instance.ShowPopup<OutOfCoinsPopup>();
         }
     }
     void GAMEOVER_ContinueGame() {
-        if (buttonInterack)
+        if (buttonInteracted)
             return;
 
-        buttonInterack = true;
+        buttonInteracted = true;
         if (TokenManager.Instance.GetTokens >= continueCost) {
 
             // Tokens are checked first but taken only after the swap animation ends, and then the
@@ -242,7 +242,7 @@ public class ResultScreenModeTV : MonoBehaviour {
             });
 
         } else {
-            buttonInterack = false;
+            buttonInteracted = false;
             OutOfCoinsPopup popup = PopupManager.Instance.GetPopup<OutOfCoinsPopup>();
             popup.FillPopup(continueCost);
             PopupManager.Instance.ShowPopup<OutOfCoinsPopup>();

@@ -20,7 +20,7 @@ public class ResultScreenModeTVFinal : MonoBehaviour
     public ResultScreenManager resultScreenManager;
     private int replayGameCost = 100;
 
-    private bool buttonInterack;
+    private bool buttonInteracted;
 
     void Awake()
     {
@@ -100,10 +100,10 @@ public class ResultScreenModeTVFinal : MonoBehaviour
     /// </summary>
     public void ReplayGameClicked()
     {
-        if (buttonInterack)
+        if (buttonInteracted)
             return;
 
-        buttonInterack = true;
+        buttonInteracted = true;
         if (TokenManager.Instance.GetTokens >= replayGameCost)
         {
             Flurry.LogEvent("Classic_New_Game", new Dictionary<string, string> { { "Difficulty_Played", GameGlobals.currentDifficulty.ToString() } });
@@ -111,7 +111,7 @@ public class ResultScreenModeTVFinal : MonoBehaviour
         }
         else
         {
-            buttonInterack = false;
+            buttonInteracted = false;
             PopupManager.Instance.GetPopup<OutOfCoinsPopup>().FillPopup(replayGameCost);
             PopupManager.Instance.ShowPopup<OutOfCoinsPopup>();
         }

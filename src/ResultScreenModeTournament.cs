@@ -46,7 +46,7 @@ public class ResultScreenModeTournament : MonoBehaviour
 		
 		rank_val = tournament.LeaderboardRank;
 				
-		int currentRond = RoundsManager.Instance.CurrentRound;
+		int currentRound = RoundsManager.Instance.CurrentRound;
 		
 		// CurrentRound has already moved on, so the finished round is CurrentRound - 1.
 		time_val = GameGlobals.TimeToString(StatsManager.Instance.SumTotalPlayerTimes(RoundsManager.Instance.CurrentRound - 1, true));
@@ -54,7 +54,7 @@ public class ResultScreenModeTournament : MonoBehaviour
 		maxCorrect_val = GameGlobals.WordsInPrevRound;
 		// Round 3 is scored as a stage reached from AwardsPointsManager, not as words found, and
 		// the caption below changes to match.
-		if (currentRond != 3)
+		if (currentRound != 3)
 			correct_val = StatsManager.Instance.CorrectCount(TournamentManager.Instance.CurrentRound - 1);
 		else 
 			correct_val = AwardsPointsManager.Instance.Correct;
@@ -82,14 +82,14 @@ public class ResultScreenModeTournament : MonoBehaviour
 		else
 			arrow.spriteName = "red_arrow";
 		
-		if (currentRond != 3)
+		if (currentRound != 3)
 			Correct_text.text = Helpers.LocalizePattern("IDS_TXT_RESULTS_TOURNAMENT_WORDSFOUND");
 		else
 			Correct_text.text = Helpers.LocalizePattern("IDS_TXT_RESULTS_TOURNAMENT_STAGEREACHED");
 		
 		Points.text = points_val.ToString();
 		Correct.text = correct_val + "/" + maxCorrect_val;
-		Time.text = time_val.ToString();
+		Time.text = time_val;
 	}
 
 	
