@@ -62,7 +62,6 @@ public class MiniLeaderboardsManager : MonoBehaviour
     {
         rowData = new List<MiniLeaderboardEntry>(opponentsData);
         rowData.Sort((x, y) => y.rank.CompareTo(x.rank));
-        MiniLeaderboardEntry[] temp = rowData.ToArray();
 
         if (TournamentManager.Instance.CurrentRound == 0)
         {
@@ -122,7 +121,7 @@ public class MiniLeaderboardsManager : MonoBehaviour
     /// </summary>
     private List<MiniLeaderboardEntry> PickNearestPlayers(int position, bool isUnderPosition, bool includePosition = false, int countPick = 5)
     {
-        List<MiniLeaderboardEntry> tmpEntry = new List<MiniLeaderboardEntry>();
+        List<MiniLeaderboardEntry> nearestEntries = new List<MiniLeaderboardEntry>();
 
         int increment = isUnderPosition ? 1 : -1;
         int colStartIndex = includePosition ? position : (position + increment);
@@ -159,23 +158,23 @@ public class MiniLeaderboardsManager : MonoBehaviour
         {
             for (int i = colStartIndex; i < colStopIndex; i += increment)
             {
-                tmpEntry.Add(rowData[i]);
+                nearestEntries.Add(rowData[i]);
             }
         }
         else
         {
             for (int i = colStartIndex; i > colStopIndex; i += increment)
             {
-                tmpEntry.Add(rowData[i]);
+                nearestEntries.Add(rowData[i]);
             }
         }
 
         if (!isUnderPosition)
         {
-            tmpEntry.Reverse();
+            nearestEntries.Reverse();
         }
 
-        return tmpEntry;
+        return nearestEntries;
     }
 
     private void CreateLeaderboardRows()
@@ -229,7 +228,6 @@ public class MiniLeaderboardsManager : MonoBehaviour
             }
         }
 
-        MiniLeaderboardRow[] currentRows = Rows.ToArray();
         foreach (var row in Rows)
         {
             row.FillWithData(false);
@@ -275,7 +273,6 @@ public class MiniLeaderboardsManager : MonoBehaviour
     IEnumerator IncreaseRankPlayer(int currentPoints)
     {
         int targetRank = 1;
-        MiniLeaderboardEntry[] temp = rowData.ToArray();
         // Scans from the worst rank upward for the first entry still ahead of the player. The
         // player's own entry already holds currentPoints, so it never matches itself. Example:
         // ranks 3 and 4 hold 120 and 90 points and currentPoints is 100, so targetRank is 4.
