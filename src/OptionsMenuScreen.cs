@@ -22,7 +22,7 @@ public class OptionsMenuScreen : MonoBehaviour
     private bool pressState;
 
     private Color DeactiveButtonColor = new Color(0.49411765f, 0.5176471f, 0.85490197f);
-    private Color ActivteButtonColor = Color.white;
+    private Color ActiveButtonColor = Color.white;
 
     void Start()
     {
@@ -67,14 +67,14 @@ public class OptionsMenuScreen : MonoBehaviour
     /// </summary>
     void ToggleComponent(UIImageButton button, bool isOn)
     {
-        button.GetComponentsInChildren<UILabel>().Each(x => x.color = isOn ? ActivteButtonColor : DeactiveButtonColor);
-        button.GetComponent<UIButton>().defaultColor = isOn ? ActivteButtonColor : DeactiveButtonColor;
+        button.GetComponentsInChildren<UILabel>().Each(x => x.color = isOn ? ActiveButtonColor : DeactiveButtonColor);
+        button.GetComponent<UIButton>().defaultColor = isOn ? ActiveButtonColor : DeactiveButtonColor;
         var sprite = button.normalSprite.Split(new char[]{"_"[0]})[0] + "_";
 
         button.normalSprite = sprite + (isOn ? "on" : "off");
-        var nonPress = sprite + (isOn ? "on" : "off") + "_p";
-        button.target.spriteName = nonPress;
-        button.pressedSprite = button.hoverSprite = nonPress = nonPress;
+        var pressedName = sprite + (isOn ? "on" : "off") + "_p";
+        button.target.spriteName = pressedName;
+        button.pressedSprite = button.hoverSprite = pressedName = pressedName;
         button.target.spriteName = button.normalSprite;
     }
 

@@ -63,7 +63,6 @@ public class ProfileWidget : MonoBehaviour
 	
 	public void SetExpFromProfile()
 	{
-		var pp = GameGlobals.playerProfile;
 		PlayerLevel.text = ProfileManager.Instance.GetRank.ToString();
 		bool full = false;
 		for (int iex = 0; iex < PlayerExperience.Count; iex++)

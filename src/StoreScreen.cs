@@ -74,15 +74,15 @@ public class StoreScreen : MonoBehaviour
             // An empty price leaves the button's designed label text in place.
             if (!String.IsNullOrEmpty(product.RealPrice))
             {
-                UILabel priceUiText = (UILabel)(((Transform)(shopButton.transform.FindChild("Cost"))).GetComponent(typeof(UILabel)));
+                UILabel priceUiText = (UILabel)(shopButton.transform.FindChild("Cost").GetComponent(typeof(UILabel)));
                 priceUiText.text = product.RealPrice;
             }
             if (product.TokensBonusPercent != 0)
             {
-                UILabel bonusUiText = (UILabel)(((Transform)(shopButton.transform.FindChild("BonusValue"))).GetComponent(typeof(UILabel)));
+                UILabel bonusUiText = (UILabel)(shopButton.transform.FindChild("BonusValue").GetComponent(typeof(UILabel)));
                 bonusUiText.text = product.TokensBonusPercent.ToString() + "%";
             }
-            UILabel tokensGainUiText = (UILabel)(((Transform)(shopButton.transform.FindChild("TokenGain"))).GetComponent(typeof(UILabel)));
+            UILabel tokensGainUiText = (UILabel)(shopButton.transform.FindChild("TokenGain").GetComponent(typeof(UILabel)));
             tokensGainUiText.text = "+" + product.TokensTotal.ToString();
         }
 

@@ -325,7 +325,7 @@ public class TournamentScreenManager : MonoBehaviour
     /// Shows the token tutorial once per profile before the action, and the action runs only after
     /// the popup closes; otherwise it runs at once.
     /// </summary>
-    void HandletTutoFlow(System.Action callback)
+    void HandleTutoFlow(System.Action callback)
     {
         if (!ServiceManager.Instance.DecodeBool(ProfileManager.Instance.ProfileHashtable, "displayTokenTuto"))
         {
@@ -343,7 +343,7 @@ public class TournamentScreenManager : MonoBehaviour
 
 	public void ButtonM1()
 	{
-        HandletTutoFlow(() =>
+        HandleTutoFlow(() =>
         {
 		    // Rounds 1 and 4 cost tokens, so they are checked against their own costs; rounds 2
 		    // and 3 start with true and no check.
@@ -361,21 +361,21 @@ public class TournamentScreenManager : MonoBehaviour
 
 	public void ButtonM2()
 	{
-        HandletTutoFlow(()=>{
+        HandleTutoFlow(()=>{
 		    RoundsManager.Instance.InitialiseGame(true);
         });
 	}
 
 	public void ButtonM3()
 	{            
-        HandletTutoFlow(()=>{
+        HandleTutoFlow(()=>{
 		    RoundsManager.Instance.InitialiseGame(true);
         });
 	}
 
 	public void ButtonM4()
 	{
-        HandletTutoFlow(()=>{
+        HandleTutoFlow(()=>{
 		    if (TokenManager.Instance.GetTokens >= costUnlockPanel_2)
 		    {
 			    RoundsManager.Instance.InitialiseGame(false);
