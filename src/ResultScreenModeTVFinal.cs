@@ -20,7 +20,7 @@ public class ResultScreenModeTVFinal : MonoBehaviour
     public ResultScreenManager resultScreenManager;
     private int replayGameCost = 100;
 
-    private bool buttonInterack;
+    private bool buttonInteracted;
 
     void Awake()
     {
@@ -28,12 +28,12 @@ public class ResultScreenModeTVFinal : MonoBehaviour
 		// absent.
 		replayGameCost = ParametersManager.Instance.getInt("cost_game_TVshow", 100);
 
-        // Preapre Result for game
+        // Prepare Result for game
         ResultScreenManager.isWin = ScoreManager.Instance.FinalsLadderReached == 10;
 
         // Content is prepared before AfterAchievements so the achievement increments made inside
-        // PreapreContent are counted before the manager is notified.
-        PreapreContent();
+        // PrepareContent are counted before the manager is notified.
+        PrepareContent();
 
         AchievementsProgressManager.Instance.IncrementProgress("HARRY_ACHI_23", 1);
         resultScreenManager.AfterAchievements();
@@ -41,7 +41,7 @@ public class ResultScreenModeTVFinal : MonoBehaviour
         ATInternet.Instance.HitTag("jouer::classique::manche4::resultats-classique", null, null, null, null);
     }
 
-    void PreapreContent()
+    void PrepareContent()
     {
         // First throws if a named child is missing, so the prefab must keep these exact object
         // names; inactive children are searched too.
@@ -100,10 +100,10 @@ public class ResultScreenModeTVFinal : MonoBehaviour
     /// </summary>
     public void ReplayGameClicked()
     {
-        if (buttonInterack)
+        if (buttonInteracted)
             return;
 
-        buttonInterack = true;
+        buttonInteracted = true;
         if (TokenManager.Instance.GetTokens >= replayGameCost)
         {
             Flurry.LogEvent("Classic_New_Game", new Dictionary<string, string> { { "Difficulty_Played", GameGlobals.currentDifficulty.ToString() } });
@@ -111,7 +111,7 @@ public class ResultScreenModeTVFinal : MonoBehaviour
         }
         else
         {
-            buttonInterack = false;
+            buttonInteracted = false;
             PopupManager.Instance.GetPopup<OutOfCoinsPopup>().FillPopup(replayGameCost);
             PopupManager.Instance.ShowPopup<OutOfCoinsPopup>();
         }
