@@ -52,9 +52,9 @@ public class BasePopup : MonoBehaviour
 		TogglePopup(true);
 		if (!BlockPopupAnimation())
 		{
-			TweenScale twen = TweenScale.Begin(this.gameObject, 1, Vector3.one);
-			twen.method = UITweener.Method.BounceIn;
-			twen.from = new Vector3(0.001f,0.001f, 1);
+			TweenScale tween = TweenScale.Begin(this.gameObject, 1, Vector3.one);
+			tween.method = UITweener.Method.BounceIn;
+			tween.from = new Vector3(0.001f,0.001f, 1);
 		}
 	}
 

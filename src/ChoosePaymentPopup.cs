@@ -51,7 +51,7 @@ public class ChoosePaymentPopup : BasePopup
     /// Replaces the lists without filling the costs list, so SetAllButtons would then fail on
     /// paymentCosts unless costs are added the same way.
     /// </summary>
-    public void Preapre(List<AllopassType> paymentAvatars, List<Action> paymentCallbacks)
+    public void Prepare(List<AllopassType> paymentAvatars, List<Action> paymentCallbacks)
     {
         this.paymentAvatars = paymentAvatars;
         this.paymentCallbacks = paymentCallbacks;

@@ -20,7 +20,7 @@ public class InformPopup : BasePopup
     /// <summary>
     /// With buttonLabel2 set, the Yes button gets buttonLabel2 and the No button gets buttonLabel.
     /// </summary>
-    public void FillUp(string title, string descritpion, string buttonLabel, string buttonLabel2 = "", bool playAlert = false)
+    public void FillUp(string title, string description, string buttonLabel, string buttonLabel2 = "", bool playAlert = false)
     {
         if (buttonLabel2 == string.Empty)
         {
@@ -39,7 +39,7 @@ public class InformPopup : BasePopup
         }
 
         this.title.text = title;
-        description.text = descritpion;
+        this.description.text = description;
         UpdateSizeTitle();
 
         this.playAlert = playAlert;
@@ -53,7 +53,7 @@ public class InformPopup : BasePopup
         // world origin.
         if (SoundsManager.Instance.isSoundOn && playAlert)
         {
-            AudioSource.PlayClipAtPoint(PopupManager.warrningSound, Vector3.zero);
+            AudioSource.PlayClipAtPoint(PopupManager.warningSound, Vector3.zero);
         }
     }
     private void UpdateSizeTitle()

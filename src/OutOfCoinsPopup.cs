@@ -126,7 +126,7 @@ public class OutOfCoinsPopup : BasePopup
     protected override void OnShow()
     {
         base.OnShow();
-        if (SoundsManager.Instance.isSoundOn) AudioSource.PlayClipAtPoint(PopupManager.warrningSound, Vector3.zero);
+        if (SoundsManager.Instance.isSoundOn) AudioSource.PlayClipAtPoint(PopupManager.warningSound, Vector3.zero);
 
         // The pack is chosen on every show, so the offer reflects the balance at that moment.
         CheckShop();

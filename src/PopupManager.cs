@@ -12,7 +12,7 @@ public class PopupManager : MonoBehaviour {
 
     private UISprite DarkMask;
 
-    public static AudioClip warrningSound { get; private set; }
+    public static AudioClip warningSound { get; private set; }
 
     private BasePopup actualPopup;
     private Stack<BasePopup> showPopups = new Stack<BasePopup>();
@@ -42,16 +42,16 @@ public class PopupManager : MonoBehaviour {
     void Awake() {
         // Every child of Anchor is registered as a popup, DarkMask included; lookups filter by
         // name or component.
-        Transform fond = transform.FindChild("Anchor");
-        popups = new List<GameObject>(fond.GetChildCount());
-        for (int i = 0; i < fond.GetChildCount(); i++) {
-            popups.Add(fond.GetChild(i).gameObject);
+        Transform anchor = transform.FindChild("Anchor");
+        popups = new List<GameObject>(anchor.GetChildCount());
+        for (int i = 0; i < anchor.GetChildCount(); i++) {
+            popups.Add(anchor.GetChild(i).gameObject);
         }
 
         DarkMask = transform.FindChild("Anchor").FindChild("DarkMask").GetComponent<UISprite>();
         _Instance = this;
-        if (warrningSound == null) {
-            warrningSound = Resources.Load("SFX/Menus/warring_popup") as AudioClip;
+        if (warningSound == null) {
+            warningSound = Resources.Load("SFX/Menus/warring_popup") as AudioClip;
         }
     }
 

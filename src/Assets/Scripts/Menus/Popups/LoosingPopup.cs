@@ -107,7 +107,7 @@ public class LoosingPopup : BasePopup
     protected override void OnShow()
     {
         base.OnShow();
-        if (SoundsManager.Instance.isSoundOn) AudioSource.PlayClipAtPoint(PopupManager.warrningSound, Vector3.zero);
+        if (SoundsManager.Instance.isSoundOn) AudioSource.PlayClipAtPoint(PopupManager.warningSound, Vector3.zero);
     }
 
     /// <summary>
