@@ -90,36 +90,36 @@ public class OutOfCoinsPopup : BasePopup
         realPriceFixedString = realPriceFixedString.Replace(".", ",");
         costLabelButton.text = realPriceFixedString;
 
-        string ffFixedNumberNeeded = string.Empty;
+        string neededTokensText = string.Empty;
         foreach (char c in neededTokens.ToString())
         {
             // Each digit is prefixed with "~", so 18 becomes "~1~8"; commas in the price get the
             // same prefix.
-            ffFixedNumberNeeded = ffFixedNumberNeeded + "~" + c;
+            neededTokensText = neededTokensText + "~" + c;
         }
-        string ffFixNumberTotal = string.Empty;
+        string packTokensText = string.Empty;
         foreach (char c in iAPProduct.TokensTotal.ToString())
         {
-            ffFixNumberTotal = ffFixNumberTotal + "~" + c;
+            packTokensText = packTokensText + "~" + c;
         }
         
-        string ffFixNumberPrice = string.Empty;
+        string priceText = string.Empty;
         foreach (char c in realPriceFixedString)
         {
             if (c >= '0' && c <= '9' || c == ',')
             {
-                ffFixNumberPrice = ffFixNumberPrice + "~" + c;
+                priceText = priceText + "~" + c;
             }
             else
             {
-                ffFixNumberPrice = ffFixNumberPrice + c;
+                priceText = priceText + c;
             }
         }
 
         Description.text = Helpers.LocalizePattern(
             "IDS_TXT_POPUP_NEED_TOKENS_DESC",
-            ffFixedNumberNeeded,
-            ffFixNumberTotal);
+            neededTokensText,
+            packTokensText);
 
         UpdateButton();
     }

@@ -9,18 +9,16 @@ public class UnlockContentPopup : BasePopup {
 
     public void FillPopup(int LevelRequirement, int coinsCost, string GameModeToUnlock,string GameDifficultyToUnlock) {
         this.coinsCost = coinsCost;
-        string coinsCha = string.Empty;
-
-        var coinsCounter = coinsCost.ToString();
+        string coinsCostText = string.Empty;
 
         // Each digit gets a "~" before it, e.g. 150 becomes "~1~5~0" for the description text.
-        foreach (char ch in coinsCounter) {
-            coinsCha += "~" + ch;
+        foreach (char ch in coinsCost.ToString()) {
+            coinsCostText += "~" + ch;
         }
 
         CostLabelButton.text = coinsCost.ToString();
 
-        Description.text = Helpers.LocalizePattern("IDS_TXT_POPUP_UNLOCK_DESC", LevelRequirement, GameModeToUnlock, GameDifficultyToUnlock,coinsCha );
+        Description.text = Helpers.LocalizePattern("IDS_TXT_POPUP_UNLOCK_DESC", LevelRequirement, GameModeToUnlock, GameDifficultyToUnlock,coinsCostText );
     }
 
     public override void Yes() {
