@@ -86,16 +86,16 @@ public class IntroAnimation : MonoBehaviour
 
         if (mode == GameplayMode.Tournament)
         {
-            int rnd = TournamentManager.Instance.CurrentRound;
+            int tournamentRound = TournamentManager.Instance.CurrentRound;
             roundText.transform.localPosition = new Vector3(roundText.transform.localPosition.x, 0, roundText.transform.localPosition.z);
             // Rounds 0 and 1 show a number; the layout for round 1 also makes room for the game
             // type label.
-            if (rnd == 0)
+            if (tournamentRound == 0)
             {
                 roundText.transform.localPosition = new Vector3(roundText.transform.localPosition.x, 80, roundText.transform.localPosition.z);
                 roundNumber.text = (RoundsManager.Instance.CurrentRound + 1).ToString();
             }
-            else if (rnd == 1)
+            else if (tournamentRound == 1)
             {
                 roundText.transform.localPosition = new Vector3(roundText.transform.localPosition.x, 110, roundText.transform.localPosition.z);
                 roundNumber.text = (RoundsManager.Instance.CurrentRound + 1).ToString();
@@ -118,9 +118,9 @@ public class IntroAnimation : MonoBehaviour
             {
                 // From round 2 on, only the localized title shows, with a key built from the
                 // round. Example: round 2 uses ..._M3.
-                if (rnd >= 2) roundText.transform.localScale = new Vector3(80, 80, 1);
+                if (tournamentRound >= 2) roundText.transform.localScale = new Vector3(80, 80, 1);
                 roundText.text = string.Empty;
-                roundText.text = Helpers.LocalizePattern("IDS_TXT_RESULTS_TOURNAMENT_TITLE_M" + (rnd + 1));
+                roundText.text = Helpers.LocalizePattern("IDS_TXT_RESULTS_TOURNAMENT_TITLE_M" + (tournamentRound + 1));
             }
         }
 

@@ -22,9 +22,9 @@ public class IntroOutroAnimation : MonoBehaviour
     {
         get
         {
-            var unknown = FindObjectOfType(typeof(IntroOutroAnimation));
-            if ((unknown == null) || !(unknown as IntroOutroAnimation)) return false;
-            return (unknown as IntroOutroAnimation).beingPlayed;
+            var found = FindObjectOfType(typeof(IntroOutroAnimation));
+            if ((found == null) || !(found as IntroOutroAnimation)) return false;
+            return (found as IntroOutroAnimation).beingPlayed;
         }
     }
     #endregion

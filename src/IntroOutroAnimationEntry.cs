@@ -60,7 +60,7 @@ public class IntroOutroAnimationEntry : MonoBehaviour
     /// <summary>
     /// Restores the local scale, position and rotation saved in Start.
     /// </summary>
-    public void RevertToRighteousPosition()
+    public void RevertToStoredPosition()
     {
         transform.localScale = storedTransform.localScale;
         transform.localPosition = storedTransform.position;

@@ -9,19 +9,19 @@ using UnityEngine;
 public class ScreenFlowManager : MonoBehaviour 
 {
 	public static ScreenFlowManager Instance = null;
-    static bool notSureWhyINeedThis;
+    static bool instanceCreated;
     static bool transitionStarted;
     // Use this for initialization; in Awake, so Instance is set before any scene script's Start
     // asks for a scene change.
     void Awake () 
     {
-        if(notSureWhyINeedThis)
+        if(instanceCreated)
         {
             Destroy(this);
             return;
         }
     	Instance = this;
-        notSureWhyINeedThis = true;
+        instanceCreated = true;
         DontDestroyOnLoad(this);
 	}
     public static void LoadLevel(string sceneName, bool instant = false)

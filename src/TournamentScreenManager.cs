@@ -133,7 +133,7 @@ public class TournamentScreenManager : MonoBehaviour
             if (!playedSlideAnim)
             {
                 Debug.Log("REVERTING TO POS");
-                blackBandLabel.transform.parent.GetComponent<IntroOutroAnimationEntry>().RevertToRighteousPosition();
+                blackBandLabel.transform.parent.GetComponent<IntroOutroAnimationEntry>().RevertToStoredPosition();
             }
 			playedSlideAnim = true;
 
