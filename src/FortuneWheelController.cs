@@ -26,7 +26,7 @@ public class FortuneWheelController : MonoBehaviour {
 
 	private Vector2 oldPosition;
 
-	private float velocityDumper = 0.99f;
+	private float velocityDamper = 0.99f;
 
 	private System.DateTime startTime;
 	private float startPos;
@@ -65,11 +65,11 @@ public class FortuneWheelController : MonoBehaviour {
 		selectedPiece.Init(Color.white, 0);
 		indicatedPiece = wheel.GetChild(0).GetComponent<PieceWheel>();
 		indicatedPiece.Indicated (true);
-        UpdatePositionofSelectdPiece();
+        UpdatePositionOfSelectedPiece();
 
 	}
 	
-	private void UpdatePositionofSelectdPiece()
+	private void UpdatePositionOfSelectedPiece()
 	{
 		selectedPiece.transform.position = indicatedPiece.transform.position;
 		selectedPiece.transform.rotation = indicatedPiece.transform.rotation;
@@ -93,10 +93,10 @@ public class FortuneWheelController : MonoBehaviour {
 				spinVelocity = 0;
 		} else {
 			currentRotation += spinVelocity;
-			spinVelocity *= velocityDumper;
+			spinVelocity *= velocityDamper;
             // The damping factor drops a little each frame, so the wheel slows down faster over
             // time and stops in a bounded time.
-            velocityDumper-=0.0001f;
+            velocityDamper-=0.0001f;
 		}
 		
 		int indicatedPieceIndex;
@@ -140,7 +140,7 @@ public class FortuneWheelController : MonoBehaviour {
 		
 		wheel.rotation = Quaternion.Euler (new Vector3 (0, 0, currentRotation));
 		
-		UpdatePositionofSelectdPiece ();
+		UpdatePositionOfSelectedPiece ();
 	}
 	
 	void AddColor(float r, float g, float b) {
@@ -169,7 +169,7 @@ public class FortuneWheelController : MonoBehaviour {
 		if (IsBlockCompletely == true)
 			return;
 
-		velocityDumper = 0.99f;
+		velocityDamper = 0.99f;
 		spinVelocity = WheelOfFortuneManager.SpinButtonValue;
 		targetedMiddle = null;
 	}

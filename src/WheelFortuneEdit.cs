@@ -118,7 +118,7 @@ public class WheelFortuneEdit : MonoBehaviour {
             piece.transform.FindChild("Coin").GetComponent<UISprite>().depth = +3;
             // Each slice is rotated by 360/n degrees times its index around the wheel centre, e.g.
             // 22.5° steps for 16 slices.
-            piece.transform.RotateAround(transform.position, Vector3.forward, (360.0f / (float)numberOfPiece) * i);
+            piece.transform.RotateAround(transform.position, Vector3.forward, (360.0f / numberOfPiece) * i);
         }
 
         // Create SelectedPiece
