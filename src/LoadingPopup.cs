@@ -14,28 +14,28 @@ public class LoadingPopup : BasePopup
 
     List<TweenScale> elements = new List<TweenScale>();
     float timeToSwitchPosition = 0.05f;
-    float timeToSwitchPositionTemp = -1;
+    float lastSwitchTime = -1;
     #endregion
 
     #region MonoBehaviour Functions
 
     private void Start()
     {
-        Transform element = transform.FindChild("Progressbar/Wheel");
+        Transform wheel = transform.FindChild("Progressbar/Wheel");
 
-        for (int i = 0; i < element.childCount; i++)
+        for (int i = 0; i < wheel.childCount; i++)
         {
             // Each piece starts at one-eighth scale, so only the piece being tweened stands out.
-            element.GetChild(i).localScale = Vector3.one * 0.125f;
-            elements.Add(element.GetChild(i).GetComponentInChildren<TweenScale>());
+            wheel.GetChild(i).localScale = Vector3.one * 0.125f;
+            elements.Add(wheel.GetChild(i).GetComponentInChildren<TweenScale>());
         }
     }
 
     private void Update()
     {
-        if (Time.time - timeToSwitchPositionTemp > timeToSwitchPosition)
+        if (Time.time - lastSwitchTime > timeToSwitchPosition)
         {
-            timeToSwitchPositionTemp = Time.time;
+            lastSwitchTime = Time.time;
             // This throws a divide-by-zero error if the wheel has no children.
             position = (position + 1) % elements.Count;
             elements[position].Reset();

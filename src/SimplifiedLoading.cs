@@ -16,13 +16,13 @@ public class SimplifiedLoading : BasePopup {
     int position;
     List<TweenScale> elements = new List<TweenScale>();
     float timeToSwitchPosition = 0.05f;
-    float timeToSwitchPositionTemp = -1;
+    float lastSwitchTime = -1;
 
     void Update() {
         // Every 0.05 s the next dot restarts its tween, cycling round the wheel; the -1 start
         // fires it on the first frame.
-        if (Time.time - timeToSwitchPositionTemp > timeToSwitchPosition) {
-            timeToSwitchPositionTemp = Time.time;
+        if (Time.time - lastSwitchTime > timeToSwitchPosition) {
+            lastSwitchTime = Time.time;
             // An empty wheel makes elements.Count zero and the modulo throws.
             position = (position + 1) % elements.Count;
             elements[position].Reset();

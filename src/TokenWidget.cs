@@ -48,7 +48,7 @@ public class TokenWidget : MonoBehaviour
 	}
 	
 	private float timeToRefil;
-	private float timeSpan;
+	private float checkStartTime;
 	
 	
 	private void Update()
@@ -193,8 +193,8 @@ public class TokenWidget : MonoBehaviour
 	
 	private IEnumerator CheckStore()
 	{
-		timeSpan = Time.time;
-		while (Time.time - timeSpan < 5)
+		checkStartTime = Time.time;
+		while (Time.time - checkStartTime < 5)
 		{
 			if (PurchaseManager.Instance.isManagerReady)
 			{
@@ -215,12 +215,12 @@ public class TokenWidget : MonoBehaviour
 	
 	private void UpdateContentSize()
 	{
-		var sprite = CountToken;
+		var label = CountToken;
 
 		float maxWidth = 3.2f;
 
 		var justSize = new Vector3(50f, 50f, 1f);
-		if (sprite.relativeSize.x < maxWidth)
+		if (label.relativeSize.x < maxWidth)
 		{
 			CountToken.transform.localScale = justSize;
 		}
@@ -228,7 +228,7 @@ public class TokenWidget : MonoBehaviour
 		{
 			// Shrinks the label in proportion once its relative width reaches 3.2, so long counts
 			// fit.
-			CountToken.transform.localScale = justSize * (maxWidth / sprite.relativeSize.x);
+			CountToken.transform.localScale = justSize * (maxWidth / label.relativeSize.x);
 		}
 	}
 	
