@@ -30,7 +30,7 @@ public class LoosingPopup : BasePopup
 
     public UILabel textBuyTime;
 
-    GameObject buyMoreSpin { get { return Button_Buy; } }
+    GameObject buyTimeButton { get { return Button_Buy; } }
 
     private int continueCostValue;
     private int restartCostValue;
@@ -47,10 +47,10 @@ public class LoosingPopup : BasePopup
     {
         // First throws if no child label named "Label-Cost" exists under the buy button, even when
         // purchases are not ready.
-        UILabel buyButtonText = buyMoreSpin.GetComponentsInChildren<UILabel>(true).Where(x => x.name == "Label-Cost").First();
+        UILabel buyButtonText = buyTimeButton.GetComponentsInChildren<UILabel>(true).Where(x => x.name == "Label-Cost").First();
         if (PurchaseManager.Instance.isManagerReady)
         {
-            buyMoreSpin.SetActive(true);
+            buyTimeButton.SetActive(true);
             // Product 0 is the same product that GAMEOVER_BuyTime requests, so the label shows the
             // price actually charged.
             buyButtonText.text = PurchaseManager.Instance.IapProducts[0].RealPrice;
@@ -63,10 +63,10 @@ public class LoosingPopup : BasePopup
             UISprite sprLvlLevelReached = GetComponentsInChildren<UISprite>(true).Where(x => x.name == "LevelReachedBG").First();
             
             int levelReached = ScoreManager.Instance.FinalsLadderReached;
-            int someVal = ScoreManager.Instance.GetFinalsLadderTokensValue(levelReached);
+            int ladderTokens = ScoreManager.Instance.GetFinalsLadderTokensValue(levelReached);
 
             levelReachedInFinal.text = AwardsPointsManager.Instance.Correct.ToString();
-            someTokenValue.text = someVal.ToString();
+            someTokenValue.text = ladderTokens.ToString();
 
             sprLvlTokenGained.color = ScoreManager.Instance.GetFinalsLadderColor(levelReached);
             sprLvlLevelReached.color = ScoreManager.Instance.GetFinalsLadderColor(levelReached);

@@ -146,7 +146,7 @@ namespace Assets.Scripts.Menus.Popups
 
                 // An exact rank match means this level unlocks it; only the first such entry is
                 // shown.
-                if (levelReached == (int)dicts[i].Value)
+                if (levelReached == dicts[i].Value)
                 {
                     AchievementsProgressManager.Instance.IncrementProgress("HARRY_ACHI_11", 1);
                     AnythingUnlocked = true;
@@ -192,7 +192,7 @@ namespace Assets.Scripts.Menus.Popups
 
                 // Because entries are sorted, the first one above the current level is the nearest
                 // upcoming unlock.
-                if (levelReached < (int)dicts[i].Value)
+                if (levelReached < dicts[i].Value)
                 {
                     //Still locked
                     AnythingUnlocked = true;
