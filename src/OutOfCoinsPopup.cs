@@ -90,43 +90,43 @@ public class OutOfCoinsPopup : BasePopup
         realPriceFixedString = realPriceFixedString.Replace(".", ",");
         costLabelButton.text = realPriceFixedString;
 
-        string ffFixedNumberNeeded = string.Empty;
+        string neededTokensText = string.Empty;
         foreach (char c in neededTokens.ToString())
         {
             // Each digit is prefixed with "~", so 18 becomes "~1~8"; commas in the price get the
             // same prefix.
-            ffFixedNumberNeeded = ffFixedNumberNeeded + "~" + c;
+            neededTokensText = neededTokensText + "~" + c;
         }
-        string ffFixNumberTotal = string.Empty;
+        string packTokensText = string.Empty;
         foreach (char c in iAPProduct.TokensTotal.ToString())
         {
-            ffFixNumberTotal = ffFixNumberTotal + "~" + c;
+            packTokensText = packTokensText + "~" + c;
         }
         
-        string ffFixNumberPrice = string.Empty;
+        string priceText = string.Empty;
         foreach (char c in realPriceFixedString)
         {
             if (c >= '0' && c <= '9' || c == ',')
             {
-                ffFixNumberPrice = ffFixNumberPrice + "~" + c;
+                priceText = priceText + "~" + c;
             }
             else
             {
-                ffFixNumberPrice = ffFixNumberPrice + c;
+                priceText = priceText + c;
             }
         }
 
         Description.text = Helpers.LocalizePattern(
             "IDS_TXT_POPUP_NEED_TOKENS_DESC",
-            ffFixedNumberNeeded,
-            ffFixNumberTotal);
+            neededTokensText,
+            packTokensText);
 
         UpdateButton();
     }
     protected override void OnShow()
     {
         base.OnShow();
-        if (SoundsManager.Instance.isSoundOn) AudioSource.PlayClipAtPoint(PopupManager.warrningSound, Vector3.zero);
+        if (SoundsManager.Instance.isSoundOn) AudioSource.PlayClipAtPoint(PopupManager.warningSound, Vector3.zero);
 
         // The pack is chosen on every show, so the offer reflects the balance at that moment.
         CheckShop();
