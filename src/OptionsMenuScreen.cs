@@ -74,7 +74,7 @@ public class OptionsMenuScreen : MonoBehaviour
         button.normalSprite = sprite + (isOn ? "on" : "off");
         var pressedName = sprite + (isOn ? "on" : "off") + "_p";
         button.target.spriteName = pressedName;
-        button.pressedSprite = button.hoverSprite = pressedName = pressedName;
+        button.pressedSprite = button.hoverSprite = pressedName;
         button.target.spriteName = button.normalSprite;
     }
 
